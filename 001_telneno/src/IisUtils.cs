@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.Versioning;
+using System.Threading;
+using Microsoft.Win32;
+
+namespace telneno
+{
+    [SupportedOSPlatform("windows")]
+    public class IisUtils
+    {
+        private const string IisName = "W3SVC";
+
+        public static bool CloseIis(int nTimeoutMs = 10000, int nWaitMs = 1000)
+        {
+            try
+            {
+                Process oStop = Process.Start("net", "stop W3SVC");
+                oStop.WaitForExit(nTimeoutMs);
+                if (!WindowsService.CheckProcessStopped(nTimeoutMs, nWaitMs, IisName)) { return false; }
+                return true;
+            }
+            catch (Exception)
+            {
+                //ignored
+            }
+
+            return false;
+        }
+
+        public static bool StartIis(int nTimeout = 10000, int nWaitMs = 1000)
+        {
+            try
+            {
+                DateTime nTimeLimit = DateTime.Now.AddMilliseconds(nTimeout);
+                Process oStart = Process.Start("net", "start W3SVC");
+                oStart.WaitForExit(nTimeout);
+                while (WindowsService.GetProcessId(IisName) == 0)
+                {
+                    if (DateTime.Now > nTimeLimit) { return false; }
+                    Thread.Sleep(nWaitMs);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                //ignored
+            }
+
+            return false;
+        }
+
+        public static bool IsIisVersion70()
+        {
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
+            return ((Int32)oVersionKey.GetValue("MajorVersion") == 7 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
+        }
+
+        public static bool IsIisVersion75()
+        {
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
+            return ((Int32)oVersionKey.GetValue("MajorVersion") == 7 && (Int32)oVersionKey.GetValue("MinorVersion") == 5);
+        }
+
+        public static bool IsIisVersion8()
+        {
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
+            return ((Int32)oVersionKey.GetValue("MajorVersion") == 8 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
+        }
+
+        public static bool IsIisVersion85()
+        {
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
+            return ((Int32)oVersionKey.GetValue("MajorVersion") == 8 && (Int32)oVersionKey.GetValue("MinorVersion") == 5);
+        }
+
+        public static bool IsIisVersion100()
+        {
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
+            return ((Int32)oVersionKey.GetValue("MajorVersion") == 10 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace telneno.KineChain
+{
+    /// <summary>
+    /// Command to read information about the associated KC ACM
+    /// </summary>
+    public class GetAcmInfoCmd : KcCommand
+    {
+        #region Fields
+        public const ushort DATA_GROUP_1 = 0x0100;
+        #endregion
+        #region Constructor
+
+        public GetAcmInfoCmd(ushort nSeat) : base(
+                nSeat, EChainCommand.GetAcmInfo, DATA_GROUP_1
+        ) { }
+
+        #endregion
+    }
+}

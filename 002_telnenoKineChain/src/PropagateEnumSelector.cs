@@ -1,0 +1,17 @@
+namespace telneno.KineChain
+{
+    #region Class
+    /// <summary>
+    /// Returns the eChainCommand result of the ACM seat above for the single seat given as parameter.
+    /// </summary>
+    public class PropagateEnumSelector : KcCommand
+    {
+        #region Constructor
+        public PropagateEnumSelector(ushort nSeat, bool bEnable) : 
+            base(
+                nSeat, EChainCommand.PropagateEnumSelector, bEnable ? (ushort)1 : (ushort)0
+        ) { }
+        #endregion
+    }
+    #endregion
+}

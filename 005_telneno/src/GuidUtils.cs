@@ -1,0 +1,17 @@
+using System;
+
+namespace telneno {
+	public static class GuidUtils {
+
+		public static bool IsGuid( string sPotentialGuid ) {
+			try {
+				new Guid( sPotentialGuid );
+				return true;
+			} catch {
+				return false;
+			}
+		}
+
+	}
+
+}
