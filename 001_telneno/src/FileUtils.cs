@@ -14,6 +14,12 @@ using System.Security.Principal;
 
 namespace telneno
 {
+    public enum eHashType
+    {
+        Md5,
+        Sha512
+    }
+
     public static class FileUtils
     {
         [Flags]

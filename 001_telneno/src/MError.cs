@@ -5,6 +5,8 @@ using System.Diagnostics;
 
 namespace telneno
 {
+    public delegate void FErrorHandler(ErrorArgs oErrorArgs);
+
     public static class MError
     {
         static event FErrorHandler g_ErrorEvent;

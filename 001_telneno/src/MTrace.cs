@@ -5,6 +5,13 @@ using System.Text;
 
 namespace telneno
 {
+    public enum ETraceLevel
+    {
+        Info,
+        Warning,
+        Error
+    }
+
     public static class MTrace
     {
         [Conditional("DEBUG")]
