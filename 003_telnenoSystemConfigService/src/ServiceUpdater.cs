@@ -163,8 +163,8 @@ namespace telneno.SystemConfigService
                         {
                             // Both lookups happen before the monitor is touched, so a missing
                             // executable leaves the monitor running.
-                            string sGatewayPath = MSI_UTILS.MMsiUtils.GetMsiInstallExe(INSTALLATION_NAME, GATEWAY_EXEC_NAME, false);
-                            string sApplicationPath = MSI_UTILS.MMsiUtils.GetMsiInstallExe(INSTALLATION_NAME, APPLICATION_INFO[oType].Item2, false);
+                            string sGatewayPath = MMsiUtils.GetMsiInstallExe(INSTALLATION_NAME, GATEWAY_EXEC_NAME, false);
+                            string sApplicationPath = MMsiUtils.GetMsiInstallExe(INSTALLATION_NAME, APPLICATION_INFO[oType].Item2, false);
 
                             // only continue with valid paths
                             if (!string.IsNullOrEmpty(sGatewayPath) && !string.IsNullOrEmpty(sApplicationPath))
