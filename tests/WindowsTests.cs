@@ -9,6 +9,7 @@ namespace telneno.Tests
     /// <summary>
     /// Jobs L9 (Windows Installer queries through the stand-in in stubs/msi) and L18 (service path from the registry).
     /// </summary>
+    [Collection("MachineState")]
     public class WindowsTests
     {
         private const string UNINSTALL = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";

@@ -64,7 +64,7 @@ namespace telneno {
 
 		private static Dictionary<string, object> GetCurrentData( FormsAuthenticationTicket oTicketCookie ) {
 			if ( !string.IsNullOrEmpty( oTicketCookie.UserData ) ) {
-				return DictSerialization.Deserialize( oTicketCookie.UserData, false );
+				return ( Dictionary<string, object> )DictSerialization.Deserialize( oTicketCookie.UserData, false );
 			}
 			return null;
 		}

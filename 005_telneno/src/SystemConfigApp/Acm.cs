@@ -33,6 +33,7 @@ namespace telneno.SystemConfigApp
 
             // Virtual model (Only software usage)
             AcmWithKca = 1000,
+            AcmWithXRS = 1001,
         };
         public class Actuator
         {
@@ -106,6 +107,7 @@ namespace telneno.SystemConfigApp
             { ModelType.ScorpionEndDriver,   new Tuple<string, bool>("Haptic Actuator", false)},
             { ModelType.ScorpionCentral,     new Tuple<string, bool>("Haptic Bridge", false)},
             { ModelType.AcmWithKca,          new Tuple<string, bool>("ACM (with KCA)", false)},
+            { ModelType.AcmWithXRS,          new Tuple<string, bool>("ACM (with XRS)", false)},
             { ModelType.AcmC2000,          new Tuple<string, bool>("ACM G3 FLEX", true)}
         };
 

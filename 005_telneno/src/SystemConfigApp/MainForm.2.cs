@@ -9,11 +9,7 @@ using System.Security.Principal;
 using System.Diagnostics;
 using System.Resources;
 using System.Net.Sockets;
-using MUpdater;
 using static telneno.KineChain.KineChainDeviceManager;
-using ServiceControl = MKineChain.ServiceControl;
-using FirmwareManager = MKineChain.FirmwareManager;
-using AppInformation = MKineChain.AppInformation;
 namespace telneno.SystemConfigApp{
     /// <summary>
     /// Main window of MINERIA Kine Control Center

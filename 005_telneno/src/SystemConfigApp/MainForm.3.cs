@@ -16,11 +16,8 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using MKineChain;
-using Acm;
-using CommUnitInfo;
+using static telneno.SystemConfigApp.Acm;
 using System.Net.Sockets;
-using FormUtilities;
 using Point = System.Drawing.Point;
 using System.Runtime.Versioning;
 using telneno.XMLConfigExtractor;
@@ -795,7 +792,7 @@ namespace telneno.SystemConfigApp
             if (CustomMessageBox.Show(FIRMWARE_UPDATE_MSG,
                     "Proceed with update?", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK)
             {
-                PrepareToExecuteFirmwareRankSwitch(sender, e);
+                PrepareToExecuteFirmwareRankSwitch(sender, e, false);
             }
         }
 

@@ -1,8 +1,5 @@
 #region
 
-using telneno.EmbeddedLibraries.AcmPort;
-using telneno.EmbeddedLibraries.AcmPort.AcmLiteImpl;
-using telneno.EmbeddedLibraries.AcmPort.AcmLiteImpl.V2;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;

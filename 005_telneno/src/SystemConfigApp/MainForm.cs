@@ -186,15 +186,15 @@ namespace telneno.SystemConfigApp
             m_cRankWarninglbl = new List<Label>();
             m_oOnlyOneAcmError = null;
             m_cConfigActuatorLocation = new Dictionary<AifConfigurationData.ActLocation, Label>() {
-                { AifConfigurationData.ActLocation.FRONT_LEFT, m_oConfigActFlLabel },
-                { AifConfigurationData.ActLocation.FRONT_CENTER, m_oConfigActFcLabel },
-                { AifConfigurationData.ActLocation.FRONT_RIGHT, m_oConfigActFrLabel },
-                { AifConfigurationData.ActLocation.BACK_LEFT, m_oConfigActBlLabel },
-                { AifConfigurationData.ActLocation.BACK_CENTER, m_oConfigActBcLabel },
-                { AifConfigurationData.ActLocation.BACK_RIGHT, m_oConfigActBrLabel },
-                { AifConfigurationData.ActLocation.YAW, m_oConfigActYawLabel },
-                { AifConfigurationData.ActLocation.SWAY, m_oConfigActSwayLabel },
-                { AifConfigurationData.ActLocation.SURGE, m_oConfigActSurgeLabel },
+                { AifConfigurationData.ActLocation.FrontLeft, m_oConfigActFlLabel },
+                { AifConfigurationData.ActLocation.FrontCenter, m_oConfigActFcLabel },
+                { AifConfigurationData.ActLocation.FrontRight, m_oConfigActFrLabel },
+                { AifConfigurationData.ActLocation.BackLeft, m_oConfigActBlLabel },
+                { AifConfigurationData.ActLocation.BackCenter, m_oConfigActBcLabel },
+                { AifConfigurationData.ActLocation.BackRight, m_oConfigActBrLabel },
+                { AifConfigurationData.ActLocation.Yaw, m_oConfigActYawLabel },
+                { AifConfigurationData.ActLocation.Sway, m_oConfigActSwayLabel },
+                { AifConfigurationData.ActLocation.Surge, m_oConfigActSurgeLabel },
             };
 
             m_oConfigPicture.Visible = false;

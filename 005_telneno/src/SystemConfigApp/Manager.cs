@@ -10,7 +10,6 @@ using System.Timers;
 using System.Xml;
 using telneno.KineChain;
 using telneno.XMLConfigExtractor;
-using MUpdater;
 
 namespace telneno.SystemConfigApp
 {
@@ -875,7 +874,7 @@ namespace telneno.SystemConfigApp
                 // Update platform ACM's status
                 foreach (var cPlatform in oUnit.m_cConfigDevices)
                 {
-                    Tuple<ushort, bool, string, ushort, ushort>? cResult = cActuatorStatus.GetValueOrDefault(cPlatform.m_oMaster.AcmAddress.Seat);
+                    Tuple<ushort, bool, string, ushort, ushort>? cResult = cActuatorStatus.TryGetValue(cPlatform.m_oMaster.AcmAddress.Seat, out var cFound) ? cFound : null;
                     if (cResult != null)
                     {
                         cPlatform.m_oMaster.Status = cResult.Item3;
@@ -885,7 +884,7 @@ namespace telneno.SystemConfigApp
                     }
                     foreach (var cSlave in cPlatform.m_cSlaves)
                     {
-                        Tuple<ushort, bool, string, ushort, ushort>? cSlaveResult = cActuatorStatus.GetValueOrDefault(cSlave.AcmAddress.Seat);
+                        Tuple<ushort, bool, string, ushort, ushort>? cSlaveResult = cActuatorStatus.TryGetValue(cSlave.AcmAddress.Seat, out var cSlaveFound) ? cSlaveFound : null;
                         if (cSlaveResult != null)
                         {
                             cSlave.Status = cSlaveResult.Item3;

@@ -166,8 +166,8 @@ namespace telneno.SystemConfigApp
             StartPosition = FormStartPosition.Manual;
             // Centres on the owner, then clamps into the work area. Example: owner left 100, width
             // 800, dialog 600 wide gives 100+(800-600)/2=200, kept if inside the screen.
-            Location = new System.Drawing.Point(Math.Clamp(oOwnerRect.Left + ((oOwnerRect.Width - Width) / 2), oScreenRect.Left, oScreenRect.Right - Width),
-                                                Math.Clamp(oOwnerRect.Top + ((oOwnerRect.Height - Height) / 2), oScreenRect.Top, oScreenRect.Bottom - Height));
+            Location = new System.Drawing.Point(Math.Max(oScreenRect.Left, Math.Min(oOwnerRect.Left + ((oOwnerRect.Width - Width) / 2), oScreenRect.Right - Width)),
+                                                Math.Max(oScreenRect.Top, Math.Min(oOwnerRect.Top + ((oOwnerRect.Height - Height) / 2), oScreenRect.Bottom - Height)));
         }
 
         /// <summary>
