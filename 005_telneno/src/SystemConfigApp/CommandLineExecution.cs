@@ -11,12 +11,17 @@ namespace telneno.SystemConfigApp
         public const int UPDATE_PARTIAL_FAILURE = 1;
         public const int UPDATE_TOTAL_FAILURE = 2;
 
+        private const int COMM_UNITS_TIMEOUT_MS = 10000;
+        private static readonly ManualResetEvent g_oCommUnitsReceived = new(false);
+
         private static Manager.FCommUnitUpdate ConsoleCommUnitUpdate = new((Dictionary<string, CommUnitInfo> cCommUnits) =>
         {
+            g_oCommUnitsReceived.Set();
         });
 
         private static Manager.FNotification ConsoleNotification = new((string sNotification, uint nIndentation) =>
         {
+            Console.WriteLine("{0}{1}", new string(' ', 3 * (int)nIndentation), sNotification);
         });
 
         public static int ExecuteFirmwareUpdateFromCommandLine()
@@ -26,6 +31,8 @@ namespace telneno.SystemConfigApp
             Manager oManager = new(ConsoleCommUnitUpdate, ConsoleNotification!);
             oManager.ConnectToService();
             if (!oManager.Initialize()) { return UPDATE_TOTAL_FAILURE; }
+            // The units come with the monitor's first reply
+            g_oCommUnitsReceived.WaitOne(COMM_UNITS_TIMEOUT_MS);
 
             // Build list of kinechain devices to update
             Dictionary<string, CommUnitInfo> cCommUnits = oManager.GetCommUnits();

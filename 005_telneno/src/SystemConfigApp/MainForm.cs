@@ -241,8 +241,6 @@ namespace telneno.SystemConfigApp
             {
                 m_oOnLoadUpdater = null;
             }
-
-            m_oManager.ConnectToService();
         }
 
         ~MainForm()
@@ -262,6 +260,8 @@ namespace telneno.SystemConfigApp
                 m_oFirmwareReleaseName.Text = string.Format("Firmware available: {0}", m_oManager.FirmwareReleaseName);
             }
 
+            // The window's handle exists from here on, so the replies of the monitor can be shown
+            m_oManager.ConnectToService();
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)

@@ -1,5 +1,5 @@
 /*
- * Shows a borderless, topmost dialog with a caption, a wrapping message and OK/Cancel buttons, and
+ * Shows a borderless, topmost dialog with a caption, a wrapping message and OK/Cancel (or Yes/No) buttons, and
  * picks the background colour from the icon kind. The constructor first reads the designer layout
  * into read-only margins and gaps, then fills in the texts, colour and button visibility. At load
  * time FitToOwner uses those measurements to fit the width to the owner and screen and to grow the
@@ -42,6 +42,10 @@ namespace telneno.SystemConfigApp
         /// Stores the height left between the text label and the bottom of the form.
         /// </summary>
         private readonly int m_nBelowTextHeight;
+        /// <summary>
+        /// Whether the buttons are Yes and No rather than OK and Cancel.
+        /// </summary>
+        private bool m_bYesNo;
 
         /// <summary>
         /// Required designer variable.
@@ -204,9 +208,15 @@ namespace telneno.SystemConfigApp
         /// <param name="eButton">Buttons type.</param>
         private void SetButtonVisibility(MessageBoxButtons eButton)
         {
-            // Only OK and OKCancel show buttons; any other button set hides both.
-            m_oOkButton.Visible = (eButton == MessageBoxButtons.OK) || (eButton == MessageBoxButtons.OKCancel);
-            m_oCancelButton.Visible = eButton == MessageBoxButtons.OKCancel;
+            // OK, OKCancel and YesNo show buttons (YesNo as Yes and No); any other button set hides both.
+            m_oOkButton.Visible = (eButton == MessageBoxButtons.OK) || (eButton == MessageBoxButtons.OKCancel) || (eButton == MessageBoxButtons.YesNo);
+            m_oCancelButton.Visible = (eButton == MessageBoxButtons.OKCancel) || (eButton == MessageBoxButtons.YesNo);
+            m_bYesNo = eButton == MessageBoxButtons.YesNo;
+            if (m_bYesNo)
+            {
+                m_oOkButton.Text = "Yes";
+                m_oCancelButton.Text = "No";
+            }
         }
 
         /// <summary>
@@ -217,7 +227,7 @@ namespace telneno.SystemConfigApp
         private void m_oOkButton_Click(object sender, EventArgs e)
         {
             // Close ends the modal ShowDialog loop, and the caller then reads Result.
-            m_eResult = System.Windows.Forms.DialogResult.OK;
+            m_eResult = m_bYesNo ? System.Windows.Forms.DialogResult.Yes : System.Windows.Forms.DialogResult.OK;
             Close();
         }
 
@@ -228,7 +238,7 @@ namespace telneno.SystemConfigApp
         /// <param name="e">Event arguments.</param>
         private void m_oCancelButton_Click(object sender, EventArgs e)
         {
-            m_eResult = System.Windows.Forms.DialogResult.Cancel;
+            m_eResult = m_bYesNo ? System.Windows.Forms.DialogResult.No : System.Windows.Forms.DialogResult.Cancel;
             Close();
         }
 
