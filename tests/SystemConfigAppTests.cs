@@ -1,50 +1,248 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using Microsoft.Win32;
+using telneno.Stubs;
 using telneno.SystemConfigApp;
 using Xunit;
 
 namespace telneno.Tests
 {
     /// <summary>
-    /// The tool's window, opened under Xvfb as the program opens it, with the Windows Installer stand-in listing the
-    /// installed tool and the update feed pointed at a closed loopback port. The tests that set the process's
-    /// environment and the registry (collection MachineState) run one at a time.
+    /// The tool's window (jobs A1 to A14), opened under Xvfb as the program opens it, with the Windows Installer stand-in
+    /// listing the installed tool, the update feed pointed at a closed loopback port unless a test serves one, and the
+    /// monitor stand-in (stubs/MonitorService) on a free loopback port found through its MonitorService.exe.config. The
+    /// tests that set the process's environment and the registry (collection MachineState) run one at a time. Under
+    /// Mono the service control manager is missing, so the operations are followed up to the service start: the input
+    /// files that Manager writes for the service.
     /// </summary>
     [Collection("MachineState")]
-    public class SystemConfigAppTests
+    public class SystemConfigAppTests : IDisposable
     {
-        internal static MainForm OpenMainForm()
-        {
-            Environment.SetEnvironmentVariable("MSI_PRODUCTS", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "products.txt"));
-            using (RegistryKey oKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\TELNENO\System Configurator"))
-            {
-                oKey.SetValue("AppCast", "http://127.0.0.1:9/SystemConfigurator.xml");
-            }
+        private const string MONITOR_KEY = @"SYSTEM\CurrentControlSet\Services\TelnenoMotionPlayerMonitor";
+        private const string UNIT = "KCU-1P-0001";
 
-            MainForm oForm = new MainForm();
-            oForm.Show();
-            Application.DoEvents();
-            return oForm;
-        }
+        private readonly List<MainForm> m_cForms = new List<MainForm>();
+        private MonitorService m_oMonitor;
+        private int m_nMonitorPort;
+
+        #region Helpers
 
         internal static T Field<T>(object oObject, string sName)
         {
             return (T)oObject.GetType().GetField(sName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(oObject);
         }
 
+        private MainForm OpenMainForm(string sAppCast = "http://127.0.0.1:9/SystemConfigurator.xml")
+        {
+            Environment.SetEnvironmentVariable("MSI_PRODUCTS", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "products.txt"));
+            using (RegistryKey oKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\TELNENO\System Configurator"))
+            {
+                oKey.SetValue("AppCast", sAppCast);
+            }
+
+            MainForm oForm = new MainForm();
+            m_cForms.Add(oForm);
+            oForm.Show();
+            Application.DoEvents();
+            return oForm;
+        }
+
+        /// <summary>
+        /// Starts the monitor stand-in on a free port, written in a MonitorService.exe.config where the registry says
+        /// the monitor service is installed; fEditUnits may change the units it reports.
+        /// </summary>
+        private void StartMonitor(Action<XmlDocument> fEditUnits = null)
+        {
+            string sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(sFolder);
+            if (m_nMonitorPort == 0)
+            {
+                m_nMonitorPort = MUpdaterTests.GetFreePort();
+            }
+            File.WriteAllText(Path.Combine(sFolder, "MonitorService.exe.config"), string.Format("<configuration><appSettings><add key=\"Port\" value=\"{0}\" /></appSettings></configuration>", m_nMonitorPort));
+            using (RegistryKey oKey = Registry.LocalMachine.CreateSubKey(MONITOR_KEY))
+            {
+                oKey.SetValue("ImagePath", Path.Combine(sFolder, "MonitorService.exe"));
+            }
+            XmlDocument oUnits = new XmlDocument();
+            oUnits.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Units.xml"));
+            fEditUnits?.Invoke(oUnits);
+            oUnits.Save(Path.Combine(sFolder, "Units.xml"));
+            m_oMonitor = new MonitorService(Path.Combine(sFolder, "Units.xml"), m_nMonitorPort);
+        }
+
+        private static void PumpUntil(Func<bool> fCondition, int nTimeoutMs = 30000)
+        {
+            DateTime oLimit = DateTime.Now.AddMilliseconds(nTimeoutMs);
+            while (!fCondition())
+            {
+                Assert.True(DateTime.Now < oLimit, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Answers each message box that opens with its first (OK, Yes) or second (Cancel, No) button, and records the
+        /// texts and the buttons it saw.
+        /// </summary>
+        private static List<string> AnswerMessageBoxes(bool bFirstButton)
+        {
+            List<string> cSeen = new List<string>();
+            System.Windows.Forms.Timer oTimer = new System.Windows.Forms.Timer { Interval = 100 };
+            oTimer.Tick += (oSender, oArgs) =>
+            {
+                foreach (Form oBox in Application.OpenForms.Cast<Form>().Where(oForm => oForm.GetType().Name == "MessageBoxForm" && oForm.Visible).ToList())
+                {
+                    Button oOk = Field<Button>(oBox, "m_oOkButton");
+                    Button oCancel = Field<Button>(oBox, "m_oCancelButton");
+                    cSeen.Add(string.Format("{0}|{1}|{2}", Field<Label>(oBox, "m_oText").Text, oOk.Visible ? oOk.Text : "", oCancel.Visible ? oCancel.Text : ""));
+                    (bFirstButton ? oOk : oCancel).PerformClick();
+                }
+            };
+            oTimer.Start();
+            return cSeen;
+        }
+
+        private static string Details(MainForm oForm)
+        {
+            return Field<TextBox>(oForm, "m_oDetailsBox").Text;
+        }
+
+        private static bool IsProcessing(MainForm oForm)
+        {
+            Thread oThread = Field<Thread>(oForm, "m_oProcessThread");
+            return oThread != null && oThread.IsAlive;
+        }
+
+        /// <summary>
+        /// The newest input file of that name that Manager wrote in its work folders since oSince.
+        /// </summary>
+        private static XmlDocument InputFile(string sName, DateTime oSince)
+        {
+            string sWork = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string sFile = Directory.GetFiles(sWork, sName, SearchOption.AllDirectories)
+                .Where(sPath => File.GetLastWriteTime(sPath) >= oSince.AddSeconds(-1))
+                .OrderBy(sPath => File.GetLastWriteTime(sPath)).Last();
+            XmlDocument oDocument = new XmlDocument();
+            oDocument.Load(sFile);
+            return oDocument;
+        }
+
+        private static string Value(XmlDocument oDocument, string sName)
+        {
+            return oDocument.SelectSingleNode(string.Format("Cluster/*[Name='{0}']/Val", sName)).InnerText;
+        }
+
+        private static MainForm SelectUnit(MainForm oForm, string sUnit)
+        {
+            ComboBox oUnits = Field<ComboBox>(oForm, "m_oConfigCommUnitSelection");
+            oUnits.SelectedItem = oUnits.Items.Cast<object>().Single(oItem => oItem.ToString() == sUnit);
+            return oForm;
+        }
+
+        private MainForm OpenWithUnits()
+        {
+            StartMonitor();
+            MainForm oForm = OpenMainForm();
+            PumpUntil(() => Field<TreeView>(oForm, "m_oFirmwareCommUnitTreeView").Nodes.Count == 2);
+            return oForm;
+        }
+
+        public void Dispose()
+        {
+            foreach (MainForm oForm in m_cForms)
+            {
+                Field<Manager>(oForm, "m_oManager").DisconnectFromService();
+                oForm.Dispose();
+            }
+            m_oMonitor?.Stop();
+        }
+
+        #endregion Helpers
+
         [Fact]
         public void MainForm_OpensWithItsTabsAndTheFirmwareRelease()
         {
-            using (MainForm oForm = OpenMainForm())
-            {
-                TabControl oTabs = Field<TabControl>(oForm, "m_oMainTab");
-                Assert.Equal(new[] { "Firmware Update", "ACM Type", "Configuration" }, oTabs.TabPages.Cast<TabPage>().Select(oPage => oPage.Text));
-                Assert.Equal("Firmware available: TELNENO Firmware 2026.4", Field<Label>(oForm, "m_oFirmwareReleaseName").Text);
-            }
+            MainForm oForm = OpenMainForm();
+            TabControl oTabs = Field<TabControl>(oForm, "m_oMainTab");
+            Assert.Equal(new[] { "Firmware Update", "ACM Type", "Configuration" }, oTabs.TabPages.Cast<TabPage>().Select(oPage => oPage.Text));
+            Assert.Equal("Firmware available: TELNENO Firmware 2026.4", Field<Label>(oForm, "m_oFirmwareReleaseName").Text);
+        }
+
+        [Fact]
+        public void DeviceList_ComesFromTheMonitorAndReturnsAfterAReconnection()
+        {
+            MainForm oForm = OpenWithUnits();
+            TreeView oTree = Field<TreeView>(oForm, "m_oFirmwareCommUnitTreeView");
+            Assert.Equal("KCU-1P-0001 [Unknown (Refresh firmware status)]", oTree.Nodes[0].Text);
+            Assert.Equal(new[] { "ACM-II (Main) (ACM0001) ", "ACM-II (Secondary) (ACM0002) " }, oTree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Select(oNode => oNode.Text));
+            Assert.Equal("1.5in - i Series - 250lb (1.5in i Series) (ACT0001)", oTree.Nodes[0].Nodes[0].Nodes[0].Nodes[0].Text);
+            Assert.Equal(new[] { "KCU-1P-0001", "KCU-1P-0002" }, Field<TreeView>(oForm, "m_oRankSwitchCommUnitTreeView").Nodes.Cast<TreeNode>().Select(oNode => oNode.Name));
+            Assert.Equal("ACM Main", Field<TreeView>(oForm, "m_oRankSwitchCommUnitTreeView").Nodes[1].Nodes[0].Text);
+            Assert.Equal(new[] { UNIT, "KCU-1P-0002" }, Field<ComboBox>(oForm, "m_oConfigCommUnitSelection").Items.Cast<object>().Select(oItem => oItem.ToString()));
+
+            // the monitor goes away, and comes back with one unit: the tool reconnects by itself
+            m_oMonitor.Stop();
+            StartMonitor(oUnits => oUnits.DocumentElement.RemoveChild(oUnits.DocumentElement.LastChild));
+            PumpUntil(() => oTree.Nodes.Count == 1, 10000);
+            Assert.Equal(UNIT, oTree.Nodes[0].Name);
+        }
+
+        [Fact]
+        public void ConfigurationTab_ShowsTheUnitAndFiltersAndPreviewsItsConfigurations()
+        {
+            StartMonitor(oUnits => ((XmlElement)oUnits.SelectSingleNode("//Device[@Type='5']")).SetAttribute("ConnectionPortFault", "1"));
+            MainForm oForm = OpenMainForm();
+            ComboBox oUnits = Field<ComboBox>(oForm, "m_oConfigCommUnitSelection");
+            PumpUntil(() => oUnits.Items.Count == 2);
+            Field<TabControl>(oForm, "m_oMainTab").SelectedIndex = 2;
+            ListView oList = Field<ListView>(oForm, "m_oConfigListView");
+            Func<IEnumerable<string>> fCandidates = () => oList.Items.Cast<ListViewItem>().Select(oItem => oItem.Text);
+
+            // A7: the selected unit and platform as they are
+            SelectUnit(oForm, UNIT);
+            Assert.Equal("2", Field<Label>(oForm, "m_oConfigAcmTextBox").Text);
+            Assert.Equal("4", Field<TextBox>(oForm, "m_oConfigActuatorBox").Text);
+            Assert.Equal("2001", Field<Label>(oForm, "m_oActualCodeLbl").Text);
+            Assert.Equal(new[] { "Roll ✓", "Pitch ✓", "Heave ✓", "Yaw", "Sway", "Surge" }, new[] { "Roll", "Pitch", "Heave", "Yaw", "Sway", "Surge" }.Select(sAxis => Field<Label>(oForm, "m_oActual" + sAxis + "CheckLabel").Text));
+            Assert.True(Field<Label>(oForm, "m_oConfigurationWarning").Visible);
+            Assert.Equal("Actuator connections differ from original configuration ports", Field<Label>(oForm, "m_oConfigurationWarning").Text);
+
+            // A8: the candidates of 2 ACMs and 4 actuators with absolute encoders, then by axes and by code
+            Assert.Equal(new[] { "2001", "2002", "2003" }, fCandidates());
+            Field<CheckBox>(oForm, "m_oHeaveCheckBox").Checked = true;
+            Assert.Equal(new[] { "2001", "2002" }, fCandidates());
+            Field<TextBox>(oForm, "m_oSpecifiesCodeBox").Text = "2002";
+            Assert.Equal(new[] { "2002" }, fCandidates());
+            Field<TextBox>(oForm, "m_oSpecifiesCodeBox").Text = "";
+            Field<TextBox>(oForm, "m_oConfigActuatorBox").Text = "2";
+            Assert.Empty(fCandidates());
+            SelectUnit(oForm, "KCU-1P-0002");
+            Assert.Equal("1", Field<Label>(oForm, "m_oConfigAcmTextBox").Text);
+            Assert.Equal(new[] { "1002" }, fCandidates());
+
+            // A9: the preview of a selected configuration
+            SelectUnit(oForm, UNIT);
+            Field<CheckBox>(oForm, "m_oHeaveCheckBox").Checked = false;
+            oList.Items[0].Selected = true;
+            Application.DoEvents();
+            Assert.True(Field<PictureBox>(oForm, "m_oConfigPicture").Visible);
+            Assert.NotNull(Field<PictureBox>(oForm, "m_oConfigAcmPicture").Image);
+            Assert.Equal(new[] { "A", "B", "D", "E" }, new[] { "Fl", "Fr", "Bl", "Br" }.Select(sLocation => Field<Label>(oForm, "m_oConfigAct" + sLocation + "Label").Text));
+            Assert.False(Field<Label>(oForm, "m_oConfigActYawLabel").Visible);
+            Assert.Equal(new[] { "A|Roll, Pitch, Heave|Front Left", "B|Roll, Pitch, Heave|Front Right", "D|Roll, Pitch, Heave|Rear Left", "E|Roll, Pitch, Heave|Rear Right" },
+                Field<ListView>(oForm, "m_oConfigActuatorListView").Items.Cast<ListViewItem>().Select(oItem => string.Join("|", oItem.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(oSub => oSub.Text))));
+            Assert.True(Field<Button>(oForm, "m_oConfigApplyButton").Enabled);
         }
     }
 }

@@ -34,6 +34,7 @@ namespace telneno.Stubs
         private readonly TcpListener m_oListener;
         private readonly UdpClient m_oProgressClient;
         private readonly Dictionary<string, int> m_cProgress = new Dictionary<string, int>();
+        private readonly List<TcpClient> m_cClients = new List<TcpClient>();
 
         public MonitorService(string sUnitsFile, int nPort)
         {
@@ -49,6 +50,10 @@ namespace telneno.Stubs
         {
             m_oListener.Stop();
             m_oProgressClient.Close();
+            lock (m_cClients)
+            {
+                m_cClients.ForEach(oClient => oClient.Close());
+            }
         }
 
         public static void Main(string[] aArgs)
@@ -71,6 +76,10 @@ namespace telneno.Stubs
                 while (true)
                 {
                     TcpClient oClient = m_oListener.AcceptTcpClient();
+                    lock (m_cClients)
+                    {
+                        m_cClients.Add(oClient);
+                    }
                     new Thread(() => Serve(oClient)) { IsBackground = true }.Start();
                 }
             }
