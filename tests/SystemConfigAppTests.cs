@@ -33,6 +33,7 @@ namespace telneno.Tests
         private readonly List<MainForm> m_cForms = new List<MainForm>();
         private MonitorService m_oMonitor;
         private int m_nMonitorPort;
+        private System.Windows.Forms.Timer m_oAnswerTimer;
 
         #region Helpers
 
@@ -95,10 +96,11 @@ namespace telneno.Tests
         /// Answers each message box that opens with its first (OK, Yes) or second (Cancel, No) button, and records the
         /// texts and the buttons it saw.
         /// </summary>
-        private static List<string> AnswerMessageBoxes(bool bFirstButton)
+        private List<string> AnswerMessageBoxes(bool bFirstButton)
         {
             List<string> cSeen = new List<string>();
-            System.Windows.Forms.Timer oTimer = new System.Windows.Forms.Timer { Interval = 100 };
+            m_oAnswerTimer?.Dispose();
+            System.Windows.Forms.Timer oTimer = m_oAnswerTimer = new System.Windows.Forms.Timer { Interval = 100 };
             oTimer.Tick += (oSender, oArgs) =>
             {
                 foreach (Form oBox in Application.OpenForms.Cast<Form>().Where(oForm => oForm.GetType().Name == "MessageBoxForm" && oForm.Visible).ToList())
@@ -134,7 +136,7 @@ namespace telneno.Tests
                 .Where(sPath => File.GetLastWriteTime(sPath) >= oSince.AddSeconds(-1))
                 .OrderBy(sPath => File.GetLastWriteTime(sPath)).Last();
             XmlDocument oDocument = new XmlDocument();
-            oDocument.Load(sFile);
+            oDocument.LoadXml(File.ReadAllText(sFile));
             return oDocument;
         }
 
@@ -166,6 +168,7 @@ namespace telneno.Tests
                 oForm.Dispose();
             }
             m_oMonitor?.Stop();
+            m_oAnswerTimer?.Dispose();
         }
 
         #endregion Helpers
@@ -243,6 +246,43 @@ namespace telneno.Tests
             Assert.Equal(new[] { "A|Roll, Pitch, Heave|Front Left", "B|Roll, Pitch, Heave|Front Right", "D|Roll, Pitch, Heave|Rear Left", "E|Roll, Pitch, Heave|Rear Right" },
                 Field<ListView>(oForm, "m_oConfigActuatorListView").Items.Cast<ListViewItem>().Select(oItem => string.Join("|", oItem.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(oSub => oSub.Text))));
             Assert.True(Field<Button>(oForm, "m_oConfigApplyButton").Enabled);
+        }
+
+        [Fact]
+        public void FirmwareRefresh_EnumeratesThenWritesTheTestModeInputsForTheService()
+        {
+            MainForm oForm = OpenWithUnits();
+            DateTime oStart = DateTime.Now;
+            Field<Button>(oForm, "m_oFirmwareRefreshButton").PerformClick();
+            Assert.True(IsProcessing(oForm));
+            PumpUntil(() => !IsProcessing(oForm));
+
+            Assert.Contains("CommUnit Enumeration command completed", Details(oForm));
+            // the service start is where Mono stops (no service control manager)
+            Assert.Contains("Firmware refresh process failed", Details(oForm));
+            XmlDocument oAcmInput = InputFile("FirmwareInput_2.xml", oStart);
+            Assert.Equal("1", Value(oAcmInput, "Test"));
+            Assert.Equal("1", Value(oAcmInput, "Hub#"));
+            Assert.Equal("2", oAcmInput.SelectSingleNode("Cluster/Array[Name='Seat List']/Dimsize").InnerText);
+            Assert.Equal(new[] { "1", "2" }, oAcmInput.SelectNodes("Cluster/Array[Name='Seat List']/Cluster/U8[Name='Seat#']/Val").Cast<XmlNode>().Select(oNode => oNode.InnerText));
+            Assert.Equal("KCU0001", Value(InputFile("GatewayInput.xml", oStart), "Serial#"));
+        }
+
+        [Fact]
+        public void FirmwareUpdate_AsksYesNoThenWritesTheUpdateInputs()
+        {
+            MainForm oForm = OpenWithUnits();
+            List<string> cBoxes = AnswerMessageBoxes(false);
+            Field<Button>(oForm, "m_oFirmwareUpdateButton").PerformClick();
+            Assert.False(IsProcessing(oForm));
+            Assert.Equal("Avoid disconnecting or powering off TELNENO hardware while the firmware update is in progress. Interrupting the process may cause problems.|Yes|No", cBoxes.Single());
+
+            DateTime oStart = DateTime.Now;
+            cBoxes = AnswerMessageBoxes(true);
+            Field<Button>(oForm, "m_oFirmwareUpdateButton").PerformClick();
+            PumpUntil(() => !IsProcessing(oForm));
+            Assert.Equal("0", Value(InputFile("FirmwareInput_2.xml", oStart), "Test"));
+            Assert.Equal("Update process failed|Ok|", cBoxes.Last());
         }
     }
 }
