@@ -284,5 +284,78 @@ namespace telneno.Tests
             Assert.Equal("0", Value(InputFile("FirmwareInput_2.xml", oStart), "Test"));
             Assert.Equal("Update process failed|Ok|", cBoxes.Last());
         }
+
+        [Fact]
+        public void AcmTypeTab_RefreshesAndSwitchesTheOnlyAcm()
+        {
+            StartMonitor(oUnits => oUnits.DocumentElement.RemoveChild(oUnits.DocumentElement.FirstChild));
+            MainForm oForm = OpenMainForm();
+            TreeView oTree = Field<TreeView>(oForm, "m_oRankSwitchCommUnitTreeView");
+            PumpUntil(() => oTree.Nodes.Count == 1);
+            Field<TabControl>(oForm, "m_oMainTab").SelectedIndex = 1;
+            Button oSwitch = Field<Button>(oForm, "m_oFirmwareRankSwitchButton");
+
+            Assert.False(oSwitch.Enabled);
+            oTree.SelectedNode = oTree.Nodes[0].Nodes[0];
+            Assert.Equal("Switch to Secondary ACM", oSwitch.Text);
+            List<string> cBoxes = AnswerMessageBoxes(true);
+            DateTime oStart = DateTime.Now;
+            oSwitch.PerformClick();
+            PumpUntil(() => !IsProcessing(oForm));
+            XmlDocument oInput = InputFile("FirmwareInput_2.xml", oStart);
+            Assert.Equal("0", Value(oInput, "Test"));
+            Assert.Equal("1", Value(oInput, "Force Rank"));
+            Assert.Equal("1", oInput.SelectSingleNode("Cluster/Array[Name='Seat List']/Cluster/U8[Name='Seat#']/Val").InnerText);
+            Assert.Equal(new[] { "Ok", "Switch process failed|Ok|" }, new[] { cBoxes[0].Split('|')[1], cBoxes.Last() });
+
+            oTree.SelectedNode = oTree.Nodes[0];
+            oStart = DateTime.Now;
+            Field<Button>(oForm, "m_oFirmwareTypeRefreshButton").PerformClick();
+            PumpUntil(() => !IsProcessing(oForm));
+            Assert.Contains("Firmware rank refresh process failed", Details(oForm));
+            Assert.Equal("1", Value(InputFile("FirmwareInput_2.xml", oStart), "Test"));
+        }
+
+        [Fact]
+        public void ConfigurationApply_WritesTheChosenConfigurationForTheService()
+        {
+            MainForm oForm = OpenWithUnits();
+            Field<TabControl>(oForm, "m_oMainTab").SelectedIndex = 2;
+            SelectUnit(oForm, UNIT);
+            ListView oList = Field<ListView>(oForm, "m_oConfigListView");
+            oList.Items[1].Checked = true;
+            oList.Items[0].Checked = true;
+            Application.DoEvents();
+            Assert.Equal(new[] { "2001" }, oList.CheckedItems.Cast<ListViewItem>().Select(oItem => oItem.Text));
+
+            List<string> cBoxes = AnswerMessageBoxes(true);
+            DateTime oStart = DateTime.Now;
+            Field<Button>(oForm, "m_oConfigApplyButton").PerformClick();
+            PumpUntil(() => !IsProcessing(oForm) && cBoxes.Count == 2);
+            Assert.StartsWith("Avoid disconnecting or powering off TELNENO hardware while the configuration update", cBoxes[0]);
+            XmlDocument oInput = InputFile("ConfigurationInput.xml", oStart);
+            Assert.Equal("2001", Value(oInput, "Platform ID"));
+            Assert.Equal(new[] { "1", "2" }, oInput.SelectNodes("Cluster/Array[Name='Seat#s']/U8/Val").Cast<XmlNode>().Select(oNode => oNode.InnerText));
+            Assert.EndsWith("AifConfiguration.xml", Value(oInput, "AIF XML File"));
+        }
+
+        [Fact]
+        public void ConfigurationRefresh_EnumeratesWithTheProgressFedOverUdp()
+        {
+            MainForm oForm = OpenWithUnits();
+            Field<TabControl>(oForm, "m_oMainTab").SelectedIndex = 2;
+            SelectUnit(oForm, UNIT);
+            ProgressBar oProgress = Field<ProgressBar>(oForm, "oOperationProgressBar");
+            int nMaximum = 0;
+            Field<Button>(oForm, "m_oConfigRefreshButton").PerformClick();
+            PumpUntil(() =>
+            {
+                nMaximum = Math.Max(nMaximum, oProgress.Value);
+                return !IsProcessing(oForm);
+            });
+            Assert.Contains("KCU-1P-0001 refresh in progress.", Details(oForm));
+            Assert.True(nMaximum >= 75, "progress " + nMaximum);
+            Assert.False(Field<Panel>(oForm, "oOperationPanel").Visible);
+        }
     }
 }

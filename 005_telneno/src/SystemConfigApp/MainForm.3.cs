@@ -408,10 +408,10 @@ namespace telneno.SystemConfigApp
             #region Progress Bar
             if (bTurnOn)
             {
-                // A polling thread starts only when a hub number is given and m_oProcessThread is
-                // either null or already finished. Join(0) returns true at once for a finished
-                // thread and false for a running one.
-                if (nHubNumber.HasValue && (m_oProcessThread == null || m_oProcessThread.Join(0)))
+                // A polling thread starts only when a hub number is given and the previous polling
+                // thread is either null or already finished. Join(0) returns true at once for a
+                // finished thread and false for a running one.
+                if (nHubNumber.HasValue && (m_oProgressBarThread == null || m_oProgressBarThread.Join(0)))
                 {
                     // The stop flag must be cleared before the thread starts. Otherwise a flag
                     // left set by the previous stop would end the new loop after its first pass.
