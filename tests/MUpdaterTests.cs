@@ -1,10 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
-using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using Microsoft.CSharp;
 using telneno.MUpdater;
@@ -26,46 +22,27 @@ namespace telneno.Tests
         [Fact]
         public void CheckForUpdatesQuietly_StartsTheSetupOfANewerVersionOnly()
         {
-            string sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            string sMarker = Path.Combine(sFolder, "setup-started");
-            Directory.CreateDirectory(Path.Combine(sFolder, "zip"));
-            // a setup that leaves a mark when it runs
-            CompilerResults oResults = new CSharpCodeProvider().CompileAssemblyFromSource(
-                new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(sFolder, "zip", "Setup.exe") },
-                "class Setup { static void Main() { System.IO.File.WriteAllText(@\"" + sMarker + "\", \"\"); } }");
-            Assert.Empty(oResults.Errors);
-            string sZip = Path.Combine(sFolder, "update.zip");
-            FileUtils.CompressFolder(sZip, Path.Combine(sFolder, "zip"));
-
-            int nPort = GetFreePort();
-            List<string> cRequests = new List<string>();
-            using (HttpListener oListener = new HttpListener())
+            string sFeed;
+            string sMarker;
+            using (FeedServer oServer = new FeedServer())
             {
-                oListener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", nPort));
-                oListener.Start();
-                new Thread(() =>
-                {
-                    while (oListener.IsListening)
-                    {
-                        try
-                        {
-                            HttpListenerContext oContext = oListener.GetContext();
-                            lock (cRequests) { cRequests.Add(oContext.Request.Url.AbsolutePath); }
-                            byte[] aBody = oContext.Request.Url.AbsolutePath.EndsWith(".zip") ? File.ReadAllBytes(sZip) : Encoding.UTF8.GetBytes(FEED);
-                            oContext.Response.OutputStream.Write(aBody, 0, aBody.Length);
-                            oContext.Response.Close();
-                        }
-                        catch (Exception) { }
-                    }
-                }) { IsBackground = true }.Start();
-                string sFeed = string.Format("http://127.0.0.1:{0}/feed.xml", nPort);
+                sMarker = Path.Combine(oServer.m_sFolder, "setup-started");
+                Directory.CreateDirectory(Path.Combine(oServer.m_sFolder, "zip"));
+                // a setup that leaves a mark when it runs
+                CompilerResults oResults = new CSharpCodeProvider().CompileAssemblyFromSource(
+                    new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(oServer.m_sFolder, "zip", "Setup.exe") },
+                    "class Setup { static void Main() { System.IO.File.WriteAllText(@\"" + sMarker + "\", \"\"); } }");
+                Assert.Empty(oResults.Errors);
+                FileUtils.CompressFolder(Path.Combine(oServer.m_sFolder, "System Configurator.zip"), Path.Combine(oServer.m_sFolder, "zip"));
+                File.WriteAllText(Path.Combine(oServer.m_sFolder, "feed.xml"), FEED);
+                sFeed = oServer.Url("feed.xml");
 
                 CreateUpdater(sFeed, "1.3.0").CheckForUpdatesQuietly();
                 CreateUpdater(sFeed, "1.4.0").CheckForUpdatesQuietly();
-                Assert.Equal(new[] { "/feed.xml", "/feed.xml" }, cRequests);
+                Assert.Equal(new[] { "/feed.xml", "/feed.xml" }, oServer.Requests);
 
                 CreateUpdater(sFeed, "1.2.9").CheckForUpdatesQuietly();
-                Assert.Equal("/System%20Configurator.zip", cRequests[3]);
+                Assert.Equal("/System%20Configurator.zip", oServer.Requests[3]);
                 for (int nTry = 0; nTry < 100 && !File.Exists(sMarker); nTry++)
                 {
                     Thread.Sleep(100);
@@ -74,21 +51,12 @@ namespace telneno.Tests
             }
 
             // nothing listens there any more: nothing happens
-            CreateUpdater(string.Format("http://127.0.0.1:{0}/feed.xml", nPort), "1.0.0").CheckForUpdatesQuietly();
+            CreateUpdater(sFeed, "1.0.0").CheckForUpdatesQuietly();
         }
 
         private static OnDemandUpdater CreateUpdater(string sFeed, string sVersion)
         {
             return new OnDemandUpdater(sFeed, sVersion, "Updater Test", false, new OnDemandUIFactory(null, "Updater Test"), new AlwaysOnUpdaterEnabler()) { ZipRelativeSetupPath = "Setup.exe" };
-        }
-
-        internal static int GetFreePort()
-        {
-            TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
-            oListener.Start();
-            int nPort = ((IPEndPoint)oListener.LocalEndpoint).Port;
-            oListener.Stop();
-            return nPort;
         }
     }
 }

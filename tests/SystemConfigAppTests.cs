@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -67,7 +67,7 @@ namespace telneno.Tests
             Directory.CreateDirectory(sFolder);
             if (m_nMonitorPort == 0)
             {
-                m_nMonitorPort = MUpdaterTests.GetFreePort();
+                m_nMonitorPort = FeedServer.GetFreePort();
             }
             File.WriteAllText(Path.Combine(sFolder, "MonitorService.exe.config"), string.Format("<configuration><appSettings><add key=\"Port\" value=\"{0}\" /></appSettings></configuration>", m_nMonitorPort));
             using (RegistryKey oKey = Registry.LocalMachine.CreateSubKey(MONITOR_KEY))
@@ -81,12 +81,12 @@ namespace telneno.Tests
             m_oMonitor = new MonitorService(Path.Combine(sFolder, "Units.xml"), m_nMonitorPort);
         }
 
-        private static void PumpUntil(Func<bool> fCondition, int nTimeoutMs = 30000)
+        private static void PumpUntil(Func<bool> fCondition, int nTimeoutMs = 30000, [CallerLineNumber] int nLine = 0)
         {
             DateTime oLimit = DateTime.Now.AddMilliseconds(nTimeoutMs);
             while (!fCondition())
             {
-                Assert.True(DateTime.Now < oLimit, "timed out");
+                Assert.True(DateTime.Now < oLimit, "timed out at line " + nLine);
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
@@ -169,6 +169,8 @@ namespace telneno.Tests
             }
             m_oMonitor?.Stop();
             m_oAnswerTimer?.Dispose();
+            // the managers that the command line leaves retrying look for the monitor at its default port again
+            Registry.LocalMachine.DeleteSubKeyTree(MONITOR_KEY, false);
         }
 
         #endregion Helpers
@@ -356,6 +358,94 @@ namespace telneno.Tests
             Assert.Contains("KCU-1P-0001 refresh in progress.", Details(oForm));
             Assert.True(nMaximum >= 75, "progress " + nMaximum);
             Assert.False(Field<Panel>(oForm, "oOperationPanel").Visible);
+        }
+
+        [Fact]
+        public void WindowChrome_DragsClosesAsksWhileBusyAndShowsTheAdvancedPanel()
+        {
+            MainForm oForm = OpenWithUnits();
+            Action<string, int, int> fMouse = (sHandler, nX, nY) => typeof(MainForm).GetMethod(sHandler, BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(oForm, new object[] { oForm, new MouseEventArgs(MouseButtons.Left, 1, nX, nY, 0) });
+            Point oStart = oForm.Location;
+            fMouse("HiddenTitleBar_MouseDown", 10, 10);
+            fMouse("HiddenTitleBar_MouseMove", 60, 40);
+            fMouse("HiddenTitleBar_MouseUp", 60, 40);
+            Assert.Equal(new Point(oStart.X + 50, oStart.Y + 30), oForm.Location);
+            fMouse("HiddenTitleBar_MouseMove", 90, 90);
+            Assert.Equal(new Point(oStart.X + 50, oStart.Y + 30), oForm.Location);
+
+            Panel oAdvanced = Field<Panel>(oForm, "m_oAdvancedPanel");
+            Field<Button>(oForm, "m_oAdvancedButton").PerformClick();
+            Assert.True(oAdvanced.Visible);
+            Field<Button>(oForm, "m_oAdvancedButton").PerformClick();
+            Assert.False(oAdvanced.Visible);
+
+            // closing while a refresh runs asks first: Cancel keeps the window
+            List<string> cBoxes = AnswerMessageBoxes(false);
+            Field<Button>(oForm, "m_oFirmwareRefreshButton").PerformClick();
+            fMouse("Control_MouseClick", 0, 0);
+            Assert.False(oForm.IsDisposed);
+            Assert.StartsWith("Operation in progress, exiting the application is not recommended", cBoxes.Single());
+            PumpUntil(() => !IsProcessing(oForm));
+            fMouse("Control_MouseClick", 0, 0);
+            Assert.True(oForm.IsDisposed);
+        }
+
+        [Fact]
+        public void MessageBoxes_ShowTheirButtonsAndGiveTheClickedResult()
+        {
+            AnswerMessageBoxes(true);
+            Assert.Equal(DialogResult.OK, CustomMessageBox.Show("Text", "Caption", MessageBoxButtons.OK, MessageBoxIcon.Information));
+            Assert.Equal(DialogResult.Yes, CustomMessageBox.Show("Text", "Caption", MessageBoxButtons.YesNo, MessageBoxIcon.Warning));
+            List<string> cBoxes = AnswerMessageBoxes(false);
+            Assert.Equal(DialogResult.Cancel, CustomMessageBox.Show("Text", "Caption", MessageBoxButtons.OKCancel, MessageBoxIcon.Error));
+            Assert.Equal(DialogResult.No, CustomMessageBox.Show("Text", "Caption", MessageBoxButtons.YesNo, MessageBoxIcon.Question));
+            Assert.Equal(new[] { "Text|Ok|Cancel", "Text|Yes|No" }, cBoxes);
+        }
+
+        [Fact]
+        public void CommandLine_WaitsForTheUnitsPrintsTheNotificationsAndGivesTheExitCode()
+        {
+            // with the monitor, the units come and their update goes as far as the service start, which Mono lacks
+            StartMonitor();
+            AggregateException oServiceStart = Assert.Throws<AggregateException>(() => CommandLineExecution.ExecuteFirmwareUpdateFromCommandLine());
+            Assert.IsType<NotImplementedException>(oServiceStart.InnerException);
+
+            // without its release file nothing is updated, and the notification is printed
+            string sRelease = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Firmware", "FirmwareRelease.xml");
+            TextWriter oConsole = Console.Out;
+            StringWriter oOutput = new StringWriter();
+            File.Move(sRelease, sRelease + ".moved");
+            Console.SetOut(oOutput);
+            try
+            {
+                Assert.Equal(CommandLineExecution.UPDATE_TOTAL_FAILURE, CommandLineExecution.ExecuteFirmwareUpdateFromCommandLine());
+            }
+            finally
+            {
+                Console.SetOut(oConsole);
+                File.Move(sRelease + ".moved", sRelease);
+            }
+            Assert.Matches("^Firmware release file .*FirmwareRelease.xml does not exist\\r?\\n$", oOutput.ToString());
+
+            // without the monitor there is no unit
+            m_oMonitor.Stop();
+            Assert.Equal(CommandLineExecution.UPDATE_TOTAL_FAILURE, CommandLineExecution.ExecuteFirmwareUpdateFromCommandLine());
+        }
+
+        [Fact]
+        public void UpdateCheckOnLoad_DownloadsTheNewerVersionOfTheFeedInTheRegistry()
+        {
+            using (FeedServer oServer = new FeedServer())
+            {
+                // the feed of stubs/update, whose version is newer than the installed 1.0.0
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SystemConfigurator.xml"), Path.Combine(oServer.m_sFolder, "SystemConfigurator.xml"));
+                Directory.CreateDirectory(Path.Combine(oServer.m_sFolder, "zip"));
+                FileUtils.CompressFolder(Path.Combine(oServer.m_sFolder, "SystemConfigurator.zip"), Path.Combine(oServer.m_sFolder, "zip"));
+
+                OpenMainForm(oServer.Url("SystemConfigurator.xml"));
+                Assert.Equal(new[] { "/SystemConfigurator.xml", "/SystemConfigurator.zip" }, oServer.Requests);
+            }
         }
     }
 }
