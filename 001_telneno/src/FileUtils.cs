@@ -634,7 +634,7 @@ namespace telneno
                     i += 2;
                     bUTF8Faulted = true;
                 }
-                else if (aBuffer[i] >= 0xE0 && aBuffer[i] <= 0xF0 && aBuffer[i + 1] >= 0x80 && aBuffer[i + 1] < 0xC0 && aBuffer[i + 2] >= 0x80 && aBuffer[i + 2] < 0xC0)
+                else if (aBuffer[i] >= 0xE0 && aBuffer[i] <= 0xEF && aBuffer[i + 1] >= 0x80 && aBuffer[i + 1] < 0xC0 && aBuffer[i + 2] >= 0x80 && aBuffer[i + 2] < 0xC0)
                 {
                     i += 3;
                     bUTF8Faulted = true;

@@ -282,16 +282,16 @@ namespace telneno
                                                 {
                                                     if (subKey3 != null)
                                                     {
-                                                        string sProductName = (string)subKey2.GetValue("DisplayName") ?? "";
+                                                        string sProductName = (string)subKey3.GetValue("DisplayName") ?? "";
                                                         if (!string.IsNullOrWhiteSpace(sProductName))
                                                         {
                                                             foreach (var sName in cNames.ToArray())
                                                             {
                                                                 if (sProductName.LastIndexOf(sName, StringComparison.OrdinalIgnoreCase) >= 0)
                                                                 {
-                                                                    TryAdd(sSubKeyName3, ref cNames);
-                                                                    TryAdd(sSubKeyName3.Replace("{", "").Replace("}", ""), ref cNames);
-                                                                    TryAdd(subKey2.Name, ref cRegistry);
+                                                                    TryAdd(sSubKeyName4, ref cNames);
+                                                                    TryAdd(sSubKeyName4.Replace("{", "").Replace("}", ""), ref cNames);
+                                                                    TryAdd(subKey3.Name, ref cRegistry);
                                                                 }
                                                             }
                                                         }

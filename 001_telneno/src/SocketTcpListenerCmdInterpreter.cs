@@ -157,7 +157,7 @@ namespace telneno
                 DateTime oNow = DateTime.Now;
 
                 //Check previously received command validity
-                if (m_oIncomingData.Length > 0 && m_oIncomingDataDT.HasValue && m_oCommandValidity != TimeSpan.Zero)
+                if (m_oIncomingData.Length > 0 && m_oIncomingDataDT.HasValue && m_oCommandValidity > TimeSpan.Zero)
                 {
                     if (oNow - m_oIncomingDataDT > m_oCommandValidity)
                     {

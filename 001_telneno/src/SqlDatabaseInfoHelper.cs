@@ -84,7 +84,7 @@ namespace telneno
 
                 public override int GetHashCode()
                 {
-                    return ColumnName.GetHashCode();
+                    return StringComparer.InvariantCultureIgnoreCase.GetHashCode(ColumnName);
                 }
 
                 public override string ToString()
@@ -169,7 +169,7 @@ namespace telneno
 
             public override int GetHashCode()
             {
-                return EntityName.GetHashCode();
+                return StringComparer.InvariantCultureIgnoreCase.GetHashCode(EntityName);
             }
 
             public override string ToString()
