@@ -5,7 +5,7 @@ namespace telneno.SystemConfigApp.Properties
     /// </summary>
     internal static class Resources
     {
-        private static System.Resources.ResourceManager? s_oResourceManager;
+        private static System.Resources.ResourceManager s_oResourceManager;
 
         internal static System.Resources.ResourceManager ResourceManager
         {
