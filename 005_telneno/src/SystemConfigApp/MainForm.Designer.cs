@@ -165,16 +165,7 @@ namespace telneno.SystemConfigApp
             // 
             // m_oFirmwareCommUnitTreeView
             // 
-            m_oFirmwareCommUnitTreeView.BackColor = System.Drawing.Color.DarkGray;
-            m_oFirmwareCommUnitTreeView.DrawMode = System.Windows.Forms.TreeViewDrawMode.OwnerDrawAll;
-            m_oFirmwareCommUnitTreeView.FullRowSelect = true;
-            m_oFirmwareCommUnitTreeView.HideSelection = false;
-            m_oFirmwareCommUnitTreeView.ImageList = m_oImageList;
-            m_oFirmwareCommUnitTreeView.ItemHeight = 24;
-            m_oFirmwareCommUnitTreeView.Location = new System.Drawing.Point(10, 35);
-            m_oFirmwareCommUnitTreeView.Name = "m_oFirmwareCommUnitTreeView";
-            m_oFirmwareCommUnitTreeView.ShowLines = false;
-            m_oFirmwareCommUnitTreeView.Size = new System.Drawing.Size(560, 455);
+            InitializeTreeView(m_oFirmwareCommUnitTreeView, "m_oFirmwareCommUnitTreeView");
             m_oFirmwareCommUnitTreeView.DrawNode += new System.Windows.Forms.DrawTreeNodeEventHandler(m_oFirmwareCommUnitTreeView_DrawNode);
             m_oFirmwareCommUnitTreeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(m_oFirmwareCommUnitTreeView_AfterSelect);
             // 
@@ -186,21 +177,9 @@ namespace telneno.SystemConfigApp
             m_oFirmwareReleaseName.Size = new System.Drawing.Size(370, 22);
             m_oFirmwareReleaseName.Text = "Firmware available: -";
             // 
-            // m_oFirmwareMessageBox
+            // m_oFirmwareMessageBox, m_oFirmwareFixedWarning
             // 
-            m_oFirmwareMessageBox.AutoScroll = true;
-            m_oFirmwareMessageBox.Controls.Add(m_oFirmwareFixedWarning);
-            m_oFirmwareMessageBox.Location = new System.Drawing.Point(590, 35);
-            m_oFirmwareMessageBox.Name = "m_oFirmwareMessageBox";
-            m_oFirmwareMessageBox.Size = new System.Drawing.Size(370, 395);
-            // 
-            // m_oFirmwareFixedWarning
-            // 
-            m_oFirmwareFixedWarning.BackColor = System.Drawing.Color.FromArgb(237, 156, 40);
-            m_oFirmwareFixedWarning.Dock = System.Windows.Forms.DockStyle.Top;
-            m_oFirmwareFixedWarning.Name = "m_oFirmwareFixedWarning";
-            m_oFirmwareFixedWarning.Size = new System.Drawing.Size(370, 80);
-            m_oFirmwareFixedWarning.Text = FIRMWARE_UPDATE_MSG;
+            InitializeMessagePanel(m_oFirmwareMessageBox, "m_oFirmwareMessageBox", m_oFirmwareFixedWarning, "m_oFirmwareFixedWarning");
             // 
             // m_oFirmwareRefreshButton
             // 
@@ -233,35 +212,14 @@ namespace telneno.SystemConfigApp
             // 
             // m_oRankSwitchCommUnitTreeView
             // 
-            m_oRankSwitchCommUnitTreeView.BackColor = System.Drawing.Color.DarkGray;
-            m_oRankSwitchCommUnitTreeView.DrawMode = System.Windows.Forms.TreeViewDrawMode.OwnerDrawAll;
-            m_oRankSwitchCommUnitTreeView.FullRowSelect = true;
-            m_oRankSwitchCommUnitTreeView.HideSelection = false;
+            InitializeTreeView(m_oRankSwitchCommUnitTreeView, "m_oRankSwitchCommUnitTreeView");
             m_oRankSwitchCommUnitTreeView.HotTracking = true;
-            m_oRankSwitchCommUnitTreeView.ImageList = m_oImageList;
-            m_oRankSwitchCommUnitTreeView.ItemHeight = 24;
-            m_oRankSwitchCommUnitTreeView.Location = new System.Drawing.Point(10, 35);
-            m_oRankSwitchCommUnitTreeView.Name = "m_oRankSwitchCommUnitTreeView";
-            m_oRankSwitchCommUnitTreeView.ShowLines = false;
-            m_oRankSwitchCommUnitTreeView.Size = new System.Drawing.Size(560, 455);
             m_oRankSwitchCommUnitTreeView.DrawNode += new System.Windows.Forms.DrawTreeNodeEventHandler(m_oTypeCommUnitTreeView_DrawNode);
             m_oRankSwitchCommUnitTreeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(m_oTypeCommUnitTreeView_AfterSelect);
             // 
-            // m_oFirmwareRankMessageBox
+            // m_oFirmwareRankMessageBox, m_oFirmwareRankFixedWarning
             // 
-            m_oFirmwareRankMessageBox.AutoScroll = true;
-            m_oFirmwareRankMessageBox.Controls.Add(m_oFirmwareRankFixedWarning);
-            m_oFirmwareRankMessageBox.Location = new System.Drawing.Point(590, 35);
-            m_oFirmwareRankMessageBox.Name = "m_oFirmwareRankMessageBox";
-            m_oFirmwareRankMessageBox.Size = new System.Drawing.Size(370, 395);
-            // 
-            // m_oFirmwareRankFixedWarning
-            // 
-            m_oFirmwareRankFixedWarning.BackColor = System.Drawing.Color.FromArgb(237, 156, 40);
-            m_oFirmwareRankFixedWarning.Dock = System.Windows.Forms.DockStyle.Top;
-            m_oFirmwareRankFixedWarning.Name = "m_oFirmwareRankFixedWarning";
-            m_oFirmwareRankFixedWarning.Size = new System.Drawing.Size(370, 80);
-            m_oFirmwareRankFixedWarning.Text = FIRMWARE_UPDATE_MSG;
+            InitializeMessagePanel(m_oFirmwareRankMessageBox, "m_oFirmwareRankMessageBox", m_oFirmwareRankFixedWarning, "m_oFirmwareRankFixedWarning");
             // 
             // m_oFirmwareTypeRefreshButton
             // 
@@ -677,6 +635,37 @@ namespace telneno.SystemConfigApp
             oButton.Text = sText;
             oButton.UseVisualStyleBackColor = false;
             oButton.EnabledChanged += new System.EventHandler(OnButtonEnabledChanged);
+        }
+
+        private void InitializeTreeView(System.Windows.Forms.TreeView oTreeView, string sName)
+        {
+            oTreeView.BackColor = System.Drawing.Color.DarkGray;
+            oTreeView.DrawMode = System.Windows.Forms.TreeViewDrawMode.OwnerDrawAll;
+            oTreeView.FullRowSelect = true;
+            oTreeView.HideSelection = false;
+            oTreeView.ImageList = m_oImageList;
+            oTreeView.ItemHeight = 24;
+            oTreeView.Location = new System.Drawing.Point(10, 35);
+            oTreeView.Name = sName;
+            oTreeView.ShowLines = false;
+            oTreeView.Size = new System.Drawing.Size(560, 455);
+        }
+
+        /// <summary>
+        /// A panel of notifications under a fixed warning, which NotifyFirmwarePanel and NotifyFirmwareRankPanel fill.
+        /// </summary>
+        private static void InitializeMessagePanel(System.Windows.Forms.Panel oPanel, string sName, System.Windows.Forms.Label oFixedWarning, string sWarningName)
+        {
+            oPanel.AutoScroll = true;
+            oPanel.Controls.Add(oFixedWarning);
+            oPanel.Location = new System.Drawing.Point(590, 35);
+            oPanel.Name = sName;
+            oPanel.Size = new System.Drawing.Size(370, 395);
+            oFixedWarning.BackColor = System.Drawing.Color.FromArgb(237, 156, 40);
+            oFixedWarning.Dock = System.Windows.Forms.DockStyle.Top;
+            oFixedWarning.Name = sWarningName;
+            oFixedWarning.Size = new System.Drawing.Size(370, 80);
+            oFixedWarning.Text = FIRMWARE_UPDATE_MSG;
         }
 
         private static void InitializeCombo(AdvancedComboBox oCombo, string sName, System.Drawing.Point oLocation, int nWidth)
