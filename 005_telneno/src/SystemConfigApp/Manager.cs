@@ -485,9 +485,9 @@ namespace telneno.SystemConfigApp
         {
             if (nTimeoutMs > 0)
             {
+                m_oEnumerationEvent.Reset();
                 if (m_oServiceClient.SendEnumerateRequest(sCommUnit))
                 {
-                    m_oEnumerationEvent.Reset();
                     int nResult = WaitHandle.WaitAny(new WaitHandle[] { m_oEnumerationEvent, oCancelToken.WaitHandle }, TimeSpan.FromMilliseconds(nTimeoutMs));
                     if (nResult == 1 /* cancel event has been requested */ || oCancelToken.IsCancellationRequested)
                     {
