@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace telneno.Tests
+{
+    /// <summary>
+    /// Job S2: the built SystemConfigService.exe under Mono's service host, with the vendor tools' stand-ins of
+    /// stubs/tools found through the Windows Installer stand-in. The host keeps running after the service stops itself,
+    /// so each test ends it.
+    /// </summary>
+    public class ServiceTests : IDisposable
+    {
+        private const string TOOLS = "TELNENO System Configurator Tools";
+
+        private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private readonly string m_sTools = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools");
+        private readonly List<Process> m_cHosts = new List<Process>();
+
+        public ServiceTests()
+        {
+            Directory.CreateDirectory(m_sFolder);
+            File.Delete(Path.Combine(m_sTools, "tools.log"));
+            File.WriteAllText(Path.Combine(m_sFolder, "gw.xml"), "<Cluster />");
+            File.WriteAllText(Path.Combine(m_sFolder, "a.xml"), "<Cluster />");
+            File.WriteAllText(Path.Combine(m_sFolder, "b.xml"), "<Cluster />");
+        }
+
+        #region Helpers
+
+        /// <summary>
+        /// Starts the service in mono-service with those arguments, the Windows Installer listing sProduct with the tools.
+        /// </summary>
+        private Process StartService(string sProduct, params string[] aArguments)
+        {
+            string sProducts = Path.Combine(m_sFolder, Guid.NewGuid() + ".txt");
+            File.WriteAllText(sProducts, string.Format("{{6F0C2A10-0000-4000-8000-000000000002}}\t{0}\t1.0.0\t{1}\t{2}\n", sProduct, m_sTools,
+                string.Join(";", Directory.GetFiles(m_sTools, "*.exe").Select(Path.GetFileName))));
+            ProcessStartInfo oStart = new ProcessStartInfo("mono-service", string.Format("--no-daemon -d:\"{0}\" -l:\"{1}.lock\" SystemConfigService.exe {2}",
+                AppDomain.CurrentDomain.BaseDirectory, sProducts, string.Join(" ", aArguments.Select(sArgument => "\"" + sArgument + "\""))))
+            { UseShellExecute = false };
+            oStart.EnvironmentVariables["MSI_PRODUCTS"] = sProducts;
+            Process oHost = Process.Start(oStart);
+            m_cHosts.Add(oHost);
+            return oHost;
+        }
+
+        private string Input(string sName)
+        {
+            return Path.Combine(m_sFolder, sName);
+        }
+
+        /// <summary>
+        /// The tools that ran, in order, with their input files.
+        /// </summary>
+        private string[] ToolsLog()
+        {
+            string sLog = Path.Combine(m_sTools, "tools.log");
+            return File.Exists(sLog) ? File.ReadAllLines(sLog) : new string[0];
+        }
+
+        /// <summary>
+        /// The processes that the host started and that still run (the gateway until it is killed).
+        /// </summary>
+        private static string Children(Process oHost)
+        {
+            Process oList = Process.Start(new ProcessStartInfo("pgrep", "-P " + oHost.Id) { UseShellExecute = false, RedirectStandardOutput = true });
+            string sChildren = oList.StandardOutput.ReadToEnd();
+            oList.WaitForExit();
+            return sChildren;
+        }
+
+        private static void WaitUntil(Func<bool> fCondition)
+        {
+            for (int nTry = 0; nTry < 300 && !fCondition(); nTry++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(fCondition());
+        }
+
+        public void Dispose()
+        {
+            m_cHosts.ForEach(oHost => oHost.Kill());
+        }
+
+        #endregion Helpers
+
+        [Fact]
+        public void Firmware_RunsTheGatewayAndTheProgrammerOnEachFileInOrder()
+        {
+            Process oHost = StartService(TOOLS, "/firmware", Input("gw.xml"), Input("a.xml"), Input("b.xml"));
+            WaitUntil(() => ToolsLog().Length == 3 && Children(oHost) == "");
+            Assert.Equal(new[] { "KCU_EthernetGateway.exe " + Input("gw.xml"), "KC_Programmer_Batch.exe " + Input("a.xml"), "KC_Programmer_Batch.exe " + Input("b.xml") }, ToolsLog());
+        }
+
+        [Fact]
+        public void Process_RunsTheToolOfTheFirstArgumentOnlyWhenItIsKnownComplete()
+        {
+            // the configuration runs the platform tool on the project file alone
+            Process oHost = StartService(TOOLS, "/Configuration", Input("gw.xml"), Input("a.xml"), Input("b.xml"));
+            WaitUntil(() => ToolsLog().Length == 2 && Children(oHost) == "");
+            Assert.Equal("KCH_ProgACM-H_AIF_Platform.exe " + Input("a.xml"), ToolsLog()[1]);
+
+            // an unknown request, too few arguments, or tools that Windows Installer does not list: nothing runs
+            File.Delete(Path.Combine(m_sTools, "tools.log"));
+            StartService(TOOLS, "/update", Input("gw.xml"), Input("a.xml"));
+            StartService(TOOLS, "/enumerate", Input("gw.xml"));
+            StartService("TELNENO Other Tools", "/enumerate", Input("gw.xml"), Input("a.xml"));
+            // each host writes its lock file before it starts the service, which would start the gateway at once
+            WaitUntil(() => Directory.GetFiles(m_sFolder, "*.lock").Length == 4);
+            Thread.Sleep(2000);
+            Assert.Empty(ToolsLog());
+        }
+    }
+}
