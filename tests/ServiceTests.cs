@@ -74,13 +74,13 @@ namespace telneno.Tests
             return sChildren;
         }
 
-        private static void WaitUntil(Func<bool> fCondition)
+        private static void WaitUntil(Func<bool> fCondition, [System.Runtime.CompilerServices.CallerLineNumber] int nLine = 0)
         {
             for (int nTry = 0; nTry < 300 && !fCondition(); nTry++)
             {
                 Thread.Sleep(100);
             }
-            Assert.True(fCondition());
+            Assert.True(fCondition(), "timed out at line " + nLine);
         }
 
         public void Dispose()
@@ -94,8 +94,10 @@ namespace telneno.Tests
         public void Firmware_RunsTheGatewayAndTheProgrammerOnEachFileInOrder()
         {
             Process oHost = StartService(TOOLS, "/firmware", Input("gw.xml"), Input("a.xml"), Input("b.xml"));
-            WaitUntil(() => ToolsLog().Length == 3 && Children(oHost) == "");
+            WaitUntil(() => ToolsLog().Length == 3);
             Assert.Equal(new[] { "KCU_EthernetGateway.exe " + Input("gw.xml"), "KC_Programmer_Batch.exe " + Input("a.xml"), "KC_Programmer_Batch.exe " + Input("b.xml") }, ToolsLog());
+            // the gateway is killed once the programmer is done
+            WaitUntil(() => Children(oHost) == "");
         }
 
         [Fact]
@@ -103,8 +105,9 @@ namespace telneno.Tests
         {
             // the configuration runs the platform tool on the project file alone
             Process oHost = StartService(TOOLS, "/Configuration", Input("gw.xml"), Input("a.xml"), Input("b.xml"));
-            WaitUntil(() => ToolsLog().Length == 2 && Children(oHost) == "");
+            WaitUntil(() => ToolsLog().Length == 2);
             Assert.Equal("KCH_ProgACM-H_AIF_Platform.exe " + Input("a.xml"), ToolsLog()[1]);
+            WaitUntil(() => Children(oHost) == "");
 
             // an unknown request, too few arguments, or tools that Windows Installer does not list: nothing runs
             File.Delete(Path.Combine(m_sTools, "tools.log"));

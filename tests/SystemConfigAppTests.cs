@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -18,7 +19,7 @@ namespace telneno.Tests
 {
     /// <summary>
     /// The tool's window (jobs A1 to A14), opened under Xvfb as the program opens it, with the Windows Installer stand-in
-    /// listing the installed tool, the update feed pointed at a closed loopback port unless a test serves one, and the
+    /// listing the installed tool, the update feed pointed at a missing file unless a test serves one over HTTP, and the
     /// monitor stand-in (stubs/MonitorService) on a free loopback port found through its MonitorService.exe.config. The
     /// tests that set the process's environment and the registry (collection MachineState) run one at a time. Under
     /// Mono the service control manager is missing, so the operations are followed up to the service start: the input
@@ -42,7 +43,7 @@ namespace telneno.Tests
             return (T)oObject.GetType().GetField(sName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(oObject);
         }
 
-        private MainForm OpenMainForm(string sAppCast = "http://127.0.0.1:9/SystemConfigurator.xml")
+        private MainForm OpenMainForm(string sAppCast = "file:///nonexistent/SystemConfigurator.xml")
         {
             Environment.SetEnvironmentVariable("MSI_PRODUCTS", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "products.txt"));
             using (RegistryKey oKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\TELNENO\System Configurator"))
@@ -169,7 +170,7 @@ namespace telneno.Tests
             }
             m_oMonitor?.Stop();
             m_oAnswerTimer?.Dispose();
-            // the managers that the command line leaves retrying look for the monitor at its default port again
+            // the next test finds no monitor unless it starts one
             Registry.LocalMachine.DeleteSubKeyTree(MONITOR_KEY, false);
         }
 
@@ -403,34 +404,50 @@ namespace telneno.Tests
             Assert.Equal(new[] { "Text|Ok|Cancel", "Text|Yes|No" }, cBoxes);
         }
 
+        /// <summary>
+        /// Runs the tool's firmware update from the command line, as its own process; gives its exit code and output.
+        /// </summary>
+        private static string[] RunCommandLine()
+        {
+            ProcessStartInfo oStart = new ProcessStartInfo("mono", "SystemConfigApp.exe -UpdateFirmware")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            using (Process oProcess = Process.Start(oStart))
+            {
+                System.Threading.Tasks.Task<string> oError = oProcess.StandardError.ReadToEndAsync();
+                string sOutput = oProcess.StandardOutput.ReadToEnd();
+                oProcess.WaitForExit();
+                return new[] { oProcess.ExitCode.ToString(), sOutput, oError.Result };
+            }
+        }
+
         [Fact]
         public void CommandLine_WaitsForTheUnitsPrintsTheNotificationsAndGivesTheExitCode()
         {
             // with the monitor, the units come and their update goes as far as the service start, which Mono lacks
             StartMonitor();
-            AggregateException oServiceStart = Assert.Throws<AggregateException>(() => CommandLineExecution.ExecuteFirmwareUpdateFromCommandLine());
-            Assert.IsType<NotImplementedException>(oServiceStart.InnerException);
+            string[] aRun = RunCommandLine();
+            Assert.Contains("NotImplementedException", aRun[2]);
+            Assert.Contains("at telneno.SystemConfigApp.Manager.UpdateFirmware", aRun[2]);
 
             // without its release file nothing is updated, and the notification is printed
             string sRelease = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Firmware", "FirmwareRelease.xml");
-            TextWriter oConsole = Console.Out;
-            StringWriter oOutput = new StringWriter();
             File.Move(sRelease, sRelease + ".moved");
-            Console.SetOut(oOutput);
             try
             {
-                Assert.Equal(CommandLineExecution.UPDATE_TOTAL_FAILURE, CommandLineExecution.ExecuteFirmwareUpdateFromCommandLine());
+                aRun = RunCommandLine();
             }
             finally
             {
-                Console.SetOut(oConsole);
                 File.Move(sRelease + ".moved", sRelease);
             }
-            Assert.Matches("^Firmware release file .*FirmwareRelease.xml does not exist\\r?\\n$", oOutput.ToString());
+            Assert.Equal(CommandLineExecution.UPDATE_TOTAL_FAILURE.ToString(), aRun[0]);
+            Assert.Matches("^Firmware release file .*FirmwareRelease.xml does not exist\\r?\\n$", aRun[1]);
 
             // without the monitor there is no unit
             m_oMonitor.Stop();
-            Assert.Equal(CommandLineExecution.UPDATE_TOTAL_FAILURE, CommandLineExecution.ExecuteFirmwareUpdateFromCommandLine());
+            Assert.Equal(CommandLineExecution.UPDATE_TOTAL_FAILURE.ToString(), RunCommandLine()[0]);
         }
 
         [Fact]

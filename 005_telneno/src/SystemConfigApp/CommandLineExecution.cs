@@ -30,13 +30,13 @@ namespace telneno.SystemConfigApp
             int nFailedDevices = 0;
             Manager oManager = new(ConsoleCommUnitUpdate, ConsoleNotification!);
             oManager.ConnectToService();
-            if (!oManager.Initialize()) { return UPDATE_TOTAL_FAILURE; }
+            if (!oManager.Initialize()) { oManager.DisconnectFromService(); return UPDATE_TOTAL_FAILURE; }
             // The units come with the monitor's first reply
             g_oCommUnitsReceived.WaitOne(COMM_UNITS_TIMEOUT_MS);
 
             // Build list of kinechain devices to update
             Dictionary<string, CommUnitInfo> cCommUnits = oManager.GetCommUnits();
-            if (cCommUnits.Count == 0) { return UPDATE_TOTAL_FAILURE; }
+            if (cCommUnits.Count == 0) { oManager.DisconnectFromService(); return UPDATE_TOTAL_FAILURE; }
 
             // Launch update
             foreach (var oCommUnit in cCommUnits)
