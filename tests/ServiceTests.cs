@@ -101,7 +101,7 @@ namespace telneno.Tests
         }
 
         [Fact]
-        public void Process_RunsTheToolOfTheFirstArgumentOnlyWhenItIsKnownComplete()
+        public void Process_RunsOnlyAKnownCompleteRequestOfAListedInstallation()
         {
             // the configuration runs the platform tool on the project file alone
             Process oHost = StartService(TOOLS, "/Configuration", Input("gw.xml"), Input("a.xml"), Input("b.xml"));

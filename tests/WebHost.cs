@@ -72,15 +72,6 @@ namespace telneno.Tests
                 base.SendKnownResponseHeader(nIndex, sValue);
             }
 
-            public override void SendUnknownResponseHeader(string sName, string sValue)
-            {
-                if (string.Equals(sName, "Set-Cookie", StringComparison.OrdinalIgnoreCase))
-                {
-                    KeepCookie(sValue);
-                }
-                base.SendUnknownResponseHeader(sName, sValue);
-            }
-
             public override void EndOfRequest()
             {
                 base.EndOfRequest();
