@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Microsoft.Win32;
 using Xunit;
 
 namespace telneno.Tests
@@ -23,6 +24,10 @@ namespace telneno.Tests
 
         public ServiceTests()
         {
+            // for an installation that Windows Installer does not list, the host falls back on the Uninstall keys that
+            // every Windows has
+            Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall").Close();
+            Registry.LocalMachine.CreateSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall").Close();
             Directory.CreateDirectory(m_sFolder);
             File.Delete(Path.Combine(m_sTools, "tools.log"));
             File.WriteAllText(Path.Combine(m_sFolder, "gw.xml"), "<Cluster />");
