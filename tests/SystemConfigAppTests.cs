@@ -43,14 +43,21 @@ namespace telneno.Tests
             return (T)oObject.GetType().GetField(sName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(oObject);
         }
 
-        private MainForm OpenMainForm(string sAppCast = "file:///nonexistent/SystemConfigurator.xml")
+        /// <summary>
+        /// Lists the installed tool and points its update check at sAppCast, for this process and the ones it starts.
+        /// </summary>
+        private static void SetInstallation(string sAppCast)
         {
             Environment.SetEnvironmentVariable("MSI_PRODUCTS", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "products.txt"));
             using (RegistryKey oKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\TELNENO\System Configurator"))
             {
                 oKey.SetValue("AppCast", sAppCast);
             }
+        }
 
+        private MainForm OpenMainForm()
+        {
+            SetInstallation("file:///nonexistent/SystemConfigurator.xml");
             MainForm oForm = new MainForm();
             m_cForms.Add(oForm);
             oForm.Show();
@@ -460,7 +467,18 @@ namespace telneno.Tests
                 Directory.CreateDirectory(Path.Combine(oServer.m_sFolder, "zip"));
                 FileUtils.CompressFolder(Path.Combine(oServer.m_sFolder, "SystemConfigurator.zip"), Path.Combine(oServer.m_sFolder, "zip"));
 
-                OpenMainForm(oServer.Url("SystemConfigurator.xml"));
+                // the tool started as its own process: in this one, after the other windows' tests, Mono's web requests
+                // could stall until they time out
+                SetInstallation(oServer.Url("SystemConfigurator.xml"));
+                using (Process oTool = Process.Start(new ProcessStartInfo("mono", "SystemConfigApp.exe") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory }))
+                {
+                    for (int nTry = 0; nTry < 100 && oServer.Requests.Count < 2; nTry++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    oTool.Kill();
+                    oTool.WaitForExit();
+                }
                 Assert.Equal(new[] { "/SystemConfigurator.xml", "/SystemConfigurator.zip" }, oServer.Requests);
             }
         }
