@@ -61,6 +61,7 @@ namespace telneno.Tests
             Assert.Null(FileUtils.GetFileHash(sFile + ".missing", eHashType.Md5));
             Assert.Equal(MHasher.FromBin(new[] { 1, 2 }), MHasher.FromBin(new[] { 1, 2 }));
             Assert.NotEqual(MHasher.FromBin(new[] { 1, 2 }), MHasher.FromBin(new[] { 2, 1 }));
+            Assert.Contains(MHasher.FromBin(new[] { 1, 2 }), new HashSet<MHasher.HashValue> { MHasher.FromBin(new[] { 1, 2 }) });
         }
 
         [Fact]
@@ -71,9 +72,10 @@ namespace telneno.Tests
             oTable.Columns.Add("When", typeof(DateTime));
             oTable.Rows.Add("plain", new DateTime(2026, 12, 18, 10, 5, 7, 42));
             oTable.Rows.Add("a,b", DBNull.Value);
+            oTable.Rows.Add("say \"hi\"\nbye", DBNull.Value);
             StringWriter oWriter = new StringWriter();
             new CsvExporter().Export(oTable, oWriter, true);
-            Assert.Equal("Name,When\nplain,2026-12-18 10:05:07.042\n\"a,b\",\n", oWriter.ToString().Replace("\r\n", "\n"));
+            Assert.Equal("Name,When\nplain,2026-12-18 10:05:07.042\n\"a,b\",\n\"say \"\"hi\"\"\nbye\",\n", oWriter.ToString().Replace("\r\n", "\n"));
         }
 
         [Fact]
@@ -128,6 +130,7 @@ namespace telneno.Tests
             FileUtils.SafeCopyFolder(sSource, sCopy);
             Assert.Equal("A", File.ReadAllText(Path.Combine(sCopy, "a.txt")));
             Assert.Equal(Path.Combine(sCopy, "a (0).txt"), FileUtils.GetNextAvailableFileName(Path.Combine(sCopy, "a.txt"), 3));
+            Assert.Equal(Path.Combine(sCopy, "{a} (0).txt"), FileUtils.GetNextAvailableFileName(Path.Combine(sCopy, "{a}.txt"), 3));
             Assert.Equal("sub/b.txt", FileUtils.GetRelativePath(sSource, Path.Combine(sSource, "sub", "b.txt")));
             FileUtils.SafeDeleteDirectory(sCopy);
             Assert.False(Directory.Exists(sCopy));
@@ -214,6 +217,10 @@ namespace telneno.Tests
             MRegistry.GetInstalledSoftware(cNames, ref cFound);
             Assert.Contains(sProduct.ToLowerInvariant(), cNames);
             Assert.Contains(cFound, sKey => sKey.EndsWith(@"products\" + sProduct.ToLowerInvariant()));
+            // and its Folders key holds the product's folders as values
+            Registry.LocalMachine.GetOrCreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Installer", "Folders").SetValue(@"C:\Program Files\TELNENO Library Test Suite\", "");
+            MRegistry.GetInstalledSoftware(cNames, ref cFound);
+            Assert.Contains(@"c:\program files\telneno library test suite\", cFound);
         }
 
         [Fact]
@@ -229,6 +236,12 @@ namespace telneno.Tests
             Assert.Equal("File /no/such/tool not found", oError.ToString());
 
             Assert.True(MProcessHelper.IsProcessRunning(Process.GetCurrentProcess().ProcessName));
+            // a process is stopped by its whole name; one without a window, and no caption given, gets no message
+            using (Process oSleep = Process.Start("sleep", "1"))
+            {
+                Assert.False(MProcessHelper.StopProcess("slee"));
+                Assert.True(MProcessHelper.StopProcess("sleep"));
+            }
             Process oExited = Process.Start("/bin/true");
             oExited.WaitForExit();
             Assert.True(MProcessHelper.TryKillProcess(oExited));
@@ -271,6 +284,9 @@ namespace telneno.Tests
             List<string> cCommands = new List<string>();
             SocketTcpListenerCmdInterpreter oListener = new SocketTcpListenerCmdInterpreter(new List<string> { "\r\n", ";" }, 1024) { CommandValidityTime = -1, CommandBeginning = "<" };
             oListener.DataReceivedEvent += (sCommand, sEnding) => { lock (cCommands) { cCommands.Add(sCommand); } };
+            // the handler of a new connection greets the client through it
+            byte[] aHello = Encoding.ASCII.GetBytes("HELLO\r\n");
+            oListener.NewConnectionEvent += oAddress => oListener.Send(aHello, 0, aHello.Length);
             int nPort = FeedServer.GetFreePort();
             oListener.Listen(IPAddress.Loopback, nPort);
             try
@@ -279,6 +295,10 @@ namespace telneno.Tests
                 {
                     oClient.Connect(IPAddress.Loopback, nPort);
                     NetworkStream oStream = oClient.GetStream();
+                    oStream.ReadTimeout = 5000;
+                    byte[] aGreeting = new byte[aHello.Length];
+                    Assert.Equal(aHello.Length, oStream.Read(aGreeting, 0, aGreeting.Length));
+                    Assert.Equal(aHello, aGreeting);
                     foreach (string sPart in new[] { "noise<HEL", "LO>\r\n<A>;<B", ">\r\n" })
                     {
                         byte[] aPart = Encoding.ASCII.GetBytes(sPart);
@@ -296,6 +316,40 @@ namespace telneno.Tests
             {
                 oListener.Disconnect();
             }
+        }
+
+        /// <summary>
+        /// A client of the TCP base class with its default settings, which records the failures it is told of.
+        /// </summary>
+        private class RecordingClient : SocketTcpClient
+        {
+            public readonly List<SocketError> m_cFailures = new List<SocketError>();
+
+            public RecordingClient() : base(64) { }
+
+            protected override void OnReceiveData(byte[] aRecvData, int nRecvSize) { }
+
+            protected override void OnConnectionFailure(SocketError eError, string sError)
+            {
+                lock (m_cFailures) { m_cFailures.Add(eError); }
+            }
+        }
+
+        [Fact]
+        public void TcpClient_ReportsTheRemoteEndClosingTheConnection()
+        {
+            TcpListener oServer = new TcpListener(IPAddress.Loopback, 0);
+            oServer.Start();
+            RecordingClient oClient = new RecordingClient();
+            oClient.Connect(IPAddress.Loopback, ((IPEndPoint)oServer.LocalEndpoint).Port);
+            oServer.AcceptTcpClient().Close();
+            for (int nTry = 0; nTry < 50 && oClient.m_cFailures.Count == 0; nTry++)
+            {
+                Thread.Sleep(100);
+            }
+            oServer.Stop();
+            Assert.Equal(SocketError.ConnectionReset, Assert.Single(oClient.m_cFailures));
+            Assert.False(oClient.Connected);
         }
 
         private static SqlDatabaseInfoHelper.SqlTableInfo Table(string sName, params string[] aColumns)
@@ -316,6 +370,8 @@ namespace telneno.Tests
             HashSet<SqlDatabaseInfoHelper.SqlTableInfo> cRead = SqlDatabaseInfoHelper.DeserializeTableList(SqlDatabaseInfoHelper.SerializeTableList(oDoc, cTables));
             Assert.True(cTables.SetEquals(cRead));
             Assert.Equal("PRIMARY KEY", cRead.Single(oTable => oTable.EntityName == "Users").ConstraintList["PK_Users"]);
+            // tables of the same name in two schemas, before their columns are read
+            Assert.Single(new HashSet<SqlDatabaseInfoHelper.SqlTableInfo> { new SqlDatabaseInfoHelper.SqlTableInfo { EntityName = "Users" }, new SqlDatabaseInfoHelper.SqlTableInfo { EntityName = "users" } });
 
             // names that differ only by case are the same entity
             StringBuilder oErrors = new StringBuilder();

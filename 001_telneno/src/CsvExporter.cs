@@ -42,13 +42,13 @@ namespace telneno
         {
             string sValue;
             if (oObjectValue == null || oObjectValue == DBNull.Value) { sValue = ""; }
-            else if (oObjectValue.ToString().IndexOf(",") == -1)
+            else if (oObjectValue.ToString().IndexOfAny(new[] { ',', '"', '\r', '\n' }) == -1)
             {
                 if (oObjectValue is DateTime) { sValue = ((DateTime)oObjectValue).ToString(m_sDateTimeFormat); }
                 else if (oObjectValue is DateTime) { sValue = ((DateTime)oObjectValue).ToString(m_sDateFormat); }
                 else { sValue = oObjectValue.ToString(); }
             }
-            else { sValue = "\"" + oObjectValue + "\""; }
+            else { sValue = "\"" + oObjectValue.ToString().Replace("\"", "\"\"") + "\""; }
             return sValue;
         }
     }

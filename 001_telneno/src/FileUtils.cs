@@ -405,9 +405,10 @@ namespace telneno
             if (string.IsNullOrEmpty(sFilePath))
                 throw new Exception("Invalid file path");
 
+            // the braces of the path are doubled, so that only the index is formatted below
             string sFormatTarget = string.Format("{0} ({{0}}){1}",
-                Path.Combine(Path.GetDirectoryName(sFilePath), Path.GetFileNameWithoutExtension(sFilePath)),
-                Path.GetExtension(sFilePath));
+                Path.Combine(Path.GetDirectoryName(sFilePath), Path.GetFileNameWithoutExtension(sFilePath)).Replace("{", "{{").Replace("}", "}}"),
+                Path.GetExtension(sFilePath).Replace("{", "{{").Replace("}", "}}"));
 
             for (int i = 0; i < nMaxIndex; i++)
             {

@@ -148,12 +148,13 @@ namespace telneno
                 var sMacAddress = oNetworkAdapter["MacAddress"];
                 var bPhysical = oNetworkAdapter["PhysicalAdapter"];
                 var oPnpDeviceId = oNetworkAdapter["PNPDeviceID"];
-                var wAdapterTypeId = oNetworkAdapter["AdapterTypeID"];
+                var wAdapterTypeId = oNetworkAdapter["AdapterTypeID"] ?? (ushort) 0;
                 if (sMacAddress != null && bPhysical != null && (bool) bPhysical && oPnpDeviceId != null &&
                     !string.IsNullOrEmpty(oPnpDeviceId.ToString()))
-                    foreach (ManagementObject oEntity in
-                        new ManagementObjectSearcher("SELECT * FROM win32_PNPEntity where DeviceID='" +
-                                                     oPnpDeviceId.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "'").Get())
+                    using (var oSearcher = new ManagementObjectSearcher("SELECT * FROM win32_PNPEntity where DeviceID='" +
+                                                     oPnpDeviceId.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "'"))
+                    using (var oEntities = oSearcher.Get())
+                    foreach (ManagementObject oEntity in oEntities)
                     {
                         var aHardwareIds = (string[]) oEntity["HardwareID"];
                         if (aHardwareIds == null || aHardwareIds.Length == 0)
@@ -234,7 +235,7 @@ namespace telneno
 
                         foreach (ManagementObject oDisk in oDiskPartition.GetRelated("Win32_DiskDrive"))
                         {
-                            sSerialNr += oDisk["SerialNumber"].ToString().Trim();
+                            sSerialNr += oDisk["SerialNumber"]?.ToString().Trim();
                             sModel += oDisk["Model"].ToString();
                         }
 

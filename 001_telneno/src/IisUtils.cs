@@ -52,32 +52,32 @@ namespace telneno
 
         public static bool IsIisVersion70()
         {
-            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
-            return ((Int32)oVersionKey.GetValue("MajorVersion") == 7 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
+            return oVersionKey != null && ((Int32)oVersionKey.GetValue("MajorVersion") == 7 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
         }
 
         public static bool IsIisVersion75()
         {
-            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
-            return ((Int32)oVersionKey.GetValue("MajorVersion") == 7 && (Int32)oVersionKey.GetValue("MinorVersion") == 5);
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
+            return oVersionKey != null && ((Int32)oVersionKey.GetValue("MajorVersion") == 7 && (Int32)oVersionKey.GetValue("MinorVersion") == 5);
         }
 
         public static bool IsIisVersion8()
         {
-            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
-            return ((Int32)oVersionKey.GetValue("MajorVersion") == 8 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
+            return oVersionKey != null && ((Int32)oVersionKey.GetValue("MajorVersion") == 8 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
         }
 
         public static bool IsIisVersion85()
         {
-            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
-            return ((Int32)oVersionKey.GetValue("MajorVersion") == 8 && (Int32)oVersionKey.GetValue("MinorVersion") == 5);
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
+            return oVersionKey != null && ((Int32)oVersionKey.GetValue("MajorVersion") == 8 && (Int32)oVersionKey.GetValue("MinorVersion") == 5);
         }
 
         public static bool IsIisVersion100()
         {
-            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp", true);
-            return ((Int32)oVersionKey.GetValue("MajorVersion") == 10 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
+            RegistryKey oVersionKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
+            return oVersionKey != null && ((Int32)oVersionKey.GetValue("MajorVersion") == 10 && (Int32)oVersionKey.GetValue("MinorVersion") == 0);
         }
     }
 }

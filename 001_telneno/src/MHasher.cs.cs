@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
@@ -25,7 +27,7 @@ namespace telneno
 
             public override int GetHashCode()
             {
-                return base.GetHashCode();
+                return Bytes == null ? 0 : ((IStructuralEquatable)Bytes).GetHashCode(EqualityComparer<Byte>.Default);
             }
 
             public bool Equals(HashValue oOther)

@@ -24,7 +24,7 @@ namespace telneno
         
 		public struct COPYDATASTRUCT
 		{
-			public Int32 dwData;
+			public IntPtr dwData;
 			public Int32 cbData;
 			public IntPtr lpData;
 		}
@@ -43,7 +43,7 @@ namespace telneno
 			// Fill data into winapi data
 			
 			COPYDATASTRUCT oMessageContent;
-			oMessageContent.dwData = 0;
+			oMessageContent.dwData = IntPtr.Zero;
 			oMessageContent.lpData = oSmallBlock_Data;
 			oMessageContent.cbData = Marshal.SizeOf(typeof(DATACONTENT));
 			

@@ -41,7 +41,7 @@ namespace telneno
         {
             foreach (Process oProcess in Process.GetProcesses())
             {
-                if (oProcess.ProcessName.Contains(sProcessName))
+                if (oProcess.ProcessName == sProcessName)
                 {
                     return true;
                 }
@@ -74,7 +74,7 @@ namespace telneno
 
             foreach (Process oProcess in Process.GetProcesses())
             {
-                if (oProcess.ProcessName.Contains(sProcessName))
+                if (oProcess.ProcessName == sProcessName)
                 {
                     // Cette petite méthode doit permettre de fermer une application tranquillement.
                     SendProcessMessage(oProcess.MainWindowHandle, 0x12, sWindowName);
@@ -118,9 +118,14 @@ namespace telneno
             {
                 PostMessageA(hWindowHandle, nMessage, IntPtr.Zero, IntPtr.Zero);
             }
-            else
+            else if (!string.IsNullOrEmpty(sWindowName))
             {
-                PostMessageA(FindWindowByCaption(IntPtr.Zero, sWindowName), nMessage, IntPtr.Zero, IntPtr.Zero);
+                // A window that is not found gives a null handle, which would post to the calling thread
+                IntPtr hFoundWindow = FindWindowByCaption(IntPtr.Zero, sWindowName);
+                if (hFoundWindow != IntPtr.Zero)
+                {
+                    PostMessageA(hFoundWindow, nMessage, IntPtr.Zero, IntPtr.Zero);
+                }
             }
         }
 
@@ -136,11 +141,12 @@ namespace telneno
         /// <returns></returns>
         public static bool IsAppStartupAtBoot(string sAppName)
         {
-            var oRegKey = Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
-
-            if (oRegKey.GetValue(sAppName) == null)
+            using (var oRegKey = Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true))
             {
-                return false;
+                if (oRegKey.GetValue(sAppName) == null)
+                {
+                    return false;
+                }
             }
 
             return true;

@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Versioning;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
@@ -77,18 +78,21 @@ namespace telneno
                 sRegKey = Regex.Replace(sRegKey, SOFTWAREKEY, WOW6432NODEKEY, RegexOptions.IgnoreCase);
                 oBaseKey = Registry.LocalMachine.OpenSubKey(sRegKey);
             }
-            if (oBaseKey != null)
+            using (oBaseKey)
             {
-                if (bCheckValue)
+                if (oBaseKey != null)
                 {
-                    if (oBaseKey.GetValue(sRegValue) != null)
+                    if (bCheckValue)
+                    {
+                        if (oBaseKey.GetValue(sRegValue) != null)
+                        {
+                            return true;
+                        }
+                    }
+                    else
                     {
                         return true;
                     }
-                }
-                else
-                {
-                    return true;
                 }
             }
             return false;
@@ -182,9 +186,9 @@ namespace telneno
                                 string sProductIcon = (string)rootSubKey.GetValue("ProductIcon") ?? "";
                                 int iLeftBrace = sProductIcon.IndexOf("{");
                                 int iRightBrace = sProductIcon.IndexOf("}");
-                                if (iLeftBrace >= 0 && iRightBrace >= 0)
+                                if (iLeftBrace >= 0 && iRightBrace > iLeftBrace)
                                 {
-                                    TryAdd(sProductIcon.Substring(iLeftBrace, iRightBrace - iLeftBrace), ref cNames);
+                                    TryAdd(sProductIcon.Substring(iLeftBrace, iRightBrace - iLeftBrace + 1), ref cNames);
                                 }
                                 TryAdd(rootSubKey.Name, ref cRegistry);
                             }
@@ -314,8 +318,8 @@ namespace telneno
             {
                 if (subKey != null)
                 {
-                    //一级子目录
-                    foreach (var sSubKeyName in subKey.GetSubKeyNames())
+                    //一级子目录, and the entries that a key such as Installer\Folders holds as values
+                    foreach (var sSubKeyName in subKey.GetSubKeyNames().Concat(subKey.GetValueNames()))
                     {
                         if (!string.IsNullOrWhiteSpace(sSubKeyName))
                         {

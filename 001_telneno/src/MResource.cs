@@ -24,7 +24,7 @@ namespace telneno
 
         public static string GetString(string sResourcePath, Assembly oAssembly)
         {
-            using (StreamReader rSR = new StreamReader(GetStream(sResourcePath, oAssembly)))
+            using (StreamReader rSR = new StreamReader(GetStream(sResourcePath, oAssembly ?? Assembly.GetCallingAssembly())))
             {
                 return rSR.ReadToEnd();
             }

@@ -128,7 +128,7 @@ namespace telneno
                 oProc.StartInfo.UseShellExecute = bUserShellExec;
                 if (bUserShellExec)
                 {
-                    if (string.IsNullOrWhiteSpace(sWorkingDir))
+                    if (string.IsNullOrWhiteSpace(sWorkingDir) && !sProcessPath.StartsWith("http", StringComparison.InvariantCultureIgnoreCase))
                     {
                         FileInfo oFileInfo = new FileInfo(sProcessPath);
                         oProc.StartInfo.WorkingDirectory = oFileInfo.Directory.FullName;
@@ -400,7 +400,7 @@ namespace telneno
 
             foreach (Process oProcess in Process.GetProcesses())
             {
-                if (oProcess.ProcessName.Contains(sServiceName))
+                if (oProcess.ProcessName == sServiceName)
                 {
                     bRetour = true;
                 }
@@ -445,7 +445,7 @@ namespace telneno
             {
                 foreach (ManagementObject oManagementObject in oManagementClass.GetInstances())
                 {
-                    sRetour = oManagementObject["UserName"].ToString();
+                    sRetour = oManagementObject["UserName"]?.ToString() ?? string.Empty;
                     break;
                 }
             }

@@ -74,7 +74,7 @@ namespace telneno
             var oStackTrace = new StackTrace();
             if (oStackTrace.FrameCount > 0)
             {
-                if (nBackFrame > oStackTrace.FrameCount)
+                if (nBackFrame >= oStackTrace.FrameCount)
                 {
                     var oMethod = oStackTrace.GetFrame(oStackTrace.FrameCount - 1).GetMethod();
                     Load(oMethod);

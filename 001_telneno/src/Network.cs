@@ -111,7 +111,9 @@ namespace telneno
             oProcess.Start();
 
             // Attendre une réponse.
-            return oProcess.StandardOutput.ReadToEnd();
+            string sOutput = oProcess.StandardOutput.ReadToEnd();
+            oProcess.Dispose();
+            return sOutput;
         }
 
         /// <summary>

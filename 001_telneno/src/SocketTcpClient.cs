@@ -11,7 +11,7 @@ namespace telneno
     /// Base class for a TCP connection that sends synchronously and receives continuously in the
     /// background. After Connect or SetReceivingSocket, each completed receive passes data to
     /// OnReceiveData and immediately posts the next receive. This continues until an error, a
-    /// zero-byte read with DisconnectOnEmptyReception set, or Disconnect. All socket access,
+    /// zero-byte read (the remote end closed the connection), or Disconnect. All socket access,
     /// including the receive callback, is serialised on m_oSocketLock, so subclass callbacks run
     /// while the lock is held.
     /// </summary>
@@ -52,7 +52,8 @@ namespace telneno
         private ulong m_nKeepAliveInterval;
 
         /// <summary>
-        /// When false, a zero-byte read is ignored and another receive is posted.
+        /// A zero-byte read ends the connection: when true it is reported as a remote disconnection,
+        /// when false as a connection failure.
         /// </summary>
         private bool m_bDisconnectOnEmptyReception;
 
@@ -134,12 +135,13 @@ namespace telneno
         {
             lock (m_oSocketLock)
             {
-                // A socket that exists but is no longer connected is replaced by a new one.
+                // A socket that exists but is no longer connected is closed and replaced by a new one.
                 if ((m_oReceiveSocket != null) && m_oReceiveSocket.Connected)
                     throw new Exception("Already connected");
 
                 try
                 {
+                    AbortSocketConnection();
                     CreateSocket(null);
                     m_oReceiveSocket.Connect(oAddress, nPort);
                     StartAsyncReception();
@@ -349,10 +351,9 @@ namespace telneno
 
         /// <summary>
         /// Completes a receive under the lock. An error aborts and reports OnConnectionFailure, and
-        /// data goes to OnReceiveData. A zero-byte read either aborts and calls
-        /// OnRemoteDisconnection or, when the flag is false, is ignored. Otherwise the next receive
-        /// is posted. If the socket was already closed or disconnected, nothing is done and the
-        /// loop stops.
+        /// data goes to OnReceiveData. A zero-byte read aborts and calls OnRemoteDisconnection or,
+        /// when the flag is false, OnConnectionFailure. Otherwise the next receive is posted. If
+        /// the socket was already closed or disconnected, nothing is done and the loop stops.
         /// </summary>
         private void OnReceiveCallback(IAsyncResult oAsyncResult)
         {
@@ -374,10 +375,14 @@ namespace telneno
 
                         if (nReceived > 0)
                             NotifyReceiveData(m_aRecvBuffer, nReceived);
-                        else if (m_bDisconnectOnEmptyReception)
+                        else
                         {
+                            // The remote end closed the connection: no receive can follow
                             AbortSocketConnection();
-                            NotifyRemoteDisconnection();
+                            if (m_bDisconnectOnEmptyReception)
+                                NotifyRemoteDisconnection();
+                            else
+                                NotifyConnectionFailure(SocketError.ConnectionReset, "Connection closed by the remote end");
                             return;
                         }
 

@@ -205,12 +205,13 @@ namespace telneno
 
 						if (oConnectedSocket != null)
 						{
+							// start to receive data with the accepted connection's socket, so that the
+							// handler of the new connection can already send through it
+							SetReceivingSocket(oConnectedSocket);
+
 							// notivation of the new client connection
 							IPEndPoint oRemoteEndPoint = (IPEndPoint)oConnectedSocket.RemoteEndPoint;
 							NotifyNewConnection(oRemoteEndPoint.Address);
-
-							// start to receive data with the accepted connection's socket
-							SetReceivingSocket(oConnectedSocket);
 						}
 					}
 					catch

@@ -93,7 +93,7 @@ namespace telneno
                 }
             }
             public string EntityName { get; set; }
-            public HashSet<SqlColumn> ColumnNames { get; set; }
+            public HashSet<SqlColumn> ColumnNames { get; set; } = new HashSet<SqlColumn>();
 
             /// <summary>
             /// XML serialization from object
