@@ -201,8 +201,10 @@ namespace telneno.SystemConfigService
                                         {
                                             // Every delegate waits for its tool to exit before
                                             // returning, so the gateway is only killed after the
-                                            // tool work is over.
-                                            oProcessGateway.Kill();
+                                            // tool work is over; a gateway that already ended
+                                            // counts as killed.
+                                            MProcessHelper.TryKillProcess(oProcessGateway);
+                                            oProcessGateway.Dispose();
                                         }
                                     }
                                 }
@@ -236,6 +238,7 @@ namespace telneno.SystemConfigService
             {
                 // block until finished
                 oProcessUpdate.WaitForExit();
+                oProcessUpdate.Dispose();
             }
         }
 
@@ -259,6 +262,7 @@ namespace telneno.SystemConfigService
                     {
                         // block until finished
                         oProcessUpdate.WaitForExit();
+                        oProcessUpdate.Dispose();
                     }
                 }
                 catch(System.Exception) { }
@@ -276,6 +280,7 @@ namespace telneno.SystemConfigService
             {
                 // block until finished
                 oProcessUpdate.WaitForExit();
+                oProcessUpdate.Dispose();
             }
         }
 
