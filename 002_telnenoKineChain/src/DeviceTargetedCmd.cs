@@ -65,14 +65,14 @@ namespace telneno.KineChain
         {
             { 
                 new Tuple<EChainCommand,EDeviceType>(
-                    EChainCommand.ReadSerial,
+                    EChainCommand.KC_GETSERIAL_NUMBER,
                     EDeviceType.Acm
                 ),
                 new ushort[]{ 0x0000, 0x0000, 0x0000, 0x0000, 0x0000, 0x0000 } 
             },
             { 
                 new Tuple<EChainCommand,EDeviceType>(
-                    EChainCommand.Measurements,
+                    EChainCommand.KC_GET_MEASUREMENTS1,
                     EDeviceType.Acm
                 ),
                 new ushort[]{ 0x0000, 0x0000, 0x0000, 0x0000, 0x0000, 0x0000 } 

@@ -9,7 +9,7 @@ namespace telneno.KineChain
         #region Constructor
         public EraseSelectedSeatNbCmd(ushort nSeat) : 
             base(
-                nSeat, EChainCommand.EraseSelectedSeatNb, 0xa55a
+                nSeat, EChainCommand.KC_ERA_SELECTED_SEATNB, 0xa55a
         ) { }
         #endregion
     }

@@ -11,7 +11,7 @@ namespace telneno.KineChain
         #region Constructor
 
         public GetAcmInfoCmd(ushort nSeat) : base(
-                nSeat, EChainCommand.GetAcmInfo, DATA_GROUP_1
+                nSeat, EChainCommand.KC_GET_ACM_INFO, DATA_GROUP_1
         ) { }
 
         #endregion

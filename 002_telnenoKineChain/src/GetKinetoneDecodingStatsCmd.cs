@@ -5,7 +5,7 @@ namespace telneno.KineChain
     {
         #region Constructor
         public GetKinetoneDecodingStatsCmd(ushort nSeat, bool bClear, ushort nIndex)
-            : base(nSeat, EChainCommand.GetKinetoneDecodingStats,
+            : base(nSeat, EChainCommand.KC_GETSET_KT_DECODING_STATS,
                 (ushort)((bClear ? 0x8000 : 0) + (nIndex << 7))
         )
         { }

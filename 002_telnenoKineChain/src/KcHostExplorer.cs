@@ -56,9 +56,10 @@ namespace telneno.KineChain
                 {
                     EndDiscovery();
                 }
-            }
 
-            return m_cDiscoveredHosts;
+                // a copy, which the next discovery does not clear while the caller reads it
+                return new List<KcHostInfo>(m_cDiscoveredHosts);
+            }
         }
         #endregion
         #region Properties
@@ -89,25 +90,30 @@ namespace telneno.KineChain
                 m_oReceiveSocket.BeginReceiveFrom(m_aData, 0, m_aData.Length, SocketFlags.None, ref m_oReceiveEndPoint,
                                                   ReceiveCallback, this);
 
-                Socket oHostSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) {EnableBroadcast = true};
-                oHostSocket.Bind(new IPEndPoint(m_oBindingAddress, 0));
-                ASCIIEncoding cEncoding = new ASCIIEncoding();
-                byte[] aSend = cEncoding.GetBytes(HOST_MESSAGE);
-                oHostSocket.SendTo(aSend, aSend.Length, SocketFlags.None, new IPEndPoint(IPAddress.Broadcast, SEND_PORT));
-                oHostSocket.Close();
+                using (Socket oHostSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) {EnableBroadcast = true})
+                {
+                    oHostSocket.Bind(new IPEndPoint(m_oBindingAddress, 0));
+                    ASCIIEncoding cEncoding = new ASCIIEncoding();
+                    byte[] aSend = cEncoding.GetBytes(HOST_MESSAGE);
+                    oHostSocket.SendTo(aSend, aSend.Length, SocketFlags.None, new IPEndPoint(IPAddress.Broadcast, SEND_PORT));
+                    oHostSocket.Close();
+                }
             }
         }
 
         private void EndDiscovery()
         {
-            if (m_bDiscovering)
+            lock (m_cDiscoveredHosts)
             {
-                m_bDiscovering = false;
+                if (m_bDiscovering)
+                {
+                    m_bDiscovering = false;
 
-                m_oReceiveSocket.Shutdown(SocketShutdown.Both);
-                m_oReceiveSocket.Close();
-                m_oReceiveSocket = null;
-                m_oReceiveEndPoint = null;
+                    m_oReceiveSocket.Shutdown(SocketShutdown.Both);
+                    m_oReceiveSocket.Close();
+                    m_oReceiveSocket = null;
+                    m_oReceiveEndPoint = null;
+                }
             }
         }
 
@@ -121,22 +127,26 @@ namespace telneno.KineChain
 
         private void OnReceiveCallback(IAsyncResult oAsyncResult)
         {
-            if (m_bDiscovering)
+            // The socket is not closed and the list not returned while a reply is read
+            lock (m_cDiscoveredHosts)
             {
-                int nBytes = m_oReceiveSocket.EndReceiveFrom(oAsyncResult, ref m_oReceiveEndPoint);
-                try
+                if (m_bDiscovering)
                 {
-                    ASCIIEncoding cEncoding = new ASCIIEncoding();
-                    string sData = cEncoding.GetString(m_aData, 0, nBytes);
-                    m_cDiscoveredHosts.Add(new KcHostInfo(sData));
-                }
-                catch
-                {
-                }
+                    int nBytes = m_oReceiveSocket.EndReceiveFrom(oAsyncResult, ref m_oReceiveEndPoint);
+                    try
+                    {
+                        ASCIIEncoding cEncoding = new ASCIIEncoding();
+                        string sData = cEncoding.GetString(m_aData, 0, nBytes);
+                        m_cDiscoveredHosts.Add(new KcHostInfo(sData));
+                    }
+                    catch
+                    {
+                    }
 
-                m_oReceiveEndPoint = new IPEndPoint(m_oBindingAddress, RECEIVE_PORT);
-                m_oReceiveSocket.BeginReceiveFrom(m_aData, 0, m_aData.Length, SocketFlags.None, ref m_oReceiveEndPoint,
-                                                  ReceiveCallback, this);
+                    m_oReceiveEndPoint = new IPEndPoint(m_oBindingAddress, RECEIVE_PORT);
+                    m_oReceiveSocket.BeginReceiveFrom(m_aData, 0, m_aData.Length, SocketFlags.None, ref m_oReceiveEndPoint,
+                                                      ReceiveCallback, this);
+                }
             }
         }
 

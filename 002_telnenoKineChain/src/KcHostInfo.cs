@@ -122,7 +122,7 @@ namespace telneno.KineChain
 
             // Search for pattern
             Match m = regex.Match(sCompleteString);
-            if (m.Groups.Count >= 2)
+            if (m.Success)
                 return m.Groups[1].Value;
             else
                 throw new Exception("Unexpected identification string");

@@ -41,8 +41,11 @@ namespace telneno.KineChain
         {
             // Get response parser
             KcResponseParser oParser;
-            if (!g_cCommandParser.TryGetValue(oResponse.ChainCommand, out oParser))
-                throw new Exception(string.Format("No Response Parser registered for Chain Command {0}.", oResponse.ChainCommand));
+            lock (g_cCommandParser)
+            {
+                if (!g_cCommandParser.TryGetValue(oResponse.ChainCommand, out oParser))
+                    throw new Exception(string.Format("No Response Parser registered for Chain Command {0}.", oResponse.ChainCommand));
+            }
 
             // Validate and parse response
             return oParser.ValidateAndParse(oResponse, aParameters);

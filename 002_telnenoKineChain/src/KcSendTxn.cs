@@ -8,6 +8,8 @@ namespace telneno.KineChain
         #region Private attribut(s)
         private readonly KcCommand m_oCommand;
         private readonly KcCommandHandler.SyncInfo m_oSyncInfo;
+        // The pending entry that this transaction added, null when it was refused
+        private KcCommandHandler.CommandInfo m_oCommandInfo;
         #endregion
 
         #region Constant(s)
@@ -99,6 +101,7 @@ namespace telneno.KineChain
                 // Adds command to response queue
                 KcCommandHandler.CommandInfo oNewCmd = new KcCommandHandler.CommandInfo();
                 cCommand.Add(m_oCommand.ChainCommand, oNewCmd);
+                m_oCommandInfo = oNewCmd;
 
                 // From the queue prospective, we are now expecting a new response so it is not empty anymore
                 m_oSyncInfo.ResponseEmptyEvent.Reset();
@@ -126,10 +129,10 @@ namespace telneno.KineChain
         {
             lock (m_oSyncInfo.DictSyncRoot)
             {
-                // Look among pending command waiting for response.
+                // Look among pending command waiting for response, for the one this transaction added.
                 Dictionary<EChainCommand, KcCommandHandler.CommandInfo> cCommand;
                 KcCommandHandler.CommandInfo oCommand;
-                if (GetCommand(m_oCommand.Seat, out cCommand, m_oCommand.ChainCommand, out oCommand))
+                if (GetCommand(m_oCommand.Seat, out cCommand, m_oCommand.ChainCommand, out oCommand) && oCommand == m_oCommandInfo)
                 {
                     cCommand.Remove(m_oCommand.ChainCommand);
 

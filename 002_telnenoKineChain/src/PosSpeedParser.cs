@@ -16,7 +16,7 @@ namespace telneno.KineChain
             // If direction of displacement, fill Msb of position with ffh
             if ((bool)aParameters[0])
             {
-                int nPosition = Convert.ToInt32(cFieldValue[g_asField[2]]);
+                int nPosition = Convert.ToInt32(cFieldValue[g_asField[2]]) & 0xffff; // the low word, without its sign
                 int nPosMsb = (Convert.ToInt32(cFieldValue[g_asField[0]]) & 0xff);
                 cFieldValue[g_asField[2]] = nPosition | (nPosMsb << 16) | ((nPosMsb & 0x80) != 0 ? unchecked((int)0xff000000) : 0x00);
             }

@@ -209,10 +209,19 @@ namespace telneno.KineChain
                                         {
                                             m_aIncomingData = new byte[nIncomingDataSize];
                                         }
+
+                                        // A frame without payload is complete once its header is read
+                                        if (nIncomingDataSize == 0)
+                                        {
+                                            NotifyDataReceivedEvent(new byte[0]);
+                                            m_nIncomingHeaderIndex = 0;
+                                            m_nIncomingDataIndex = 0;
+                                        }
                                     }
                                     catch
                                     {
                                         NotifyInvalidDataReceivedEvent(GetCurrentIncomingRx());
+                                        m_nIncomingHeaderIndex = 0;
                                     }
                                 }
                             }
@@ -301,24 +310,28 @@ namespace telneno.KineChain
         // No reconnection is attempted while no address is set.
         private void AutoReconnectEventHandler(object oSender, ElapsedEventArgs oEventArgs)
         {
-            if (m_bAutoReconnectTimerEnabled)
+            // A Disconnect waits for the attempt under way, or the attempt sees it was stopped
+            lock (m_oAutoReconnectTimer)
             {
-                try
+                if (m_bAutoReconnectTimerEnabled)
                 {
-                    base.Connect(m_oAutoReconnectAddress, m_nAutoReconnectPort);
-                    m_bAutoReconnectTimerEnabled = false;
-
-                    NotifyConnectionRecoveryEvent();
-                }
-                catch
-                {
-                    if (m_oAutoReconnectTimer.Interval != 0)
+                    try
                     {
-                        m_oAutoReconnectTimer.Start();
-                    }
-                    else
-                    {
+                        base.Connect(m_oAutoReconnectAddress, m_nAutoReconnectPort);
                         m_bAutoReconnectTimerEnabled = false;
+
+                        NotifyConnectionRecoveryEvent();
+                    }
+                    catch
+                    {
+                        if (m_oAutoReconnectTimer.Interval != 0)
+                        {
+                            m_oAutoReconnectTimer.Start();
+                        }
+                        else
+                        {
+                            m_bAutoReconnectTimerEnabled = false;
+                        }
                     }
                 }
             }
@@ -336,8 +349,11 @@ namespace telneno.KineChain
 
         private void StopAutoReconnectTimer()
         {
-            m_bAutoReconnectTimerEnabled = false;
-            m_oAutoReconnectTimer.Stop();
+            lock (m_oAutoReconnectTimer)
+            {
+                m_bAutoReconnectTimerEnabled = false;
+                m_oAutoReconnectTimer.Stop();
+            }
         }
         #endregion
 
@@ -391,7 +407,11 @@ namespace telneno.KineChain
             {
                 aIncomingRx = new byte[m_nIncomingDataIndex + TCP_TRANSPORT_HEADER_SIZE];
                 System.Buffer.BlockCopy(m_aIncomingHeader, 0, aIncomingRx, 0, TCP_TRANSPORT_HEADER_SIZE);
-                System.Buffer.BlockCopy(m_aIncomingData, 0, aIncomingRx, TCP_TRANSPORT_HEADER_SIZE, m_nIncomingDataIndex);
+                // no data buffer exists yet when the first header was not valid
+                if (m_nIncomingDataIndex > 0)
+                {
+                    System.Buffer.BlockCopy(m_aIncomingData, 0, aIncomingRx, TCP_TRANSPORT_HEADER_SIZE, m_nIncomingDataIndex);
+                }
             }
             else
             {
