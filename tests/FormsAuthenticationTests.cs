@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace telneno.Tests
@@ -24,6 +25,8 @@ namespace telneno.Tests
             fGet("key=Hub&value=KCH0");
             Assert.Equal("", fGet("key=Hub"));
             fGet("user=alice&key=Seat&value=3&keep=0");
+            // the ticket's cookie is out of scripts' reach, on the configured path
+            Assert.EndsWith("; path=/; HttpOnly", oHost.SetCookies.Last());
             fGet("key=Hub&value=KCH1");
             Assert.Equal("3", fGet("key=Seat"));
             Assert.Equal("KCH1", fGet("key=Hub"));

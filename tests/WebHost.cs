@@ -14,6 +14,15 @@ namespace telneno.Tests
     public sealed class WebHost : MarshalByRefObject
     {
         private readonly Dictionary<string, string> m_cCookies = new Dictionary<string, string>();
+        private readonly List<string> m_cSetCookies = new List<string>();
+
+        /// <summary>
+        /// The Set-Cookie headers of the answers so far, as the runtime sent them.
+        /// </summary>
+        public string[] SetCookies
+        {
+            get { return m_cSetCookies.ToArray(); }
+        }
 
         /// <summary>
         /// A host for the pages of sFolder, whose bin folder gets the assemblies of the tests' folder.
@@ -32,7 +41,7 @@ namespace telneno.Tests
         {
             using (StringWriter oOutput = new StringWriter())
             {
-                CookieRequest oRequest = new CookieRequest(sPage, sQuery, oOutput, m_cCookies);
+                CookieRequest oRequest = new CookieRequest(sPage, sQuery, oOutput, m_cCookies, m_cSetCookies);
                 HttpRuntime.ProcessRequest(oRequest);
                 oRequest.m_oEnded.WaitOne(30000);
                 return oOutput.ToString().Trim();
@@ -47,11 +56,13 @@ namespace telneno.Tests
         private sealed class CookieRequest : SimpleWorkerRequest
         {
             private readonly Dictionary<string, string> m_cCookies;
+            private readonly List<string> m_cSetCookies;
             public readonly ManualResetEvent m_oEnded = new ManualResetEvent(false);
 
-            public CookieRequest(string sPage, string sQuery, TextWriter oOutput, Dictionary<string, string> cCookies) : base(sPage, sQuery, oOutput)
+            public CookieRequest(string sPage, string sQuery, TextWriter oOutput, Dictionary<string, string> cCookies, List<string> cSetCookies) : base(sPage, sQuery, oOutput)
             {
                 m_cCookies = cCookies;
+                m_cSetCookies = cSetCookies;
             }
 
             public override string GetKnownRequestHeader(int nIndex)
@@ -80,6 +91,7 @@ namespace telneno.Tests
 
             private void KeepCookie(string sSetCookie)
             {
+                m_cSetCookies.Add(sSetCookie);
                 string sCookie = sSetCookie.Split(';')[0];
                 m_cCookies[sCookie.Split('=')[0]] = sCookie;
             }

@@ -330,7 +330,8 @@ namespace telneno {
 			if ( string.IsNullOrEmpty( sFilePath ) ) {
 				throw new Exception( "Invalid file path" );
 			}
-			string sMask = string.Format( "{0} ({{0}}){1}", Path.Combine( Path.GetDirectoryName( sFilePath ), Path.GetFileNameWithoutExtension( sFilePath ) ), Path.GetExtension( sFilePath ) );
+			// the braces of the path are doubled, so that only the index is formatted below
+			string sMask = string.Format( "{0} ({{0}}){1}", Path.Combine( Path.GetDirectoryName( sFilePath ), Path.GetFileNameWithoutExtension( sFilePath ) ).Replace( "{", "{{" ).Replace( "}", "}}" ), Path.GetExtension( sFilePath ).Replace( "{", "{{" ).Replace( "}", "}}" ) );
 			for ( int i = 0; i < nMaxIndex; ++i ) {
 				string sNext = string.Format( sMask, i );
 				if ( !File.Exists( sNext ) ) {

@@ -35,7 +35,10 @@ namespace telneno {
 			const int nVersion = 2;
 			FormsAuthenticationTicket oTicketToUse = new FormsAuthenticationTicket( nVersion, sUsername, DateTime.Now, DateTime.Now.Add( FormsAuthentication.Timeout ), false, sUserData );
 			string sEncryptedTicket = FormsAuthentication.Encrypt( oTicketToUse );
-			HttpCookie oNewAuthCookie = new HttpCookie( FormsAuthentication.FormsCookieName, sEncryptedTicket );
+			// the cookie as forms authentication configures it (path, domain, SSL), out of scripts' reach, with the new ticket
+			HttpCookie oNewAuthCookie = FormsAuthentication.GetAuthCookie( sUsername, false );
+			oNewAuthCookie.Value = sEncryptedTicket;
+			oNewAuthCookie.HttpOnly = true;
 			oPage.Response.Cookies.Add( oNewAuthCookie );
 		}
 

@@ -18,7 +18,7 @@ namespace telneno
 
         public struct COPYDATASTRUCT
         {
-            public int dwData;
+            public IntPtr dwData;
             public int cbData;
             public IntPtr lpData;
         }
@@ -48,7 +48,7 @@ namespace telneno
 
             COPYDATASTRUCT cpData;
 
-            cpData.dwData = 0;   //用户定义数据  
+            cpData.dwData = IntPtr.Zero;   //用户定义数据  
 
             cpData.lpData = ptrCopyData;   //指向数据的指针  
 

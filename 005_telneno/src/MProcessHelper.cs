@@ -1,10 +1,10 @@
 /*
  * Finds, starts, stops and kills processes by name, and adds or removes program entries in the
- * registry Run key used at logon. Every name lookup scans Process.GetProcesses and tests
- * ProcessName with a case-sensitive substring match, so a short name can match several processes
- * and the first one found wins. Stopping posts a message to the process's main window, or to a
- * window found by caption when the process has none, and then waits a bounded time. The startup
- * helpers write under the current user's or the machine's Run key, depending on a flag.
+ * registry Run key used at logon. Every name lookup scans Process.GetProcesses and compares
+ * ProcessName with the whole name, case-sensitively. Stopping posts a message to the process's main
+ * window, or to a window found by a caption that is given when the process has none, and then
+ * waits a bounded time. The startup helpers write under the current user's or the machine's Run
+ * key, depending on a flag.
  */
 using System;
 using System.Diagnostics;
@@ -45,8 +45,8 @@ namespace telneno
         private const string WIN_REGISTRY_STARTUP_PATH = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
 
         /// <summary>
-        /// Returns true at the first process whose name contains sProcessName, for example "note"
-        /// for a process named "notepad"; bRes is only the false result when nothing matches.
+        /// Returns true at the first process named sProcessName, for example "notepad"; bRes is
+        /// only the false result when nothing matches.
         /// </summary>
         public static bool IsProcessRunning(string sProcessName)
         {
@@ -54,7 +54,7 @@ namespace telneno
 
             foreach (var p in Process.GetProcesses())
             {
-                if (p.ProcessName.Contains(sProcessName))
+                if (p.ProcessName == sProcessName)
                 {
                     return true;
                 }
@@ -120,7 +120,7 @@ namespace telneno
 
             foreach (var process in Process.GetProcesses())
             {
-                if (process.ProcessName.Contains(sProcessName))
+                if (process.ProcessName == sProcessName)
                 {
                     SendProcessMessage(process.MainWindowHandle, 0x12, sWindowName);
                     process.WaitForExit(nTimeOut);
@@ -154,11 +154,14 @@ namespace telneno
 
         /// <summary>
         /// When the process has no main window handle, the window is looked up by its caption
-        /// sWindowName instead.
+        /// sWindowName instead, if one is given; nothing is posted when no window is found, since a
+        /// null handle would post to the calling thread.
         /// </summary>
         public static void SendProcessMessage(IntPtr hWindowHandle, uint nMessage, string sWindowName)
         {
-            PostMessageA(hWindowHandle == IntPtr.Zero ? FindWindowByCaption(IntPtr.Zero, sWindowName) : hWindowHandle, nMessage, IntPtr.Zero, IntPtr.Zero);
+            IntPtr hWindow = hWindowHandle != IntPtr.Zero || string.IsNullOrEmpty(sWindowName) ? hWindowHandle : FindWindowByCaption(IntPtr.Zero, sWindowName);
+            if (hWindow != IntPtr.Zero)
+                PostMessageA(hWindow, nMessage, IntPtr.Zero, IntPtr.Zero);
         }
 
         private static string GetAssemblyPath()
@@ -171,9 +174,11 @@ namespace telneno
         /// </summary>
         public static bool IsAppStartupAtBoot(string sAppName)
         {
-            var rkApp = Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
-            var bRes = rkApp.GetValue(sAppName) != null;
-            return bRes;
+            using (var rkApp = Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true))
+            {
+                var bRes = rkApp.GetValue(sAppName) != null;
+                return bRes;
+            }
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Win32;
 using telneno;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Security.Principal;
 
@@ -196,9 +197,9 @@ namespace telneno
                                 int indexL = sTemp.IndexOf("{");
                                 int indexR = sTemp.IndexOf("}");
                                 
-                                if (indexL >= 0 && indexR >= 0)
+                                if (indexL >= 0 && indexR > indexL)
                                 {
-                                    TryAdd(sTemp.Substring(indexL, indexR - indexL), ref cNames);
+                                    TryAdd(sTemp.Substring(indexL, indexR - indexL + 1), ref cNames);
                                 }
 
                                 TryAdd(oSubKey.Name, ref cRegistry);
@@ -303,7 +304,7 @@ namespace telneno
                                                 {
                                                     if (oSubKey3 != null)
                                                     {
-                                                        string sValue = (string)oSubKey2.GetValue("DisplayName") ?? "";
+                                                        string sValue = (string)oSubKey3.GetValue("DisplayName") ?? "";
 
                                                         if (!string.IsNullOrWhiteSpace(sValue))
                                                         {
@@ -311,10 +312,10 @@ namespace telneno
                                                             {
                                                                 if (sValue.LastIndexOf(sName, StringComparison.OrdinalIgnoreCase) >= 0)
                                                                 {
-                                                                    TryAdd(sSubKey2, ref cNames);
-                                                                    TryAdd(sSubKey2.Replace("{", "").Replace("}", ""), ref cNames);
+                                                                    TryAdd(sSubKey3, ref cNames);
+                                                                    TryAdd(sSubKey3.Replace("{", "").Replace("}", ""), ref cNames);
 
-                                                                    TryAdd(oSubKey2.Name, ref cRegistry);
+                                                                    TryAdd(oSubKey3.Name, ref cRegistry);
                                                                 }
                                                             }
                                                         }
@@ -337,7 +338,8 @@ namespace telneno
             {
                 if (oBaseKey != null)
                 {
-                    string[] subKeys = oBaseKey.GetSubKeyNames();
+                    // the subkeys, and the entries that a key such as Installer\Folders holds as values
+                    string[] subKeys = oBaseKey.GetSubKeyNames().Concat(oBaseKey.GetValueNames()).ToArray();
                     foreach (string sSubKey in subKeys)
                     {
                         if (!string.IsNullOrWhiteSpace(sSubKey))

@@ -147,11 +147,11 @@ namespace telneno
                 process.StartInfo.UseShellExecute = bUserShellExec;
 
                 // With shell execution and no working directory given, the executable's own folder
-                // is used; without shell execution, the working directory is set only when one is
-                // given.
+                // is used (a web address has none); without shell execution, the working directory
+                // is set only when one is given.
                 if (bUserShellExec)
                 {
-                    if (string.IsNullOrWhiteSpace(sWorkingDir))
+                    if (string.IsNullOrWhiteSpace(sWorkingDir) && !sProcessPath.StartsWith("http"))
                     {
                         var fileInfo = new FileInfo(sProcessPath);
                         process.StartInfo.WorkingDirectory = fileInfo.Directory.FullName;
@@ -382,7 +382,7 @@ namespace telneno
 
         /// <summary>
         /// Win32_ComputerSystem has a single instance; its UserName is read and trimmed, and an
-        /// empty string is returned if no instance is listed.
+        /// empty string is returned if no instance is listed or no user is logged on.
         /// </summary>
         public static string GetLocallyLoggedUser()
         {
@@ -392,7 +392,7 @@ namespace telneno
                 foreach (var o in mc.GetInstances())
                 {
                     var mo = (ManagementObject)o;
-                    res = mo["UserName"].ToString();
+                    res = mo["UserName"]?.ToString() ?? string.Empty;
                     break;
                 }
             }

@@ -107,7 +107,9 @@ namespace telneno
 
             // ReadToEnd blocks until the tool closes its output, which is what makes consecutive
             // calls run one after another.
-            return process.StandardOutput.ReadToEnd();
+            var sOutput = process.StandardOutput.ReadToEnd();
+            process.Dispose();
+            return sOutput;
         }
 
         /// <summary>

@@ -99,8 +99,10 @@ namespace telneno
       // create buffer to store decrypted cipher text
       byte[] aPlainTextBytes = new byte[aCipherTextBytes.Length];
 
-      // decrypt
-      int nDecryptedByteCount = oCryptoStream.Read( aPlainTextBytes, 0, aPlainTextBytes.Length );
+      // decrypt, a read may give fewer bytes than are left
+      int nDecryptedByteCount = 0, nReadByteCount;
+      while( ( nReadByteCount = oCryptoStream.Read( aPlainTextBytes, nDecryptedByteCount, aPlainTextBytes.Length - nDecryptedByteCount ) ) > 0 )
+        nDecryptedByteCount += nReadByteCount;
 
       // close streams
       oCipherTextStream.Close();

@@ -112,7 +112,8 @@ namespace telneno
 
         try 
         {
-          // create blank receiving socket
+          // close a socket left from an earlier connection, then create blank receiving socket
+          AbortSocketConnection();
           CreateSocket( null );
 
           // connect socket to server
@@ -392,10 +393,14 @@ namespace telneno
                   // client has sent data, notify reception
                   NotifyReceiveData( m_aRecvBuffer, nReadByteCount );
                 }
-                else if( m_bDisconnectOnEmptyReception )
+                else
                 {
+                  // the remote end closed the connection, no reception can follow
                   AbortSocketConnection();
-                  NotifyRemoteDisconnection();
+                  if( m_bDisconnectOnEmptyReception )
+                    NotifyRemoteDisconnection();
+                  else
+                    NotifyConnectionFailure( SocketError.ConnectionReset );
                   return;
                 }
                 

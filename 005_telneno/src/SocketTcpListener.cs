@@ -187,12 +187,12 @@ namespace telneno
             // initialize connection
             if( oClientSocket != null )
             {
+              // receive connection, so that the new connection's handler can already send
+              SetReceivingSocket( oClientSocket );
+
               // notify new connection
               IPEndPoint oClientIPE = (IPEndPoint)oClientSocket.RemoteEndPoint;
               NotifyNewConnection( oClientIPE.Address );
-  
-              // receive connection
-              SetReceivingSocket( oClientSocket );
             }
           }
           catch

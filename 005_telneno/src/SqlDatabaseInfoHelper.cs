@@ -24,7 +24,7 @@ namespace telneno
         public abstract class SqlInfo
         {
             public string EntityName { get; set; }
-            public HashSet<SqlColumn> ColumnNames { get; set; }
+            public HashSet<SqlColumn> ColumnNames { get; set; } = new HashSet<SqlColumn>();
 
             public class SqlColumn
             {
@@ -78,7 +78,7 @@ namespace telneno
 
                 override public int GetHashCode()
                 {
-                    return this.ColumnName.GetHashCode();
+                    return StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.ColumnName);
                 }
 
                 override public string ToString()
@@ -153,7 +153,7 @@ namespace telneno
 
             override public int GetHashCode()
             {
-                return this.EntityName.GetHashCode();
+                return StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.EntityName);
             }
 
             override public string ToString()

@@ -5,7 +5,8 @@
  * then broadcast to port 65500 from an ephemeral port on the same address. The caller's thread
  * sleeps for the allotted time, and then the receive socket is closed. Each reply is parsed into a
  * KcHostInfo on the socket callback thread and the receive is re-armed, so several replies can
- * arrive in one run.
+ * arrive in one run. The callback and the end of the discovery run one at a time, under the lock
+ * of the list of hosts.
  */
 using System;
 using System.Collections.Generic;
@@ -115,32 +116,37 @@ namespace telneno.KineChain
                 m_oReceiveSocket.BeginReceiveFrom(m_aData, 0, m_aData.Length, SocketFlags.None, ref m_oReceiveEndPoint,
                                                   ReceiveCallback, this);
 
-                Socket oBroadcastSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                oBroadcastSocket.EnableBroadcast = true;
-                // Port 0 lets the system pick a free port. Binding to the given address makes the
-                // broadcast leave through that interface.
-                IPEndPoint oRemoteEndPoint = new IPEndPoint(m_oBindingAddress, 0);
-                oBroadcastSocket.Bind(oRemoteEndPoint);
+                using (Socket oBroadcastSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                {
+                    oBroadcastSocket.EnableBroadcast = true;
+                    // Port 0 lets the system pick a free port. Binding to the given address makes the
+                    // broadcast leave through that interface.
+                    IPEndPoint oRemoteEndPoint = new IPEndPoint(m_oBindingAddress, 0);
+                    oBroadcastSocket.Bind(oRemoteEndPoint);
 
-                IPEndPoint oBroadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, SEND_PORT);
-                byte[] aMessage = new ASCIIEncoding().GetBytes(HOST_MESSAGE);
-                oBroadcastSocket.SendTo(aMessage, aMessage.Length, SocketFlags.None, oBroadcastEndPoint);
-                oBroadcastSocket.Close();
+                    IPEndPoint oBroadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, SEND_PORT);
+                    byte[] aMessage = new ASCIIEncoding().GetBytes(HOST_MESSAGE);
+                    oBroadcastSocket.SendTo(aMessage, aMessage.Length, SocketFlags.None, oBroadcastEndPoint);
+                    oBroadcastSocket.Close();
+                }
             }
         }
 
 
         private void EndDiscovery()
         {
-            if (m_bDiscovering)
+            lock (m_cDiscoveredHosts)
             {
-                // The flag is cleared before Close. The callback that Close triggers then sees
-                // false and neither ends nor re-arms the receive.
-                m_bDiscovering = false;
-                m_oReceiveSocket.Shutdown(SocketShutdown.Both);
-                m_oReceiveSocket.Close();
-                m_oReceiveSocket = null;
-                m_oReceiveEndPoint = null;
+                if (m_bDiscovering)
+                {
+                    // The flag is cleared before Close. The callback that Close triggers then sees
+                    // false and neither ends nor re-arms the receive.
+                    m_bDiscovering = false;
+                    m_oReceiveSocket.Shutdown(SocketShutdown.Both);
+                    m_oReceiveSocket.Close();
+                    m_oReceiveSocket = null;
+                    m_oReceiveEndPoint = null;
+                }
             }
         }
 
@@ -157,28 +163,32 @@ namespace telneno.KineChain
 
         private void OnReceiveCallback(IAsyncResult oAsyncResult)
         {
-            if (m_bDiscovering)
+            // EndDiscovery cannot close the socket while a reply is read from it
+            lock (m_cDiscoveredHosts)
             {
-                int nMsgLength = m_oReceiveSocket.EndReceiveFrom(oAsyncResult, ref m_oReceiveEndPoint);
-                string sMessage;
-                // A reply that KcHostInfo cannot parse is dropped silently, so a bad reply does
-                // not stop listening for the others.
-                try
+                if (m_bDiscovering)
                 {
-                    sMessage = new ASCIIEncoding().GetString(m_aData, 0, nMsgLength);
-                    m_cDiscoveredHosts.Add(new KcHostInfo(sMessage));
-                }
-                catch
-                {
-                }
+                    int nMsgLength = m_oReceiveSocket.EndReceiveFrom(oAsyncResult, ref m_oReceiveEndPoint);
+                    string sMessage;
+                    // A reply that KcHostInfo cannot parse is dropped silently, so a bad reply does
+                    // not stop listening for the others.
+                    try
+                    {
+                        sMessage = new ASCIIEncoding().GetString(m_aData, 0, nMsgLength);
+                        m_cDiscoveredHosts.Add(new KcHostInfo(sMessage));
+                    }
+                    catch
+                    {
+                    }
 
-                // Puts back a fresh local endpoint, because EndReceiveFrom replaced it with the
-                // last sender's address.
-                EndPoint oNewEndPoint = new IPEndPoint(m_oBindingAddress, RECEIVE_PORT);
-                m_oReceiveEndPoint = oNewEndPoint;
+                    // Puts back a fresh local endpoint, because EndReceiveFrom replaced it with the
+                    // last sender's address.
+                    EndPoint oNewEndPoint = new IPEndPoint(m_oBindingAddress, RECEIVE_PORT);
+                    m_oReceiveEndPoint = oNewEndPoint;
 
-                m_oReceiveSocket.BeginReceiveFrom(m_aData, 0, m_aData.Length, SocketFlags.None, ref m_oReceiveEndPoint,
-                                                  ReceiveCallback, this);
+                    m_oReceiveSocket.BeginReceiveFrom(m_aData, 0, m_aData.Length, SocketFlags.None, ref m_oReceiveEndPoint,
+                                                      ReceiveCallback, this);
+                }
             }
         }
     }

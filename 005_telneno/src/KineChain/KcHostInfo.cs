@@ -64,7 +64,7 @@ namespace telneno.KineChain
 			var oRegex = new Regex(string.Format("{0}\\:([^ ]+)", sMatchString));
 			var oMatch = oRegex.Match(sCompleteString);
 
-			if(oMatch.Groups.Count >= 2)
+			if(oMatch.Success)
 				return oMatch.Groups[1].Value;
 
 			throw new System.Exception("Unexpected identification string");

@@ -20,8 +20,11 @@ namespace telneno.KineChain
 		{
 			KcResponseParser oParser;
 
-			if(!g_cCommandParser.TryGetValue(oResponse.ChainCommand, out oParser))
-				throw new System.Exception(string.Format("No Response Parser registered for Chain Command {0}.", oResponse.ChainCommand));
+			lock(g_cCommandParser)
+			{
+				if(!g_cCommandParser.TryGetValue(oResponse.ChainCommand, out oParser))
+					throw new System.Exception(string.Format("No Response Parser registered for Chain Command {0}.", oResponse.ChainCommand));
+			}
 
 			return oParser.ValidateAndParse(oResponse, aParameters);
 		}

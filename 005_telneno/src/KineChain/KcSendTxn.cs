@@ -6,6 +6,8 @@ namespace telneno.KineChain
 	{
 		private readonly KcCommand m_oCommand;
 		private readonly KcCommandHandler.SyncInfo m_oSyncInfo;
+		// the pending entry that this transaction added, null when it was refused
+		private KcCommandHandler.CommandInfo m_oCommandInfo;
 
 		private const int CRITICAL_TIMEOUT = 10000;
 		private const int RESPONSE_TIMEOUT = 500;
@@ -79,6 +81,7 @@ namespace telneno.KineChain
 				var oCommandInfo = new KcCommandHandler.CommandInfo();
 
 				cCommand.Add(m_oCommand.ChainCommand, oCommandInfo);
+				m_oCommandInfo = oCommandInfo;
 				m_oSyncInfo.ResponseEmptyEvent.Reset();
 				return true;
 			}
@@ -104,7 +107,7 @@ namespace telneno.KineChain
 				Dictionary<EChainCommand, KcCommandHandler.CommandInfo> cCommand;
 				KcCommandHandler.CommandInfo oCommandInfo;
 
-				if(GetCommand(m_oCommand.Seat, out cCommand, m_oCommand.ChainCommand, out oCommandInfo))
+				if(GetCommand(m_oCommand.Seat, out cCommand, m_oCommand.ChainCommand, out oCommandInfo) && oCommandInfo == m_oCommandInfo)
 				{
 					cCommand.Remove(m_oCommand.ChainCommand);
 

@@ -19,7 +19,7 @@ namespace telneno.KineChain
 			
 			if((bool)aParameters[0])
 			{
-				var nPosition = System.Convert.ToInt32(cFieldValue[Fields[2]]);
+				var nPosition = System.Convert.ToInt32(cFieldValue[Fields[2]]) & 0xFFFF; // the low word, without its sign
 				var nMsb = System.Convert.ToInt32(cFieldValue[Fields[0]]) & 0xFF;
 				cFieldValue[Fields[2]] = nPosition | nMsb << 16 | (((nMsb & 0x80) != 0) ? unchecked((int)0xFF000000) : 0);
 			}

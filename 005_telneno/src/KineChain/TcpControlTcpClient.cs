@@ -369,23 +369,27 @@ namespace telneno.KineChain
 
 		private void AutoReconnectEventHandler( object sender, ElapsedEventArgs e )
 		{
-			if( m_bAutoReconnectTimerEnabled )
+			// a Disconnect waits for the attempt under way, or the attempt sees it was stopped
+			lock( m_oAutoReconnectTimer )
 			{
-				try
+				if( m_bAutoReconnectTimerEnabled )
 				{
-					base.Connect( m_oAutoReconnectAddress, m_nAutoReconnectPort );
-					m_bAutoReconnectTimerEnabled = false;
-					NotifyConnectionRecoveryEvent();
-				}
-				catch
-				{
-					if( m_oAutoReconnectTimer.Interval != 0 )
+					try
 					{
-						m_oAutoReconnectTimer.Start();
-					}
-					else
-					{
+						base.Connect( m_oAutoReconnectAddress, m_nAutoReconnectPort );
 						m_bAutoReconnectTimerEnabled = false;
+						NotifyConnectionRecoveryEvent();
+					}
+					catch
+					{
+						if( m_oAutoReconnectTimer.Interval != 0 )
+						{
+							m_oAutoReconnectTimer.Start();
+						}
+						else
+						{
+							m_bAutoReconnectTimerEnabled = false;
+						}
 					}
 				}
 			}
@@ -404,8 +408,11 @@ namespace telneno.KineChain
 
 		private void StopAutoReconnectTimer()
 		{
-			m_bAutoReconnectTimerEnabled = false;
-			m_oAutoReconnectTimer.Stop();
+			lock( m_oAutoReconnectTimer )
+			{
+				m_bAutoReconnectTimerEnabled = false;
+				m_oAutoReconnectTimer.Stop();
+			}
 		}
 
 		private static bool DecodeData( byte[] aEncodedSource, int nEncodedSourceSize, out byte[] aDecodedDestination )

@@ -25,13 +25,19 @@ namespace telneno.SystemConfigApp
 
             if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
             {
-                e.Graphics.FillRectangle(new SolidBrush(HighlightColor), e.Bounds);
-                e.Graphics.DrawString(combo.Items[e.Index].ToString(), e.Font, new SolidBrush(HighlightTextColor), new Point(e.Bounds.X, e.Bounds.Y));
+                using (SolidBrush oBackBrush = new SolidBrush(HighlightColor), oTextBrush = new SolidBrush(HighlightTextColor))
+                {
+                    e.Graphics.FillRectangle(oBackBrush, e.Bounds);
+                    e.Graphics.DrawString(combo.Items[e.Index].ToString(), e.Font, oTextBrush, new Point(e.Bounds.X, e.Bounds.Y));
+                }
             }
             else
             {
-                e.Graphics.FillRectangle(new SolidBrush(combo.BackColor), e.Bounds);
-                e.Graphics.DrawString(combo.Items[e.Index].ToString(), e.Font, new SolidBrush(combo.ForeColor), new Point(e.Bounds.X, e.Bounds.Y));
+                using (SolidBrush oBackBrush = new SolidBrush(combo.BackColor), oTextBrush = new SolidBrush(combo.ForeColor))
+                {
+                    e.Graphics.FillRectangle(oBackBrush, e.Bounds);
+                    e.Graphics.DrawString(combo.Items[e.Index].ToString(), e.Font, oTextBrush, new Point(e.Bounds.X, e.Bounds.Y));
+                }
             }
             e.DrawFocusRectangle();
         }

@@ -169,8 +169,8 @@ namespace telneno.SystemConfigApp
                 if (!m_cConnectedDevices.ContainsKey(eDeviceType))
                 {
                     m_cConnectedDevices[eDeviceType] = new List<KeyValuePair<SeatNumber, object>>();
-                    m_cConnectedDevices[eDeviceType].Add(new KeyValuePair<SeatNumber, object>(new SeatNumber(nAddress), null));
                 }
+                m_cConnectedDevices[eDeviceType].Add(new KeyValuePair<SeatNumber, object>(new SeatNumber(nAddress), null));
             }
         }
         public void AddConnectedAcmDevice(KineChainDeviceType eKcDeviceType, ushort nAddress, int? nEncoderMask, string sVersion, Acm.ModelType eModel, string sSerial, uint nDofConfigurationVersion, List<Acm.Actuator> cActuators)

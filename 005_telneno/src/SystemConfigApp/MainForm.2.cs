@@ -291,13 +291,14 @@ namespace telneno.SystemConfigApp{
             try
             {
                 CommUnitInfo oUnitInfo;
-                lock (m_oFirmwareCommUnitTreeViewLock)
+                // the lock is taken on the UI thread, so that no worker holds it while it waits for that thread
+                oUnitInfo = (CommUnitInfo)Invoke((Func<CommUnitInfo>)delegate
                 {
-                    oUnitInfo = (CommUnitInfo)Invoke((Func<CommUnitInfo>)delegate
+                    lock (m_oFirmwareCommUnitTreeViewLock)
                     {
                         return GetSelectedCommUnitInfo(m_oFirmwareCommUnitTreeView);
-                    });
-                }    
+                    }
+                });    
 
                 if (oUnitInfo != null)
                 {
@@ -311,13 +312,13 @@ namespace telneno.SystemConfigApp{
 
                     m_oManager.ExecuteEnumerationRequest(sCommUnit, ENUMERATION_TIMEOUT_MS, oCancelToken);
 
-                    lock (m_oFirmwareCommUnitTreeViewLock)
+                    oUnitInfo = (CommUnitInfo)Invoke((Func<CommUnitInfo>)delegate
                     {
-                        oUnitInfo = (CommUnitInfo)Invoke((Func<CommUnitInfo>)delegate
+                        lock (m_oFirmwareCommUnitTreeViewLock)
                         {
                             return GetSelectedCommUnitInfo(m_oFirmwareCommUnitTreeView);
-                        });
-                    }    
+                        }
+                    });    
                 }
 
                 if (oUnitInfo != null)
@@ -368,13 +369,13 @@ namespace telneno.SystemConfigApp{
             try
             {
                 CommUnitInfo oUnitInfo;
-                lock (m_oFirmwareCommUnitTreeViewLock)
+                oUnitInfo = (CommUnitInfo)Invoke((Func<CommUnitInfo>)delegate
                 {
-                    oUnitInfo = (CommUnitInfo)Invoke((Func<CommUnitInfo>)delegate
+                    lock (m_oFirmwareCommUnitTreeViewLock)
                     {
                         return GetSelectedCommUnitInfo(m_oRankSwitchCommUnitTreeView);
-                    });
-                }
+                    }
+                });
                 if (oUnitInfo != null)
                 {
                     uint? nHubNumber = (bTest ? null : (uint?)oUnitInfo.m_cConnectedDevices[CommUnitInfo.DeviceType.KcUsbHub][0].Key.Hub);
@@ -392,14 +393,19 @@ namespace telneno.SystemConfigApp{
                         }
                     }
 
-                    lock (m_oFirmwareCommUnitTreeViewLock)
+                    oUnitInfo = (CommUnitInfo)Invoke((Func<CommUnitInfo>)delegate
                     {
-                        oUnitInfo = (CommUnitInfo)Invoke((Func<CommUnitInfo>)delegate
+                        lock (m_oFirmwareCommUnitTreeViewLock)
                         {
                             return GetSelectedCommUnitInfo(m_oRankSwitchCommUnitTreeView);
-                        });
-                    }
+                        }
+                    });
 
+                    // the unit went away or its selection was cleared meanwhile, as the firmware path checks
+                    if (oUnitInfo == null)
+                    {
+                        return;
+                    }
                     sCommUnit = oUnitInfo.m_sName;
                     Manager.Rank eNewRank = Manager.Rank.eKeepActual;
                     ushort nHub = 0, nChain = 0, nSeat = 0;

@@ -301,9 +301,11 @@ namespace telneno.SystemConfigApp
 
             if (!IsDisposed && !m_bFormClosing)
             {
-                Invoke(new MethodInvoker(() => {
+                MethodInvoker fAppend = () => {
                     m_oDetailsBox.AppendText(string.Format("{2} {1}{0}{3}", sNotification, sIndentation, GetTimestamp(DateTime.Now), Environment.NewLine));
-                }));
+                };
+                // before the window's handle exists (in the constructor) there is no thread to invoke
+                if (IsHandleCreated) { Invoke(fAppend); } else { fAppend(); }
             }
 
         }

@@ -842,7 +842,7 @@ namespace telneno.SystemConfigApp
                 if (bUpdateRequired)
                 {
                     var ts = new TimeSpan(0, 0, nTotalTimeS);
-                    string sDuration = ts.Minutes > 0 ? $"{ts.Hours * 60 + ts.Minutes} min, {ts.Seconds} sec" : $"{ts.Seconds} sec";
+                    string sDuration = ts.TotalMinutes >= 1 ? $"{ts.Hours * 60 + ts.Minutes} min, {ts.Seconds} sec" : $"{ts.Seconds} sec";
                     Notify($"Update required (estimated time required: {sDuration})");
                     eUnitStatus = CommUnitInfo.Status.Outdated;
                 }

@@ -15,7 +15,6 @@ namespace telneno.SystemConfigApp
         /// <summary>
         /// Shows the graphical user interface of the application.
         /// </summary>
-        [STAThread]
         static void ShowGUI(string[] args)
         {
             // Both settings must come before any window is created, so they are set ahead of
@@ -26,6 +25,7 @@ namespace telneno.SystemConfigApp
             Application.Run(new MainForm());
         }
 
+        [STAThread]
         static int Main(string[] args)
         {
             // Check wether the executable is launched to update MotionPlayer and return without UI
