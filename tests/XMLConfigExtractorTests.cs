@@ -51,7 +51,7 @@ namespace telneno.Tests
             Assert.Equal(new[] { "1", "2", "3" }, oFirst.m_cSlots);
             Assert.Equal(new[] { AifConfigurationData.ActLocation.FrontLeft, AifConfigurationData.ActLocation.FrontRight }, oFirst.m_cGraphicData.Keys.ToArray());
             Assert.Equal(new[] { new KeyValuePair<int, int>(0, 0), new KeyValuePair<int, int>(0, 1), new KeyValuePair<int, int>(1, 0), new KeyValuePair<int, int>(1, 2) }, oFirst.m_cActuatorData.Keys);
-            Assert.Equal(new[] { 0, 1, 2, 3 }, oFirst.m_cActuatorData.Values.Select(oActuator => oActuator.m_mNumber));
+            Assert.Equal(new[] { 0, 1, 2, 3 }, oFirst.m_cActuatorData.Values.Select(oActuator => oActuator.m_nNumber));
             Assert.Empty(m_cNotifications);
         }
 

@@ -67,7 +67,7 @@ namespace telneno.XMLConfigExtractor
     /// </summary>
     public class AifActuatorData
     {
-        public readonly int m_mNumber;
+        public readonly int m_nNumber;
         public int m_nAssignation;
         public int m_nPosition;
 
@@ -75,7 +75,7 @@ namespace telneno.XMLConfigExtractor
 
         public AifActuatorData(int nActuatorNumber)
         {
-            m_mNumber = nActuatorNumber;
+            m_nNumber = nActuatorNumber;
             m_nAssignation = UNASSIGNED;
             m_nPosition = UNASSIGNED;
         }
@@ -252,7 +252,7 @@ namespace telneno.XMLConfigExtractor
 
         #endregion Members
 
-        #region Accesssors
+        #region Accessors
 
         /// <summary>
         /// Built anew on each access from every graphic string, split on commas, with duplicates
@@ -272,7 +272,7 @@ namespace telneno.XMLConfigExtractor
             }
         }
 
-        #endregion Accesssors
+        #endregion Accessors
 
         #region Constructor
 
@@ -366,7 +366,7 @@ namespace telneno.XMLConfigExtractor
         /// Receives status text together with an indentation level. Notify always passes 0 as the
         /// level.
         /// </summary>
-        public delegate void FNotification(string sNotification, uint nIdentation);
+        public delegate void FNotification(string sNotification, uint nIndentation);
 
         #endregion Delegates
 
