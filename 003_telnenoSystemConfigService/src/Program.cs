@@ -33,8 +33,8 @@ namespace telneno.SystemConfigService
                 // Arguments are joined with no separator, so only a joined value of exactly
                 // "-install" or "-uninstall" matches. For example, "-in" and "stall" also join to
                 // "-install", and anything else does nothing.
-                string parameter = string.Concat(args);
-                switch (parameter)
+                string sParameter = string.Concat(args);
+                switch (sParameter)
                 {
                     case "-install":
                         {

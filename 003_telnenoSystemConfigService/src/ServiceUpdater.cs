@@ -85,12 +85,12 @@ namespace telneno.SystemConfigService
          * 
          * SERVICE
          * */
-        private const string SERVICE_NAME = "TelnenoMotionPlayerMonitor";
+        private const string MONITOR_SERVICE_NAME = "TelnenoMotionPlayerMonitor";
         /// <summary>
         /// Passed to WindowsService.StopService when pausing the monitor; the later restart call
         /// uses its own literal 60000 instead.
         /// </summary>
-        private const int SERVICE_STOP_TIMEOUT_S = 30000;
+        private const int SERVICE_STOP_TIMEOUT_MS = 30000;
         /// <summary>
         /// Milliseconds that _Process sleeps after launching the gateway and before running the
         /// tool, since no other readiness check is made.
@@ -171,7 +171,7 @@ namespace telneno.SystemConfigService
                             {
                                 // The monitor is paused only after both paths resolve, and from
                                 // here on the finally below restarts it whatever happens.
-                                WindowsService.StopService(SERVICE_NAME, SERVICE_STOP_TIMEOUT_S, 1000, true);
+                                WindowsService.StopService(MONITOR_SERVICE_NAME, SERVICE_STOP_TIMEOUT_MS, 1000, true);
 
                                 try
                                 {
@@ -212,7 +212,7 @@ namespace telneno.SystemConfigService
                                 {
                                     // Runs on every path once the monitor has been paused,
                                     // including when the gateway or the tool failed.
-                                    WindowsService.StartService(SERVICE_NAME, 60000);
+                                    WindowsService.StartService(MONITOR_SERVICE_NAME, 60000);
                                 }
                             }
                         }
