@@ -37,7 +37,7 @@ namespace telneno
         {
             var nCrcTable = new UInt32[TABLE_SIZE];
 
-            for (UInt32 i = 0; i < 256; i++)
+            for (UInt32 i = 0; i < TABLE_SIZE; i++)
             {
                 var crc = i;
                 for (var j = 0; j < 8; j++) { crc = (crc & 1) != 0 ? nPoly ^ (crc >> 1) : crc >> 1; }

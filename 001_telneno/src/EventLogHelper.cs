@@ -7,13 +7,13 @@ namespace telneno
     [SupportedOSPlatform("windows")]
     public static class EventLogHelper
     {
-        private const string sLogName = "Application";
+        private const string LOG_NAME = "Application";
 
         public static void Write(string sSource, EventLogEntryType eLevel, string sMessage)
         {
             try
             {
-                if (!EventLog.SourceExists(sSource)) { EventLog.CreateEventSource(sSource, sLogName); }
+                if (!EventLog.SourceExists(sSource)) { EventLog.CreateEventSource(sSource, LOG_NAME); }
                 EventLog.WriteEntry(sSource, sMessage, eLevel);
             }
             catch

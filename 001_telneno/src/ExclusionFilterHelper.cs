@@ -74,7 +74,7 @@ namespace telneno
 
             public string Rule => m_sRule;
             
-            public abstract bool Evaluate(string Entity);
+            public abstract bool Evaluate(string sEntity);
 
             public abstract FilterType GetFilterType();
 
@@ -84,21 +84,21 @@ namespace telneno
         public class StartWith : Filter
         {
             public StartWith(string sRule) { m_sRule = sRule; }
-            public override bool Evaluate(string Entity) => Entity.StartsWith(m_sRule);
+            public override bool Evaluate(string sEntity) => sEntity.StartsWith(m_sRule);
             public override FilterType GetFilterType() => FilterType.StartWith;
         }
 
         public class EndsWith : Filter
         {
             public EndsWith(string sRule) { m_sRule = sRule; }
-            public override bool Evaluate(string Entity) => Entity.EndsWith(m_sRule);
+            public override bool Evaluate(string sEntity) => sEntity.EndsWith(m_sRule);
             public override FilterType GetFilterType() => FilterType.EndsWith;
         }
 
         public class Contains : Filter
         {
             public Contains(string sRule) { m_sRule = sRule; }
-            public override bool Evaluate(string Entity) => Entity.Contains(m_sRule);
+            public override bool Evaluate(string sEntity) => sEntity.Contains(m_sRule);
             public override FilterType GetFilterType() => FilterType.Contains;
         }
 
@@ -112,12 +112,12 @@ namespace telneno
                 Filters.Add(oFilterRule);
             }
 
-            public override bool Evaluate(string Entity)
+            public override bool Evaluate(string sEntity)
             {
                 //All must satisfy condition
                 foreach (Filter oFilter in Filters)
                 {
-                    if (!oFilter.Evaluate(Entity)) { return false; }
+                    if (!oFilter.Evaluate(sEntity)) { return false; }
                 }
                 return true;
             }

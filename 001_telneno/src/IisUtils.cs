@@ -9,15 +9,15 @@ namespace telneno
     [SupportedOSPlatform("windows")]
     public class IisUtils
     {
-        private const string IisName = "W3SVC";
+        private const string IIS_SERVICE_NAME = "W3SVC";
 
         public static bool CloseIis(int nTimeoutMs = 10000, int nWaitMs = 1000)
         {
             try
             {
-                Process oStop = Process.Start("net", "stop W3SVC");
+                Process oStop = Process.Start("net", "stop " + IIS_SERVICE_NAME);
                 oStop.WaitForExit(nTimeoutMs);
-                if (!WindowsService.CheckProcessStopped(nTimeoutMs, nWaitMs, IisName)) { return false; }
+                if (!WindowsService.CheckProcessStopped(nTimeoutMs, nWaitMs, IIS_SERVICE_NAME)) { return false; }
                 return true;
             }
             catch (Exception)
@@ -33,9 +33,9 @@ namespace telneno
             try
             {
                 DateTime nTimeLimit = DateTime.Now.AddMilliseconds(nTimeout);
-                Process oStart = Process.Start("net", "start W3SVC");
+                Process oStart = Process.Start("net", "start " + IIS_SERVICE_NAME);
                 oStart.WaitForExit(nTimeout);
-                while (WindowsService.GetProcessId(IisName) == 0)
+                while (WindowsService.GetProcessId(IIS_SERVICE_NAME) == 0)
                 {
                     if (DateTime.Now > nTimeLimit) { return false; }
                     Thread.Sleep(nWaitMs);

@@ -33,12 +33,12 @@ namespace telneno
         }
 
         [DebuggerStepThrough]
-        public static void Process(String sLocalEventFormat, params object[] Params)
+        public static void Process(String sLocalEventFormat, params object[] aoParams)
         {
             try
             {
                 // ReSharper disable once NotResolvedInText
-                var sLocalEvent = String.Format(sLocalEventFormat, Params);
+                var sLocalEvent = String.Format(sLocalEventFormat, aoParams);
                 ErrorHandlerAction(MethodInfo.GetMethod(2, null), null, sLocalEvent);
             }
             catch (Exception)
@@ -51,12 +51,12 @@ namespace telneno
         /// </summary>
         /// <param name="oExContext">Exception context</param>
         [DebuggerStepThrough]
-        public static void Process(Exception oExContext, String sLocalEventFormat, params object[] Params)
+        public static void Process(Exception oExContext, String sLocalEventFormat, params object[] aoParams)
         {
             try
             {
                 // ReSharper disable once NotResolvedInText
-                var sLocalEvent = String.Format(sLocalEventFormat, Params);
+                var sLocalEvent = String.Format(sLocalEventFormat, aoParams);
                 ErrorHandlerAction(MethodInfo.GetMethod(2, null), oExContext, sLocalEvent);
             }
             catch (Exception)
@@ -74,10 +74,6 @@ namespace telneno
             catch (Exception)
             {
             }
-
-            if (oException != null)
-                // ReSharper disable once NotResolvedInText
-                String.Format("{0} ({1})", sLocalEvent, oException.Message);
         }
     }
 }

@@ -93,7 +93,7 @@ namespace telneno
             {
                 oProcess.Kill();
             }
-            catch (System.InvalidOperationException ex1) // The process has already exited
+            catch (System.InvalidOperationException) // The process has already exited
             {
                 return true;
             }
@@ -157,9 +157,9 @@ namespace telneno
         /// </summary>
         /// <param name="sProcessName"></param>
         /// <param name="sPath"></param>
-        public static void AddToStartup(string sProcessName, string sPath, bool IsCurrentUser)
+        public static void AddToStartup(string sProcessName, string sPath, bool bIsCurrentUser)
         {
-            var oRegKey = IsCurrentUser ? Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true) : Registry.LocalMachine.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
+            var oRegKey = bIsCurrentUser ? Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true) : Registry.LocalMachine.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
 
             oRegKey.SetValue(sProcessName, sPath);
         }
@@ -168,9 +168,9 @@ namespace telneno
         /// Permet de supprimer l'application courante au démarrage de l'application
         /// </summary>
         /// <param name="sProcessName"></param>
-        public static void RemoveFromStartup(string sProcessName, bool IsCurrentUser)
+        public static void RemoveFromStartup(string sProcessName, bool bIsCurrentUser)
         {
-            var oRegKey = IsCurrentUser ? Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true) : Registry.LocalMachine.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
+            var oRegKey = bIsCurrentUser ? Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true) : Registry.LocalMachine.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
 
             oRegKey.DeleteValue(sProcessName, false);
         }

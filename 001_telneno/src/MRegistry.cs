@@ -130,7 +130,7 @@ namespace telneno
             //查找某个软件是否在注册表内
             SearchClassesRoot(ref oResult, ref oAllRegistry);
             SearchClasses(CLASSES_INSTALLER_PRODUCTS, ref oResult, ref oAllRegistry);
-            SearchSearchSubKeyWithType(USERDATA_INSTALLER, ref oResult, ref oAllRegistry);
+            SearchSubKeyWithType(USERDATA_INSTALLER, ref oResult, ref oAllRegistry);
             SearchSubKey(CLASSES_INSTALLER_FEATURE, ref oResult, ref oAllRegistry);
             SearchKey(FOLDERS_INSTALLER, ref oResult, ref oAllRegistry);
             SearchKey(ROOT_INSTALLER_FOLDERS, ref oResult, ref oAllRegistry);
@@ -143,7 +143,7 @@ namespace telneno
         {
             SearchClassesRoot(ref cNames, ref cResult);
             SearchClasses(CLASSES_INSTALLER_PRODUCTS, ref cNames, ref cResult);
-            SearchSearchSubKeyWithType(USERDATA_INSTALLER, ref cNames, ref cResult);
+            SearchSubKeyWithType(USERDATA_INSTALLER, ref cNames, ref cResult);
             SearchSubKey(CLASSES_INSTALLER_FEATURE, ref cNames, ref cResult);
             SearchKey(FOLDERS_INSTALLER, ref cNames, ref cResult);
             SearchKey(ROOT_INSTALLER_FOLDERS, ref cNames, ref cResult);
@@ -259,7 +259,7 @@ namespace telneno
             }
         }
 
-        private static void SearchSearchSubKeyWithType(string sLocation, ref List<string> cNames, ref List<string> cRegistry)
+        private static void SearchSubKeyWithType(string sLocation, ref List<string> cNames, ref List<string> cRegistry)
         {
             using (RegistryKey subKey = Registry.LocalMachine.OpenSubKey(sLocation))
             {

@@ -58,13 +58,13 @@ namespace telneno
                         bRetour = SetForegroundWindow(oProcess.MainWindowHandle);
                     }
                 }
-                catch (Win32Exception ex1)
+                catch (Win32Exception)
                 {
                     // DO NOTHING
                 }
-                catch (Exception ex2)
+                catch (Exception oException)
                 {
-                    MError.Process(ex2, ex2.Message);
+                    MError.Process(oException, oException.Message);
                 }
             }
             return bRetour;
@@ -638,7 +638,7 @@ namespace telneno
 
                 return bool.Parse(oValue.ToString());
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 // DO NOTHING
             }

@@ -16,10 +16,10 @@ namespace telneno
         public static object ReflexionCallMethod(object oTest, string sName)
         {
             // Obtenir le pointeur de la méthode.
-            var mi = oTest.GetType().GetMethod(sName);
+            var oMethod = oTest.GetType().GetMethod(sName);
 
             // Appler la méthode (sans paramètre.)
-            object oResult = mi.Invoke(oTest, null);
+            object oResult = oMethod.Invoke(oTest, null);
 
             return oResult;
         }
@@ -31,10 +31,10 @@ namespace telneno
         public static object ReflexionCallMethod(object oTest, Type oTestType, string sName)
         {
             // Obtenir le pointeur de la méthode.
-            var mi = oTestType.GetMethod(sName);
+            var oMethod = oTestType.GetMethod(sName);
 
             // Appler la méthode (sans paramètre.)
-            object oResult = mi.Invoke(oTest, null);
+            object oResult = oMethod.Invoke(oTest, null);
 
             return oResult;
         }

@@ -311,8 +311,8 @@ namespace telneno
                 {
                     // Output buffer for the IOControl call; the keep-alive control writes no data
                     // back.
-                    byte[] aWithOutTimerDefineer = BitConverter.GetBytes((int)0);
-                    m_oReceiveSocket.IOControl(IOControlCode.KeepAliveValues, GetKeepAliveTimeValue(m_nKeepAliveTime, m_nKeepAliveInterval), aWithOutTimerDefineer);
+                    byte[] aOutValue = BitConverter.GetBytes(0);
+                    m_oReceiveSocket.IOControl(IOControlCode.KeepAliveValues, GetKeepAliveTimeValue(m_nKeepAliveTime, m_nKeepAliveInterval), aOutValue);
                 }
             }
         }
