@@ -355,7 +355,7 @@ namespace telneno.Tests
             MainForm oForm = OpenWithUnits();
             Field<TabControl>(oForm, "m_oMainTab").SelectedIndex = 2;
             SelectUnit(oForm, UNIT);
-            ProgressBar oProgress = Field<ProgressBar>(oForm, "oOperationProgressBar");
+            ProgressBar oProgress = Field<ProgressBar>(oForm, "m_oOperationProgressBar");
             int nMaximum = 0;
             Field<Button>(oForm, "m_oConfigRefreshButton").PerformClick();
             PumpUntil(() =>
@@ -365,7 +365,7 @@ namespace telneno.Tests
             });
             Assert.Contains("KCU-1P-0001 refresh in progress.", Details(oForm));
             Assert.True(nMaximum >= 75, "progress " + nMaximum);
-            Assert.False(Field<Panel>(oForm, "oOperationPanel").Visible);
+            Assert.False(Field<Panel>(oForm, "m_oOperationPanel").Visible);
         }
 
         [Fact]

@@ -21,22 +21,22 @@ namespace telneno.SystemConfigApp
         {
             if (e.Index < 0) return;
 
-            ComboBox combo = sender as ComboBox;
+            ComboBox oCombo = sender as ComboBox;
 
             if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
             {
                 using (SolidBrush oBackBrush = new SolidBrush(HighlightColor), oTextBrush = new SolidBrush(HighlightTextColor))
                 {
                     e.Graphics.FillRectangle(oBackBrush, e.Bounds);
-                    e.Graphics.DrawString(combo.Items[e.Index].ToString(), e.Font, oTextBrush, new Point(e.Bounds.X, e.Bounds.Y));
+                    e.Graphics.DrawString(oCombo.Items[e.Index].ToString(), e.Font, oTextBrush, new Point(e.Bounds.X, e.Bounds.Y));
                 }
             }
             else
             {
-                using (SolidBrush oBackBrush = new SolidBrush(combo.BackColor), oTextBrush = new SolidBrush(combo.ForeColor))
+                using (SolidBrush oBackBrush = new SolidBrush(oCombo.BackColor), oTextBrush = new SolidBrush(oCombo.ForeColor))
                 {
                     e.Graphics.FillRectangle(oBackBrush, e.Bounds);
-                    e.Graphics.DrawString(combo.Items[e.Index].ToString(), e.Font, oTextBrush, new Point(e.Bounds.X, e.Bounds.Y));
+                    e.Graphics.DrawString(oCombo.Items[e.Index].ToString(), e.Font, oTextBrush, new Point(e.Bounds.X, e.Bounds.Y));
                 }
             }
             e.DrawFocusRectangle();

@@ -14,12 +14,12 @@ namespace telneno.SystemConfigApp
         private const int COMM_UNITS_TIMEOUT_MS = 10000;
         private static readonly ManualResetEvent g_oCommUnitsReceived = new(false);
 
-        private static Manager.FCommUnitUpdate ConsoleCommUnitUpdate = new((Dictionary<string, CommUnitInfo> cCommUnits) =>
+        private static Manager.FCommUnitUpdate g_fConsoleCommUnitUpdate = new((Dictionary<string, CommUnitInfo> cCommUnits) =>
         {
             g_oCommUnitsReceived.Set();
         });
 
-        private static Manager.FNotification ConsoleNotification = new((string sNotification, uint nIndentation) =>
+        private static Manager.FNotification g_fConsoleNotification = new((string sNotification, uint nIndentation) =>
         {
             Console.WriteLine("{0}{1}", new string(' ', 3 * (int)nIndentation), sNotification);
         });
@@ -28,7 +28,7 @@ namespace telneno.SystemConfigApp
         {
             int nReturn = UPDATE_OK;
             int nFailedDevices = 0;
-            Manager oManager = new(ConsoleCommUnitUpdate, ConsoleNotification!);
+            Manager oManager = new(g_fConsoleCommUnitUpdate, g_fConsoleNotification);
             oManager.ConnectToService();
             if (!oManager.Initialize()) { oManager.DisconnectFromService(); return UPDATE_TOTAL_FAILURE; }
             // The units come with the monitor's first reply

@@ -89,9 +89,9 @@ namespace telneno.SystemConfigApp
             m_oConfigActuatorHeader = new System.Windows.Forms.ColumnHeader();
             m_oConfigActuatorAssignationHeader = new System.Windows.Forms.ColumnHeader();
             m_oConfigActuatorPositionHeader = new System.Windows.Forms.ColumnHeader();
-            oOperationPanel = new System.Windows.Forms.Panel();
-            oOperationLabel = new System.Windows.Forms.Label();
-            oOperationProgressBar = new System.Windows.Forms.ProgressBar();
+            m_oOperationPanel = new System.Windows.Forms.Panel();
+            m_oOperationLabel = new System.Windows.Forms.Label();
+            m_oOperationProgressBar = new System.Windows.Forms.ProgressBar();
             m_oAdvancedButton = new System.Windows.Forms.Button();
             m_oAdvancedPanel = new System.Windows.Forms.Panel();
             m_oDetailsBox = new System.Windows.Forms.TextBox();
@@ -551,31 +551,31 @@ namespace telneno.SystemConfigApp
             m_oConfigActuatorPositionHeader.Text = "Position";
             m_oConfigActuatorPositionHeader.Width = 130;
             // 
-            // oOperationPanel
+            // m_oOperationPanel
             // 
-            oOperationPanel.BackColor = System.Drawing.Color.FromArgb(51, 51, 51);
-            oOperationPanel.Controls.Add(oOperationLabel);
-            oOperationPanel.Controls.Add(oOperationProgressBar);
-            oOperationPanel.Location = new System.Drawing.Point(10, 58);
-            oOperationPanel.Name = "oOperationPanel";
-            oOperationPanel.Size = new System.Drawing.Size(980, 530);
-            oOperationPanel.Visible = false;
+            m_oOperationPanel.BackColor = System.Drawing.Color.FromArgb(51, 51, 51);
+            m_oOperationPanel.Controls.Add(m_oOperationLabel);
+            m_oOperationPanel.Controls.Add(m_oOperationProgressBar);
+            m_oOperationPanel.Location = new System.Drawing.Point(10, 58);
+            m_oOperationPanel.Name = "m_oOperationPanel";
+            m_oOperationPanel.Size = new System.Drawing.Size(980, 530);
+            m_oOperationPanel.Visible = false;
             // 
-            // oOperationLabel
+            // m_oOperationLabel
             // 
-            oOperationLabel.Font = new System.Drawing.Font("Segoe UI", 13F);
-            oOperationLabel.ForeColor = System.Drawing.Color.White;
-            oOperationLabel.Location = new System.Drawing.Point(90, 180);
-            oOperationLabel.Name = "oOperationLabel";
-            oOperationLabel.Size = new System.Drawing.Size(800, 80);
-            oOperationLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            m_oOperationLabel.Font = new System.Drawing.Font("Segoe UI", 13F);
+            m_oOperationLabel.ForeColor = System.Drawing.Color.White;
+            m_oOperationLabel.Location = new System.Drawing.Point(90, 180);
+            m_oOperationLabel.Name = "m_oOperationLabel";
+            m_oOperationLabel.Size = new System.Drawing.Size(800, 80);
+            m_oOperationLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
-            // oOperationProgressBar
+            // m_oOperationProgressBar
             // 
-            oOperationProgressBar.Location = new System.Drawing.Point(90, 280);
-            oOperationProgressBar.Name = "oOperationProgressBar";
-            oOperationProgressBar.Size = new System.Drawing.Size(800, 30);
-            oOperationProgressBar.Style = System.Windows.Forms.ProgressBarStyle.Marquee;
+            m_oOperationProgressBar.Location = new System.Drawing.Point(90, 280);
+            m_oOperationProgressBar.Name = "m_oOperationProgressBar";
+            m_oOperationProgressBar.Size = new System.Drawing.Size(800, 30);
+            m_oOperationProgressBar.Style = System.Windows.Forms.ProgressBarStyle.Marquee;
             // 
             // m_oAdvancedButton
             // 
@@ -607,7 +607,7 @@ namespace telneno.SystemConfigApp
             BackColor = System.Drawing.Color.FromArgb(51, 51, 51);
             ClientSize = new System.Drawing.Size(1000, 771);
             Controls.Add(m_oTopLinePanel);
-            Controls.Add(oOperationPanel);
+            Controls.Add(m_oOperationPanel);
             Controls.Add(m_oMainTab);
             Controls.Add(m_oAdvancedButton);
             Controls.Add(m_oAdvancedPanel);

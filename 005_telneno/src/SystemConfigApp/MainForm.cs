@@ -52,7 +52,7 @@ namespace telneno.SystemConfigApp
         bool m_bFormClosing;
         readonly OnLoadUpdater m_oOnLoadUpdater;
 
-        private bool m_oHiddenTitleBarDrag;
+        private bool m_bHiddenTitleBarDrag;
         private PictureBox m_oHiddenTitleBar = new PictureBox();
         private Label m_oHiddenTitleBarCloseButton = new Label();
         private Point m_oHiddenTitleBarMoveStartPoint = new Point(0, 0);
@@ -90,9 +90,9 @@ namespace telneno.SystemConfigApp
         private Label m_oConfigActSurgeLabel;
         private Label m_oConfigActSwayLabel;
         private Label m_oConfigActYawLabel;
-        private Panel oOperationPanel;
-        private Label oOperationLabel;
-        private ProgressBar oOperationProgressBar;
+        private Panel m_oOperationPanel;
+        private Label m_oOperationLabel;
+        private ProgressBar m_oOperationProgressBar;
         private Button m_oAdvancedButton;
         private TabPage m_oAcmTypeSwitch;
         private TreeView m_oRankSwitchCommUnitTreeView;
@@ -228,11 +228,11 @@ namespace telneno.SystemConfigApp
 
                 try
                 {
-                    sAppCastPath = MRegistry.GetLocalMachineRegistryValue("SOFTWARE\\TELNENO\\System Configurator", "AppCast") as string;
+                    sAppCastPath = MRegistry.GetLocalMachineRegistryValue(UpdaterConstants.BASE_REGPATH, UpdaterConstants.APPCAST_REGVALUE) as string;
                 }
                 catch (Exception e)
                 {
-                    Notify(string.Format("Can't read registry key {0}\\{1}: {2}", "SOFTWARE\\TELNENO\\System Configurator", "AppCast", e.Message));
+                    Notify(string.Format("Can't read registry key {0}\\{1}: {2}", UpdaterConstants.BASE_REGPATH, UpdaterConstants.APPCAST_REGVALUE, e.Message));
                 }
 
                 m_oOnLoadUpdater = new OnLoadUpdater(this.Icon, sAppCastPath);
@@ -412,9 +412,9 @@ namespace telneno.SystemConfigApp
             }
         }
 
-        protected void OnFirmwareNotification(string sNotification, uint nIdentation)
+        protected void OnFirmwareNotification(string sNotification, uint nIndentation)
         {
-            Notify(sNotification, nIdentation);
+            Notify(sNotification, nIndentation);
         }
 
         private void UpdateCommUnitForFirmwareUpdate(Dictionary<string, CommUnitInfo> cCommUnits)

@@ -91,7 +91,7 @@ namespace telneno.SystemConfigApp
         // Callbacks
         //=================================================================================================================
         public delegate void FCommUnitUpdate(Dictionary<string, CommUnitInfo> cCommUnits);
-        public delegate void FNotification(string sNotification, uint nIdentation = 0);
+        public delegate void FNotification(string sNotification, uint nIndentation = 0);
 
         private readonly FNotification m_fOnNotification;
         private readonly FCommUnitUpdate m_fOnCommUnitUpdate;
@@ -189,17 +189,17 @@ namespace telneno.SystemConfigApp
             // cluster
             try
             {
-                var doc = new System.Xml.XmlDocument();
-                doc.Load(m_sFirmwareReleaseFile);
-                var firmwareReleaseNameNode = doc.SelectSingleNode("Cluster/Array[Name = 'Release Name']/String[position() = last()]/Val");
-                if (firmwareReleaseNameNode != null)
+                var oDocument = new XmlDocument();
+                oDocument.Load(m_sFirmwareReleaseFile);
+                var oReleaseNameNode = oDocument.SelectSingleNode("Cluster/Array[Name = 'Release Name']/String[position() = last()]/Val");
+                if (oReleaseNameNode != null)
                 {
-                    m_sFirmwareReleaseName = firmwareReleaseNameNode.InnerText;
+                    m_sFirmwareReleaseName = oReleaseNameNode.InnerText;
                 }
             }
-            catch (Exception exception)
+            catch (Exception oException)
             {
-                Notify($"Failed to load release file: {exception.Message}");
+                Notify($"Failed to load release file: {oException.Message}");
                 return false;
             }
 
@@ -447,35 +447,35 @@ namespace telneno.SystemConfigApp
             {
                 if (oSubDevice.Name.Equals(PROGINFO_MSG_ACTUATOR))
                 {
-                    Acm.Actuator actuator = new Acm.Actuator();
+                    Acm.Actuator oActuator = new Acm.Actuator();
 
-                    actuator.Serial = oSubDevice.Attributes[PROGINFO_MSG_SERIAL] != null ? oSubDevice.Attributes[PROGINFO_MSG_SERIAL].Value : "Unknown serial number";
+                    oActuator.Serial = oSubDevice.Attributes[PROGINFO_MSG_SERIAL] != null ? oSubDevice.Attributes[PROGINFO_MSG_SERIAL].Value : "Unknown serial number";
                     if (oSubDevice.Attributes[PROGINFO_MSG_CONFIG_MODEL] != null)
                     {
-                        actuator.Configured.SetVendorAndProductId(oSubDevice.Attributes[PROGINFO_MSG_CONFIG_MODEL].Value);
+                        oActuator.Configured.SetVendorAndProductId(oSubDevice.Attributes[PROGINFO_MSG_CONFIG_MODEL].Value);
                     }
                     if (oSubDevice.Attributes[PROGINFO_MSG_CONFIG_MODEL_NAME] != null)
                     {
-                        actuator.Configured.Name = oSubDevice.Attributes[PROGINFO_MSG_CONFIG_MODEL_NAME].Value;
+                        oActuator.Configured.Name = oSubDevice.Attributes[PROGINFO_MSG_CONFIG_MODEL_NAME].Value;
                     }
                     if (oSubDevice.Attributes[PROGINFO_MSG_MODEL] != null)
                     {
-                        actuator.Embedded.SetVendorAndProductId(oSubDevice.Attributes[PROGINFO_MSG_MODEL].Value);
+                        oActuator.Embedded.SetVendorAndProductId(oSubDevice.Attributes[PROGINFO_MSG_MODEL].Value);
                     }
                     if (oSubDevice.Attributes[PROGINFO_MSG_MODEL_NAME] != null)
                     {
-                        actuator.Embedded.Name = oSubDevice.Attributes[PROGINFO_MSG_MODEL_NAME].Value;
+                        oActuator.Embedded.Name = oSubDevice.Attributes[PROGINFO_MSG_MODEL_NAME].Value;
                     }
                     if (oSubDevice.Attributes[PROGINFO_MSG_VERSION] != null)
                     {
-                        actuator.SetVersions(oSubDevice.Attributes[PROGINFO_MSG_VERSION].Value);
+                        oActuator.SetVersions(oSubDevice.Attributes[PROGINFO_MSG_VERSION].Value);
                     }
                     if (oSubDevice.Attributes[PROGINFO_MSG_AXIS] != null)
                     {
-                        uint.TryParse(oSubDevice.Attributes[PROGINFO_MSG_AXIS].Value, out uint axis);
-                        actuator.Axis = axis;
+                        uint.TryParse(oSubDevice.Attributes[PROGINFO_MSG_AXIS].Value, out uint nAxis);
+                        oActuator.Axis = nAxis;
                     }
-                    cActuators.Add(actuator);
+                    cActuators.Add(oActuator);
                 }
             }
             return cActuators;
@@ -639,10 +639,10 @@ namespace telneno.SystemConfigApp
                                 // Update notification list with acm device found
                                 if (m_cCommUnits[sCommUnit].m_cConnectedDevices.ContainsKey(CommUnitInfo.DeviceType.Acm2))
                                 {
-                                    foreach (var device in m_cCommUnits[sCommUnit].m_cConnectedDevices[CommUnitInfo.DeviceType.Acm2])
+                                    foreach (var oDevice in m_cCommUnits[sCommUnit].m_cConnectedDevices[CommUnitInfo.DeviceType.Acm2])
                                     {
-                                        Acm acmDevice = device.Value as Acm;
-                                        Notify($"{acmDevice.GetSimpleName()} detected", 1);
+                                        Acm oAcmDevice = oDevice.Value as Acm;
+                                        Notify($"{oAcmDevice.GetSimpleName()} detected", 1);
                                     }
                                 }
                                 return true;
@@ -1255,9 +1255,9 @@ namespace telneno.SystemConfigApp
 
         #region private functions
 
-        private void Notify(string sNotification, uint nIdentation = 0)
+        private void Notify(string sNotification, uint nIndentation = 0)
         {
-            m_fOnNotification?.Invoke(sNotification, nIdentation);
+            m_fOnNotification?.Invoke(sNotification, nIndentation);
         }
         #endregion
 

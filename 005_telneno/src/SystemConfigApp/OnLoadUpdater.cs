@@ -25,13 +25,13 @@ namespace telneno.SystemConfigApp
         /// <param name="oIcon">Application icon.</param>
         /// <param name="sAppCast">Software release repository URL.</param>
         public OnLoadUpdater(Icon? oIcon, string? sAppCast) : base(sAppCast ?? UpdaterConstants.APPCAST_URL,
-                                                                   ExtractVersion(UpdaterConstants.g_sVersion),
+                                                                   ExtractVersion(UpdaterConstants.g_oVersion),
                                                                    "System Configurator",
                                                                    false,
-                                                                   new OnDemandUIFactory(oIcon, "System Configurator"),
+                                                                   new OnDemandUIFactory(oIcon, UpdaterConstants.UI_APP_NAME),
                                                                    new AlwaysOnUpdaterEnabler())
         {
-            ZipRelativeSetupPath = "Setup.exe"; // Pull setup.exe from ZIP
+            ZipRelativeSetupPath = UpdaterConstants.ZIP_RELATIVE_SETUP_PATH; // Pull setup.exe from ZIP
         }
 
         /// <summary>

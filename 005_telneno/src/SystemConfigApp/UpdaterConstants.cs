@@ -1,6 +1,6 @@
 /*
  * Holds the shared names, registry location and release feed for the updater, plus the installed
- * version, which is read once. g_sVersion is built from the product version string reported for
+ * version, which is read once. g_oVersion is built from the product version string reported for
  * INSTALLED_APP_NAME. As a static readonly field, it is evaluated when the class is first used,
  * and the Version constructor throws if that string cannot be parsed.
  */
@@ -29,6 +29,6 @@ namespace telneno.SystemConfigApp
         /// <summary>
         /// OnLoadUpdater trims this value to three parts before passing it to the updater.
         /// </summary>
-        public static readonly Version g_sVersion = new Version(MMsiUtils.GetMsiProductVersion(INSTALLED_APP_NAME, true));
+        public static readonly Version g_oVersion = new Version(MMsiUtils.GetMsiProductVersion(INSTALLED_APP_NAME, true));
     }
 }

@@ -1,10 +1,6 @@
-#region
-
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-
-#endregion
 
 namespace telneno.SystemConfigApp {
     /// <summary>

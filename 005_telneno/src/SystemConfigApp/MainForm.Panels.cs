@@ -401,7 +401,7 @@ namespace telneno.SystemConfigApp
         {
             // The running message is set on every call, so it is already in place when the
             // operation panel next becomes visible.
-            oOperationLabel.Text = PROGRESS_RUNNING_MSG;
+            m_oOperationLabel.Text = PROGRESS_RUNNING_MSG;
             // While an operation runs, the whole main tab is disabled, so no other action can be
             // started from it.
             m_oMainTab.Enabled = !bTurnOn;
@@ -434,16 +434,16 @@ namespace telneno.SystemConfigApp
             #endregion
             // The panel's visibility and the z-order swap below decide whether the operation panel
             // or the main tab sits on top.
-            oOperationPanel.Visible = bTurnOn;
+            m_oOperationPanel.Visible = bTurnOn;
             if (bTurnOn)
             {
                 m_oMainTab.SendToBack();
-                oOperationPanel.BringToFront();
+                m_oOperationPanel.BringToFront();
             }
             else
             {
                 m_oMainTab.BringToFront();
-                oOperationPanel.SendToBack();
+                m_oOperationPanel.SendToBack();
             }
         }
 
@@ -508,7 +508,7 @@ namespace telneno.SystemConfigApp
                                 }
 
                                 // Switch to Block mode in case of rollback
-                                if (nProgression != 100 && oOperationProgressBar.Style == ProgressBarStyle.Marquee)
+                                if (nProgression != 100 && m_oOperationProgressBar.Style == ProgressBarStyle.Marquee)
                                 {
                                     // The bar is in marquee mode only after 100 was reached. A
                                     // later value below 100 returns it to blocks so numeric
@@ -519,7 +519,7 @@ namespace telneno.SystemConfigApp
                                 // The lambda captures nProgression by reference. Invoke waits for
                                 // the UI thread to run it, so the value written is the one just
                                 // parsed.
-                                Invoke((MethodInvoker)(() => oOperationProgressBar.Value = nProgression));
+                                Invoke((MethodInvoker)(() => m_oOperationProgressBar.Value = nProgression));
                             }
                             catch (SocketException)
                             {
@@ -565,17 +565,17 @@ namespace telneno.SystemConfigApp
             switch (eMode)
             {
                 case EProgressBarMode.eMarquee:
-                    oOperationProgressBar.Style = ProgressBarStyle.Marquee;
+                    m_oOperationProgressBar.Style = ProgressBarStyle.Marquee;
                     // In marquee style Value is not drawn as progress, so 20 only becomes visible
                     // as a starting point if the bar is switched back to blocks.
-                    oOperationProgressBar.Value = 20;
+                    m_oOperationProgressBar.Value = 20;
                     break;
                 case EProgressBarMode.eBlock:
-                    oOperationProgressBar.Style = ProgressBarStyle.Blocks;
+                    m_oOperationProgressBar.Style = ProgressBarStyle.Blocks;
                     // Restoring the 0 to 100 range matches the percentages that _ProgressionUpdate
                     // writes into Value.
-                    oOperationProgressBar.Maximum = 100;
-                    oOperationProgressBar.Minimum = 0;
+                    m_oOperationProgressBar.Maximum = 100;
+                    m_oOperationProgressBar.Minimum = 0;
                     break;
             }
         }
@@ -803,7 +803,7 @@ namespace telneno.SystemConfigApp
         private void HiddenTitleBar_MouseUp(object sender, MouseEventArgs e)
         {
             // Releasing the mouse ends the drag, so later moves no longer shift the window.
-            m_oHiddenTitleBarDrag = false;
+            m_bHiddenTitleBarDrag = false;
         }
 
         private void HiddenTitleBar_MouseDown(object sender, MouseEventArgs e)
@@ -811,12 +811,12 @@ namespace telneno.SystemConfigApp
             // The press point is stored as an offset within the title bar, so the window keeps the
             // same point under the cursor while it moves.
             m_oHiddenTitleBarMoveStartPoint = e.Location;
-            m_oHiddenTitleBarDrag = true;
+            m_bHiddenTitleBarDrag = true;
         }
 
         private void HiddenTitleBar_MouseMove(object sender, MouseEventArgs e)
         {
-            if (m_oHiddenTitleBarDrag)
+            if (m_bHiddenTitleBarDrag)
             {
                 Point cPoint = PointToScreen(new Point(e.X, e.Y));
                 // Subtracting the stored press offset from the cursor's screen position gives the
