@@ -6,7 +6,7 @@ namespace telneno.KineChain
         #region Constructor
         public GetKinetoneDecodingStatsCmd(ushort nSeat, bool bClear, ushort nIndex)
             : base(nSeat, EChainCommand.KC_GETSET_KT_DECODING_STATS,
-                (ushort)((bClear ? 0x8000 : 0) + (nIndex << 7))
+                (ushort)((bClear ? MessageConsts.KC_RESET_KINETONE_DECODING_STATS : 0) + (nIndex << 7))
         )
         { }
         #endregion

@@ -10,7 +10,7 @@ namespace telneno.KineChain
 
         public GetSelectedSeatNbCmd(ushort nSeat) 
             : base(
-                nSeat, EChainCommand.GetSelectedSeatNb, 0x8000
+                nSeat, EChainCommand.KC_GET_SELECTED_SEATNB, 0x8000
         ) { }
 
         #endregion

@@ -8,10 +8,10 @@ namespace telneno.KineChain
     {
         #region Constructor
         public GetSetChainPowerStatusCmd(ushort nSeat, bool bReadOnly, ushort? nChain)
-            : base(nSeat, EChainCommand.GetSetChainPowerStatus,
-                (ushort)(((!bReadOnly && nChain == null) ? 0x8000 : 0) +
-                (!bReadOnly && (nChain != null) ? 0x4000 : 0) +
-                ((nChain != null) ? (nChain.Value & 0xf) : 0))
+            : base(nSeat, EChainCommand.KC_SETGET_CHAIN_POWER_STATUS,
+                (ushort)(((!bReadOnly && nChain == null) ? MessageConsts.KC_SETGET_CHAINPOWER_PULSEALL : 0) +
+                (!bReadOnly && (nChain != null) ? MessageConsts.KC_SETGET_CHAINPOWER_PULSEONE : 0) +
+                ((nChain != null) ? (nChain.Value & MessageConsts.KC_SETGET_CHAINPOWER_CHAIN_MASK) : 0))
         ) { }
         #endregion
     }

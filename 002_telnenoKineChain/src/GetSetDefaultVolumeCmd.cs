@@ -5,8 +5,8 @@ namespace telneno.KineChain
     {
         #region Constructor
         public GetSetDefaultVolumeCmd(ushort nSeat, bool bRead, ushort? nVolume)
-            : base(nSeat, EChainCommand.GetSetDefaultVolume,
-                (ushort)(bRead ? 0 : (0x8000 + nVolume))
+            : base(nSeat, EChainCommand.KC_GETSET_DEFAULTVOLUME,
+                (ushort)(bRead ? 0 : (MessageConsts.KC_SET_DEFAULTVOLUME + nVolume))
         )
         { }
         #endregion

@@ -5,8 +5,8 @@ namespace telneno.KineChain
     {
         #region Constructor
         public GetSetLabelSymbolsCmd(ushort nSeat, bool bClear, bool bWrite, ushort nPosition, char sCharacter)
-            : base(nSeat, EChainCommand.GetSetLabelSymbols,
-                (ushort)((bClear ? 0x8000 : 0) | (bWrite ? 0x4000 : 0) | ((nPosition << 8) & 0x700) | (sCharacter & 0xff))
+            : base(nSeat, EChainCommand.KC_SETGET_LABELSYMBOLS,
+                (ushort)((bClear ? MessageConsts.KC_SETGET_LABELSYMBOLS_CLRBL : 0) | (bWrite ? MessageConsts.KC_SETGET_LABELSYMBOLS_WNRLBL : 0) | ((nPosition << 8) & MessageConsts.KC_SETGET_LABELSYMBOLS_POSITION_MASK) | (sCharacter & MessageConsts.KC_SETGET_LABELSYMBOLS_CHARACTER_MASK))
         )
         { }
         #endregion

@@ -6,9 +6,9 @@ namespace telneno.KineChain
     public class GetSetRifControlsCmd : KcCommand
     {
         #region Constructor
-        public GetSetRifControlsCmd(ushort nSeat, bool bRead, ushort? nValue, ERifParam? otype)
-            : base(nSeat, EChainCommand.GetSetRifControls,
-                (ushort)(bRead ? 0 : (1 << (int)otype) + (nValue << 15))
+        public GetSetRifControlsCmd(ushort nSeat, bool bRead, ushort? nValue, ERifParam? eType)
+            : base(nSeat, EChainCommand.KC_GETSET_RIFCONTROLS,
+                (ushort)(bRead ? 0 : (1 << (int)eType) + (nValue << 15))
         )
         { }
         #endregion

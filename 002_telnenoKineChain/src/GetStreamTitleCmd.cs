@@ -11,7 +11,7 @@ namespace telneno.KineChain
         /// <param name="nSeat">The KC seat at which the command should be interpreted.</param>
         /// <param name="nPacketIndex">The index of the packet being read.</param>
         public GetStreamTitleCmd(ushort nSeat, ushort nPacketIndex) : base(
-                nSeat, EChainCommand.GetStreamTitle,
+                nSeat, EChainCommand.KC_GET_STREAM_TITLE,
                 (ushort)(nPacketIndex * 8 << 8)
         ) { }
 

@@ -5,7 +5,7 @@ namespace telneno.KineChain
     {
         #region Constructor(s)
         public ClearKcAdapterAllFaultCntCmd(ushort nSeat)
-            : base(nSeat, EChainCommand.KcAdapterClearFaultCntAll, 0xB44B)
+            : base(nSeat, EChainCommand.KC_CLR_KCAFAULT_CNT, MessageConsts.KC_CLR_KCA_FLTCNT_KEY)
         { }
         #endregion
     }
@@ -15,7 +15,7 @@ namespace telneno.KineChain
     {
         #region Constructor(s)
         public ClearTimeCntCmd(ushort nSeat)
-            : base(nSeat, EChainCommand.ClearTimeCnt, 0x0003)
+            : base(nSeat, EChainCommand.KC_CLRTIME_COUNTERS, (ushort)(MessageConsts.KC_TIME_ENERGIZED_DAT | MessageConsts.KC_TIME_MOTOR_POWERED_ORRUNNING_DAT))
         { }
         #endregion
     }
@@ -25,7 +25,7 @@ namespace telneno.KineChain
     {
         #region Constructor(s)
         public ClearFaultAllCmd(ushort nSeat)
-            : base(nSeat, EChainCommand.ClearFaultAll, 0x4BB4)
+            : base(nSeat, EChainCommand.KC_CLRFAULT_ACTALL, MessageConsts.KC_CLR_FAULT_KEY)
         { }
         #endregion
     }
@@ -36,7 +36,7 @@ namespace telneno.KineChain
     {
         #region Constructor(s)
         public ClearFaultCntAllCmd(ushort nSeat)
-            : base(nSeat, EChainCommand.ClearFaultCntAll, 0xB44B)
+            : base(nSeat, EChainCommand.KC_CLRFAULT_CNT_ALLACT, MessageConsts.KC_CLR_FLTCNT_KEY)
         { }
         #endregion
     }
@@ -47,7 +47,7 @@ namespace telneno.KineChain
     {
         #region Constructor(s)
         public EraseSeatNbCmd(ushort nSeat)
-            : base(nSeat, EChainCommand.EraseSeatNb, 0xA55A)
+            : base(nSeat, EChainCommand.KC_ERA_SEATNB, MessageConsts.KC_ERA_SEATNB_KEY)
         { }
         #endregion
     }
@@ -58,7 +58,7 @@ namespace telneno.KineChain
     {
         #region Constructor(s)
         public PushEraseKeyCmd(ushort nSeat)
-            : base(nSeat, EChainCommand.PushEraseKey, 0x5AA5)
+            : base(nSeat, EChainCommand.KC_ERA_PUSH_KEY, MessageConsts.KC_ERA_PUSH_SEATNB_KEY)
         { }
         #endregion
     }
@@ -69,7 +69,7 @@ namespace telneno.KineChain
     {
         #region Constructor(s)
         public SetEnumSelectorCmd(ushort nSeat, bool bEnable, bool bEnableGateway)
-            : base(nSeat, EChainCommand.SetEnumSelector, (ushort)(bEnable == false ? 0 : (bEnableGateway == false ? 1 : 2)))
+            : base(nSeat, EChainCommand.KC_SETENUMSELECTOR, bEnable == false ? MessageConsts.KC_ENUM_SELECTOR_DISABLE : (bEnableGateway == false ? MessageConsts.KC_ENUM_SELECTOR_ENABLE : MessageConsts.KC_ENUM_SELECTOR_ENABLE_GATEWAY))
         { }
         #endregion
     }
@@ -80,7 +80,7 @@ namespace telneno.KineChain
     {
         #region Constructor(s)
         public SetSeatNbCmd(ushort nSeat, ushort nNewSeatNb)
-            : base(nSeat, EChainCommand.SetSeatNb, nNewSeatNb)
+            : base(nSeat, EChainCommand.KC_SET_SELECTED_SEATNB, nNewSeatNb)
         { }
         #endregion
     }

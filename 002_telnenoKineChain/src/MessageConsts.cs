@@ -26,7 +26,7 @@ namespace telneno.KineChain
         public const UInt16 KC_ENUM_SELECTOR_ENABLE = 1;
         public const UInt16 KC_ENUM_SELECTOR_ENABLE_GATEWAY = 2;
         public const UInt16 KC_RESET_KINETONE_DECODING_STATS = 0x8000;
-        public const UInt16 KC_SET_DEDAULTVOLUME = (0x8000);
+        public const UInt16 KC_SET_DEFAULTVOLUME = (0x8000);
         public const UInt16 KC_DEFAULTVOLUME_MASK = 63;
 
         public const UInt16 MaxSeatVolume = 63;

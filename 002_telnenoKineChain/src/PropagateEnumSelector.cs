@@ -9,7 +9,7 @@ namespace telneno.KineChain
         #region Constructor
         public PropagateEnumSelector(ushort nSeat, bool bEnable) : 
             base(
-                nSeat, EChainCommand.PropagateEnumSelector, bEnable ? (ushort)1 : (ushort)0
+                nSeat, EChainCommand.KC_PROPAGATE_ENUMSELECTOR, bEnable ? MessageConsts.ENABLE_PROPAGATE_ENUMSELECTOR : MessageConsts.DISABLE_PROPAGATE_ENUMSELECTOR
         ) { }
         #endregion
     }

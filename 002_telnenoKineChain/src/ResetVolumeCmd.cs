@@ -4,7 +4,7 @@ namespace telneno.KineChain
     public class ResetVolumeCmd : KcCommand
     {
         public ResetVolumeCmd(ushort nSeat, bool bRead, ushort nMode) : base(
-                nSeat, EChainCommand.ResetVolume,
+                nSeat, EChainCommand.KC_RESET_VOLUME,
                 (ushort)(bRead ? 0x0000 : (0x0008 + nMode))
         )
         { }

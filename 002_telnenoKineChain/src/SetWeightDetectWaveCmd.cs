@@ -5,7 +5,7 @@ namespace telneno.KineChain
     {
         #region Constructor
         public SetWeightDetectWaveCmd(ushort nSeat, bool bPrimaryWave, int? nWave)
-            : base(nSeat, EChainCommand.SetWeightDetectWave,
+            : base(nSeat, EChainCommand.KC_GETSET_WEIGHTDETECT_WAVE,
                 (ushort) (nWave == null  ?
                 ((bPrimaryWave ? 0x0000 : 0x4000)) : (0x8000 + (bPrimaryWave ? 0x0000 : 0x4000) + nWave))
         )
