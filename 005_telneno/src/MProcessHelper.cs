@@ -185,16 +185,16 @@ namespace telneno
         /// Writes value name sProcessName with data sPath, replacing any existing entry of the same
         /// name; the HKLM key needs administrator rights to open for writing.
         /// </summary>
-        public static void AddToStartup(string sProcessName, string sPath, bool IsCurrentUser)
+        public static void AddToStartup(string sProcessName, string sPath, bool bIsCurrentUser)
         {
-            var oKey = IsCurrentUser ? Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true) : Registry.LocalMachine.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
+            var oKey = bIsCurrentUser ? Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true) : Registry.LocalMachine.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
 
             oKey.SetValue(sProcessName, sPath);
         }
 
-        public static void RemoveFromStartup(string sProcessName, bool IsCurrentUser)
+        public static void RemoveFromStartup(string sProcessName, bool bIsCurrentUser)
         {
-            var oKey = IsCurrentUser ? Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true) : Registry.LocalMachine.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
+            var oKey = bIsCurrentUser ? Registry.CurrentUser.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true) : Registry.LocalMachine.OpenSubKey(WIN_REGISTRY_STARTUP_PATH, true);
             // Passing false means a missing value is not an error, so removing an absent entry
             // does nothing.
             oKey.DeleteValue(sProcessName, false);

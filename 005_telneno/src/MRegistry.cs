@@ -132,7 +132,7 @@ namespace telneno
 
             SearchClassesRoot(ref cNames, ref cResult);
             SearchClasses(CLASSES_INSTALLER_PRODUCTS, ref cNames, ref cResult);
-            SearchSearchSubKeyWithType(USERDATA_INSTALLER, ref cNames, ref cResult);
+            SearchSubKeyWithType(USERDATA_INSTALLER, ref cNames, ref cResult);
             SearchSubKey(CLASSES_INSTALLER_FEATURE, ref cNames, ref cResult);
             SearchKey(FOLDERS_INSTALLER, ref cNames, ref cResult);
             SearchKey(ROOT_INSTALLER_FOLDERS, ref cNames, ref cResult);
@@ -146,7 +146,7 @@ namespace telneno
         {
             SearchClassesRoot(ref cNames, ref cResult);
             SearchClasses(CLASSES_INSTALLER_PRODUCTS, ref cNames, ref cResult);
-            SearchSearchSubKeyWithType(USERDATA_INSTALLER, ref cNames, ref cResult);
+            SearchSubKeyWithType(USERDATA_INSTALLER, ref cNames, ref cResult);
             SearchSubKey(CLASSES_INSTALLER_FEATURE, ref cNames, ref cResult);
             SearchKey(FOLDERS_INSTALLER, ref cNames, ref cResult);
             SearchKey(ROOT_INSTALLER_FOLDERS, ref cNames, ref cResult);
@@ -277,7 +277,7 @@ namespace telneno
             }
         }
 
-        private static void SearchSearchSubKeyWithType(string sLocation, ref List<string> cNames, ref List<string> cRegistry)
+        private static void SearchSubKeyWithType(string sLocation, ref List<string> cNames, ref List<string> cRegistry)
         {
             using (RegistryKey oBaseKey = Registry.LocalMachine.OpenSubKey(sLocation))
             {

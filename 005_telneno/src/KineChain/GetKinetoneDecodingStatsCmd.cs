@@ -10,7 +10,7 @@ namespace telneno.KineChain
         // Methods
         //
         public GetKinetoneDecodingStatsCmd(ushort nSeat, bool bClear, ushort nIndex) :
-                                           base(nSeat, EChainCommand.kKinetoneDecodingStats,
+                                           base(nSeat, EChainCommand.KC_GETSET_KT_DECODING_STATS,
                                                 (ushort)((bClear ? (1 << 3) << 12 : 0) + (nIndex << 7)))
         {
         }

@@ -11,7 +11,7 @@ namespace telneno.KineChain
         // Methods
         //
         public GetSetChainPowerStatusCmd(ushort nSeat, bool bReadOnly, ushort? nChain) :
-                                         base(nSeat, EChainCommand.kChainPowerStatus,
+                                         base(nSeat, EChainCommand.KC_SETGET_CHAIN_POWER_STATUS,
                                               (ushort)((!bReadOnly && !nChain.HasValue ? (ushort)(1 << 15) : (ushort)0) +
                                               (!bReadOnly && nChain.HasValue ? (ushort)(1 << 14) : (ushort)0) +
                                               (nChain.HasValue ? (ushort)(nChain.Value & 0x0000000F) : (ushort)0)))

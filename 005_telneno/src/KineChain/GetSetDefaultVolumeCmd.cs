@@ -10,7 +10,7 @@ namespace telneno.KineChain
         // Methods
         //
         public GetSetDefaultVolumeCmd(ushort nSeat, bool bRead, ushort? nVolume) :
-                                      base(nSeat, EChainCommand.kDefaultVolume, (ushort)(bRead ? 0 : (0x8000 + nVolume.Value)))
+                                      base(nSeat, EChainCommand.KC_GETSET_DEFAULTVOLUME, (ushort)(bRead ? 0 : (0x8000 + nVolume.Value)))
         {
         }
     }

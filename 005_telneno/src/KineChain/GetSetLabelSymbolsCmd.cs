@@ -11,7 +11,7 @@ namespace telneno.KineChain
         // Methods
         //
         public GetSetLabelSymbolsCmd(ushort nSeat, bool bClear, bool bWrite, ushort nPosition, char sCharacter) :
-                                     base(nSeat, EChainCommand.kLabelSymbols, (ushort)((bClear ? (1 << 15) : 0) +
+                                     base(nSeat, EChainCommand.KC_SETGET_LABELSYMBOLS, (ushort)((bClear ? (1 << 15) : 0) +
                                                                                        (bWrite ? (1 << 14) : 0) +
                                                                                        ((nPosition << 8) & (0x7 << 8)) +
                                                                                        (sCharacter & 0xFF)))

@@ -10,7 +10,7 @@ namespace telneno.KineChain
         // Methods
         //
         public GetSetRifControlsCmd(ushort nSeat, bool bRead, ushort? nValue, ERifParam? otype) :
-                                    base(nSeat, EChainCommand.kRifControls,
+                                    base(nSeat, EChainCommand.KC_GETSET_RIFCONTROLS,
                                          (ushort)(bRead ? 0 : ((1 << (int)otype.Value) +
                                                                (nValue.Value << 15))))
         {

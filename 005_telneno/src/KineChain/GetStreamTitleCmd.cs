@@ -9,7 +9,7 @@ namespace telneno.KineChain
         // Methods
         //
         public GetStreamTitleCmd(ushort nSeat, ushort nPacketIndex) :
-                                 base(nSeat, EChainCommand.kStreamTitle, (ushort)((nPacketIndex * 8) << 8))
+                                 base(nSeat, EChainCommand.KC_GET_STREAM_TITLE, (ushort)((nPacketIndex * 8) << 8))
         {
         }
     }

@@ -9,7 +9,7 @@ namespace telneno.KineChain
         // Methods
         //
         public ResetVolumeCmd(ushort nSeat, bool bRead, ushort nMode) :
-                              base(nSeat, EChainCommand.kVolumeResetMode, (ushort)(bRead ? 0 : 0x08 + nMode))
+                              base(nSeat, EChainCommand.KC_RESET_VOLUME, (ushort)(bRead ? 0 : 0x08 + nMode))
         {
         }
     }

@@ -11,7 +11,7 @@ namespace telneno.KineChain
         // Methods
         //
         public SetWeightDetectWaveCmd(ushort nSeat, bool bPrimaryWave, int? nWave) :
-                                      base(nSeat, EChainCommand.kWeightDetectWave,
+                                      base(nSeat, EChainCommand.KC_GETSET_WEIGHTDETECT_WAVE,
                                            (ushort)(nWave.HasValue ? 0x8000 +
                                                     (bPrimaryWave ? 0x0000 : 0x4000) + nWave.Value : bPrimaryWave? 0x0000 : 0x4000 ))
         {
