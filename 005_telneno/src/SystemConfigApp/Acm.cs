@@ -115,12 +115,12 @@ namespace telneno.SystemConfigApp
         // model list should be verified to use the new information accordingly
         public static readonly Dictionary<ModelType, ushort> ACM_SLOT_COUNT = new()
         {
-            { ModelType.Acm2,                (ushort)3},
-            { ModelType.AcmLite,             (ushort)2},
-            { ModelType.AcmLiteDualVolt,     (ushort)2},
-            { ModelType.ScorpionEndDriver,   (ushort)1},
-            { ModelType.ScorpionCentral,     (ushort)0},
-            { ModelType.AcmC2000,            (ushort)2 }
+            { ModelType.Acm2,                3},
+            { ModelType.AcmLite,             2},
+            { ModelType.AcmLiteDualVolt,     2},
+            { ModelType.ScorpionEndDriver,   1},
+            { ModelType.ScorpionCentral,     0},
+            { ModelType.AcmC2000,            2 }
         };
 
 

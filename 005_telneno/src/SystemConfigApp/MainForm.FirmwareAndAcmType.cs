@@ -33,7 +33,7 @@ namespace telneno.SystemConfigApp{
             {
                 if (oCommUnitInfo.Value.m_bAvailable)
                 {
-                    string sText = string.Format("{0}", oCommUnitInfo.Value.m_sName);
+                    string sText = oCommUnitInfo.Value.m_sName;
                     TreeNode oHostNode;
 
                     if (!m_oRankSwitchCommUnitTreeView.Nodes.ContainsKey(oCommUnitInfo.Key))
@@ -151,25 +151,25 @@ namespace telneno.SystemConfigApp{
 
         private void SetConfigurationAvailability()
         {            
-            bool available = false;
+            bool bAvailable = false;
             if (m_oConfigCommUnitSelection.SelectedItem != null)
             { 
-                available = !((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).IsForcedUpdateNeeded();
+                bAvailable = !((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).IsForcedUpdateNeeded();
             }
             
-            foreach (var element in m_oConfigOptionGroup.Controls)
+            foreach (var oElement in m_oConfigOptionGroup.Controls)
             {
-                ((Control)element).Enabled = available;
+                ((Control)oElement).Enabled = bAvailable;
             }     
-            m_oConfigVisualGroup.Visible = available;
-            m_oConfigOptionGroup.Enabled = available;
-            m_oConfigOptionGroup.Visible = available;
-            m_oConfigListView.Enabled = available;
-            m_oConfigListView.Visible = available;
-            m_oGroupActualDofConfiguration.Visible = available;
-            m_oConfigApplyButton.Visible = available;
-            m_oConfigRefreshButton.Visible = available;
-            m_oPanelMismatchMessage.Visible = !available;
+            m_oConfigVisualGroup.Visible = bAvailable;
+            m_oConfigOptionGroup.Enabled = bAvailable;
+            m_oConfigOptionGroup.Visible = bAvailable;
+            m_oConfigListView.Enabled = bAvailable;
+            m_oConfigListView.Visible = bAvailable;
+            m_oGroupActualDofConfiguration.Visible = bAvailable;
+            m_oConfigApplyButton.Visible = bAvailable;
+            m_oConfigRefreshButton.Visible = bAvailable;
+            m_oPanelMismatchMessage.Visible = !bAvailable;
         }
 
         /// <summary>

@@ -459,33 +459,33 @@ namespace telneno.SystemConfigApp
                 // Requests are sent from one client, and replies are received on a second client
                 // bound to PROGRESS_BAR_RECEPTION_PORT. The service therefore has to answer on
                 // that fixed port rather than to the sender's port.
-                using (var cSender = new UdpClient())
+                using (var oSender = new UdpClient())
                 {
-                    using (var cReceiver = new UdpClient(PROGRESS_BAR_RECEPTION_PORT))
+                    using (var oReceiver = new UdpClient(PROGRESS_BAR_RECEPTION_PORT))
                     {
                         // The service is polled only on the local machine, at
                         // PROGRESS_BAR_SEND_PORT.
-                        var cSendEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.1"), PROGRESS_BAR_SEND_PORT);
-                        var cReceiveEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
+                        var oSendEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.1"), PROGRESS_BAR_SEND_PORT);
+                        var oReceiveEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
 
                         // Connecting the sender fixes its destination, so the Send calls below
                         // need no endpoint.
-                        cSender.Connect(cSendEndPoint);
+                        oSender.Connect(oSendEndPoint);
 
                         // The same request text, naming the hub, is sent on every poll.
                         string sMessage = $"UDP-GET PROGRESS INFO KCH{nHub}";
-                        byte[] asMessageBuffer = Encoding.UTF8.GetBytes(sMessage);
+                        byte[] aMessageBuffer = Encoding.UTF8.GetBytes(sMessage);
                         int nProgression = 0;
 
                         // To receive the first reponse of the progress bar service, set a time limit.
-                        cReceiver.Client.ReceiveTimeout = 1000;
+                        oReceiver.Client.ReceiveTimeout = 1000;
 
                         // A do-while sends at least one request even if the stop flag was set just
                         // after the thread started.
                         do
                         {
                             // Send trame to progress bar service
-                            cSender.Send(asMessageBuffer, asMessageBuffer.Length);
+                            oSender.Send(aMessageBuffer, aMessageBuffer.Length);
 
                             // Wait for a response (progression status)
                             try
@@ -494,8 +494,8 @@ namespace telneno.SystemConfigApp
                                 // uses continue, which in a do-while jumps straight to the loop
                                 // condition and skips the one-second sleep, so the next request
                                 // goes out at once.
-                                byte[] asReceptionBuffer = cReceiver.Receive(ref cReceiveEndPoint);
-                                string sProgression = Encoding.UTF8.GetString(asReceptionBuffer);
+                                byte[] aReceptionBuffer = oReceiver.Receive(ref oReceiveEndPoint);
+                                string sProgression = Encoding.UTF8.GetString(aReceptionBuffer);
 
                                 // Only a reply that splits on ':' into exactly two non-empty parts
                                 // is parsed. Any other reply keeps the previous nProgression and
@@ -769,11 +769,11 @@ namespace telneno.SystemConfigApp
                         break;
                 }
 
-                var cRect = new RectangleF(e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
+                var oRect = new RectangleF(e.Bounds.X, e.Bounds.Y, e.Bounds.Width, e.Bounds.Height);
 
                 // Only the text is drawn here, over the background that m_oConfigListView_DrawItem
                 // already painted for the row.
-                e.Graphics.DrawString(e.SubItem.Text, DEFAULT_FONT, Brushes.White, cRect, oFormat);
+                e.Graphics.DrawString(e.SubItem.Text, DEFAULT_FONT, Brushes.White, oRect, oFormat);
             }
         }
 
@@ -818,10 +818,10 @@ namespace telneno.SystemConfigApp
         {
             if (m_bHiddenTitleBarDrag)
             {
-                Point cPoint = PointToScreen(new Point(e.X, e.Y));
+                Point oPoint = PointToScreen(new Point(e.X, e.Y));
                 // Subtracting the stored press offset from the cursor's screen position gives the
                 // window's new top-left corner.
-                Location = new Point(cPoint.X - m_oHiddenTitleBarMoveStartPoint.X, cPoint.Y - m_oHiddenTitleBarMoveStartPoint.Y);
+                Location = new Point(oPoint.X - m_oHiddenTitleBarMoveStartPoint.X, oPoint.Y - m_oHiddenTitleBarMoveStartPoint.Y);
             }
         }
 

@@ -18,9 +18,9 @@ namespace telneno.SystemConfigApp {
 			int nAcmCount = 0;
 
 			if(m_oConfigCommUnitSelection.SelectedItem != null && m_oConfigPlatformCombo.SelectedItem != null) {
-				var cConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
-				if(cConfigInfo.m_bCanBeConfigured) {
-					nAcmCount = 1 + cConfigInfo.m_cSlaves.Count;
+				var oConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
+				if(oConfigInfo.m_bCanBeConfigured) {
+					nAcmCount = 1 + oConfigInfo.m_cSlaves.Count;
 				}
 			}
 
@@ -30,10 +30,10 @@ namespace telneno.SystemConfigApp {
 			int nActuatorCount = 0;
 
 			if(m_oConfigCommUnitSelection.SelectedItem != null && m_oConfigPlatformCombo.SelectedItem != null) {
-				var cConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
-				if(cConfigInfo.m_bCanBeConfigured) {
-					nActuatorCount = cConfigInfo.m_oMaster.GetActuators().Count;
-					foreach(Acm oAcm in cConfigInfo.m_cSlaves) {
+				var oConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
+				if(oConfigInfo.m_bCanBeConfigured) {
+					nActuatorCount = oConfigInfo.m_oMaster.GetActuators().Count;
+					foreach(Acm oAcm in oConfigInfo.m_cSlaves) {
 						nActuatorCount += oAcm.GetActuators().Count;
 					}
 				}
@@ -45,9 +45,9 @@ namespace telneno.SystemConfigApp {
 			uint nCode = 0;
 
 			if(m_oConfigCommUnitSelection.SelectedItem != null && m_oConfigPlatformCombo.SelectedItem != null) {
-				var cConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
-				if(cConfigInfo.m_bCanBeConfigured) {
-					nCode = cConfigInfo.m_oMaster.DofConfiguration;
+				var oConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
+				if(oConfigInfo.m_bCanBeConfigured) {
+					nCode = oConfigInfo.m_oMaster.DofConfiguration;
 				}
 			}
 
@@ -57,12 +57,12 @@ namespace telneno.SystemConfigApp {
 			uint nAxesMask = 0;
 
 			if(m_oConfigCommUnitSelection.SelectedItem != null && m_oConfigPlatformCombo.SelectedItem != null) {
-				var cConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
-				if(cConfigInfo.m_bCanBeConfigured) {
-					foreach(Acm.Actuator oActuator in cConfigInfo.m_oMaster.GetActuators()) {
+				var oConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
+				if(oConfigInfo.m_bCanBeConfigured) {
+					foreach(Acm.Actuator oActuator in oConfigInfo.m_oMaster.GetActuators()) {
 						nAxesMask |= oActuator.Axis;
 					}
-					foreach(Acm oAcm in cConfigInfo.m_cSlaves) {
+					foreach(Acm oAcm in oConfigInfo.m_cSlaves) {
 						foreach(Acm.Actuator oActuator in oAcm.GetActuators()) {
 							nAxesMask |= oActuator.Axis;
 						}
@@ -78,23 +78,23 @@ namespace telneno.SystemConfigApp {
 			m_oActualSwayCheckLabel.Text = string.Format("Sway{0}", (nAxesMask & 0x10) == 0x10 ? " ✓" : "");
 		}
 		private List<string> GetSupportedSlot() {
-			var cSuportedSlot = new List<string>();
+			var cSupportedSlot = new List<string>();
 			if(m_oConfigCommUnitSelection.SelectedItem != null && m_oConfigPlatformCombo.SelectedItem != null) {
-				var cConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
+				var oConfigInfo = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
 				ushort nSlotIndex;
-				for(nSlotIndex = 0; nSlotIndex < cConfigInfo.m_oMaster.GetSupportedSlotCount(); nSlotIndex++) {
-					cSuportedSlot.Add(CONNECTOR_IDENT_SERIES[nSlotIndex]);
+				for(nSlotIndex = 0; nSlotIndex < oConfigInfo.m_oMaster.GetSupportedSlotCount(); nSlotIndex++) {
+					cSupportedSlot.Add(CONNECTOR_IDENT_SERIES[nSlotIndex]);
 				}
 				nSlotIndex = 1;
-				foreach(Acm oSlaveAcm in cConfigInfo.m_cSlaves) {
+				foreach(Acm oSlaveAcm in oConfigInfo.m_cSlaves) {
 					for(ushort i = 0; i < oSlaveAcm.GetSupportedSlotCount(); i++) {
-						cSuportedSlot.Add(CONNECTOR_IDENT_SERIES[i + 3 * nSlotIndex]);
+						cSupportedSlot.Add(CONNECTOR_IDENT_SERIES[i + Acm.MAX_SLOT_SUPPORTED_BY_SEAT * nSlotIndex]);
 					}
 					nSlotIndex++;
 				}
 			
 			}
-			return cSuportedSlot;
+			return cSupportedSlot;
 		}
 
 		private IEnumerable<XMLConfigExtractor.AifConfigurationData> FilterSlaveAcmsSingleActuatorSlotNumber(
@@ -106,10 +106,10 @@ namespace telneno.SystemConfigApp {
 				return cConfigurations;
 			}
 
-			CommUnitInfo.ConfigDeviceInfo cDeviceConfig = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
+			CommUnitInfo.ConfigDeviceInfo oDeviceConfig = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
 			List<int> cSlaveIndices = new List<int>();
-			for(int i = 0; i < cDeviceConfig.m_cSlaves.Count; i++) {
-				if(cDeviceConfig.m_cSlaves[i].AcmModel == eType) {
+			for(int i = 0; i < oDeviceConfig.m_cSlaves.Count; i++) {
+				if(oDeviceConfig.m_cSlaves[i].AcmModel == eType) {
 					cSlaveIndices.Add(i + 1);
 				}
 			}
@@ -146,8 +146,8 @@ namespace telneno.SystemConfigApp {
 				return cConfigurations;
 			}
 
-			CommUnitInfo.ConfigDeviceInfo cDeviceConfig = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
-			if(cDeviceConfig.m_oMaster.AcmModel != eType) {
+			CommUnitInfo.ConfigDeviceInfo oDeviceConfig = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[int.Parse(m_oConfigPlatformCombo.Text) - 1];
+			if(oDeviceConfig.m_oMaster.AcmModel != eType) {
 				return cConfigurations;
 			}
 
@@ -160,29 +160,29 @@ namespace telneno.SystemConfigApp {
 		}
 
 		private void UpdateConfigurationList(ItemCheckEventArgs oAxesChangeEvent) {
-			int nAcmCount, nBoardType = 0;
+			int nAcmCount, nAxisFilter = 0;
 			int.TryParse(m_oConfigAcmTextBox.Text, out nAcmCount);
-			if(m_oRollCheckBox.Checked) ++nBoardType;
-			if(m_oPitchCheckBox.Checked) nBoardType += 2;
-			if(m_oHeaveCheckBox.Checked) nBoardType += 4;
-			if(m_oYawCheckBox.Checked) nBoardType += 8;
-			if(m_oSwayCheckBox.Checked) nBoardType += 16;
-			if(m_oSurgeCheckBox.Checked) nBoardType += 32;
+			if(m_oRollCheckBox.Checked) ++nAxisFilter;
+			if(m_oPitchCheckBox.Checked) nAxisFilter += 2;
+			if(m_oHeaveCheckBox.Checked) nAxisFilter += 4;
+			if(m_oYawCheckBox.Checked) nAxisFilter += 8;
+			if(m_oSwayCheckBox.Checked) nAxisFilter += 16;
+			if(m_oSurgeCheckBox.Checked) nAxisFilter += 32;
 
 			m_oConfigListView.SelectedItems.Clear();
 			m_oConfigListView.Items.Clear();
 
-			var cSuportedSlot = GetSupportedSlot();
+			var cSupportedSlot = GetSupportedSlot();
 
 			//Get Configuration List
 			var cConfigList = m_oManager.GetConfigurations(
 					nAcmCount,
 					int.Parse(m_oConfigActuatorBox.Text),
-					nBoardType
+					nAxisFilter
 				)
 				.Where((oConfigEncoding) => oConfigEncoding.AcmEncoding == XMLConfigExtractor.AifConfigurationData.EncoderType.Absolute)
 				.Where((oConfig) => {
-					return !oConfig.m_cSlots.Except(cSuportedSlot).Any();
+					return !oConfig.m_cSlots.Except(cSupportedSlot).Any();
 				})
 				.Where((oConfig) => {
 					return oConfig.m_nConfigurationId.ToString().StartsWith(m_oSpecifiesCodeBox.Text);
@@ -191,9 +191,9 @@ namespace telneno.SystemConfigApp {
 			cConfigList = FilterSlaveAcmsSingleActuatorSlotNumber(cConfigList, Acm.ModelType.ScorpionEndDriver, 0).ToList();
 			cConfigList = FilterMasterAcmActuatorCount(cConfigList, Acm.ModelType.ScorpionCentral, 0).ToList();
 			foreach(var oConfig in cConfigList) {
-				var item = m_oConfigListView.Items.Add(new ListViewItem(oConfig.m_nConfigurationId.ToString()));
-				item.SubItems.Add(oConfig.m_sDescription);
-				item.Tag = new KeyValuePair<int, XMLConfigExtractor.AifConfigurationData>(nAcmCount, oConfig);
+				var oItem = m_oConfigListView.Items.Add(new ListViewItem(oConfig.m_nConfigurationId.ToString()));
+				oItem.SubItems.Add(oConfig.m_sDescription);
+				oItem.Tag = new KeyValuePair<int, XMLConfigExtractor.AifConfigurationData>(nAcmCount, oConfig);
 			}
 
 			m_oConfigApplyButton.Enabled = false;
@@ -231,16 +231,15 @@ namespace telneno.SystemConfigApp {
 				if(m_oConfigCommUnitSelection.SelectedItem != null && m_oConfigCommUnitSelection.Items.Count > 0) {
 					sSelectedCommUnit = m_oConfigCommUnitSelection.SelectedItem.ToString();
 					nPlatformIndex = int.Parse(m_oConfigPlatformCombo.SelectedItem.ToString()) - 1;
-					nConfigurationId = 0;
 					nConfigurationId = int.Parse(m_oConfigListView.SelectedItems[0].Text);
-					var tData = m_oManager.GetConfigurationsKey(nConfigurationId);
-					if(tData.Value.m_nConfigurationId == nConfigurationId) {
-						nEncoderMask = tData.Value.m_nEncoderMask;
+					var oData = m_oManager.GetConfigurationsKey(nConfigurationId);
+					if(oData.Value.m_nConfigurationId == nConfigurationId) {
+						nEncoderMask = oData.Value.m_nEncoderMask;
 						//Compute all encoder mask for acm associated to comm unit
 						int? nAllEncoderMask = 0;
-						foreach(var device in ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices) {
-							if(device.m_nEncoderMask != null && nAllEncoderMask!=null) {
-								nAllEncoderMask = nAllEncoderMask | device.m_nEncoderMask;
+						foreach(var oDevice in ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices) {
+							if(oDevice.m_nEncoderMask != null && nAllEncoderMask!=null) {
+								nAllEncoderMask = nAllEncoderMask | oDevice.m_nEncoderMask;
 							}
 							else {
 								nAllEncoderMask = null;
@@ -345,14 +344,14 @@ namespace telneno.SystemConfigApp {
 				var eModelType = Acm.ModelType.Acm2;
 
 				//Find command unit model type
-				var cConfigInfo = ((KeyValuePair<int, XMLConfigExtractor.AifConfigurationData>)m_oConfigListView.SelectedItems[0].Tag);
+				var oConfigInfo = ((KeyValuePair<int, XMLConfigExtractor.AifConfigurationData>)m_oConfigListView.SelectedItems[0].Tag);
 
 				if(((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices.Count > 0) {
 					eModelType = ((CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem).m_cConfigDevices[0].m_oMaster.AcmModel;
 				}
-				bool mix = HasMixedAcmTypesDetectedOnHardware();
+				bool bMixedAcmTypes = HasMixedAcmTypesDetectedOnHardware();
 
-				SelectConfiguration(cConfigInfo.Key, cConfigInfo.Value, eModelType, mix);
+				SelectConfiguration(oConfigInfo.Key, oConfigInfo.Value, eModelType, bMixedAcmTypes);
 			}
 			else {
 				UnselectConfiguration();
@@ -367,17 +366,17 @@ namespace telneno.SystemConfigApp {
 		/// </summary>
 		private bool HasMixedAcmTypesDetectedOnHardware() {
 			if(m_oConfigCommUnitSelection.SelectedItem == null || m_oConfigPlatformCombo.SelectedItem == null) { return false; }
-			var cCommUnit = (CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem;
+			var oCommUnit = (CommUnitInfo)m_oConfigCommUnitSelection.SelectedItem;
 			int nPlatformIndex = int.Parse(m_oConfigPlatformCombo.Text) - 1;
 
-			if(nPlatformIndex < 0 || nPlatformIndex >= cCommUnit.m_cConfigDevices.Count) { return false; }
-			var cDeviceConfig = cCommUnit.m_cConfigDevices[nPlatformIndex];
+			if(nPlatformIndex < 0 || nPlatformIndex >= oCommUnit.m_cConfigDevices.Count) { return false; }
+			var oDeviceConfig = oCommUnit.m_cConfigDevices[nPlatformIndex];
 
-			if(cDeviceConfig.m_cSlaves.Count == 0) { return false; }
+			if(oDeviceConfig.m_cSlaves.Count == 0) { return false; }
 
-			Acm.ModelType eMasterModelType = cDeviceConfig.m_oMaster.AcmModel;
+			Acm.ModelType eMasterModelType = oDeviceConfig.m_oMaster.AcmModel;
 
-			return cDeviceConfig.m_cSlaves.Any(oSlave => oSlave.AcmModel != eMasterModelType);
+			return oDeviceConfig.m_cSlaves.Any(oSlave => oSlave.AcmModel != eMasterModelType);
 		}
 
 		private void m_oConfigListView_ItemChecked(object sender, ItemCheckedEventArgs e) {
@@ -396,7 +395,7 @@ namespace telneno.SystemConfigApp {
 		#endregion
 		#region Private Routines
 		private string GetActuatorSlotName(int nAcm, int nSlot) {
-			int nTotalSlot = nAcm * 3 + nSlot;
+			int nTotalSlot = nAcm * Acm.MAX_SLOT_SUPPORTED_BY_SEAT + nSlot;
 			return ((Char)(Convert.ToUInt16('A') + nTotalSlot)).ToString();
 		}
 		#endregion
