@@ -93,14 +93,14 @@ namespace telneno.KineChain
         #region Private method(s)
         private static string ConvertMacAddr(string sMacAddress)
         {
-            string[] splitted = sMacAddress.Split(new char[] { '-' });
-            if (splitted.Length > 1)
+            string[] asMac = sMacAddress.Split(new char[] { '-' });
+            if (asMac.Length > 1)
             {
-                List<string> newAddr = new List<string>();
-                foreach (string oct in splitted)
-                    newAddr.Add(String.Format("{0:X2}", Convert.ToInt32(oct)));
+                List<string> cMac = new List<string>();
+                foreach (string sByte in asMac)
+                    cMac.Add(String.Format("{0:X2}", Convert.ToInt32(sByte)));
 
-                return String.Join<string>(":", newAddr.ToArray());
+                return String.Join<string>(":", cMac.ToArray());
             }
             return sMacAddress;
         }

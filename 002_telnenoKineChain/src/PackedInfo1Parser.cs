@@ -27,18 +27,18 @@ namespace telneno.KineChain
                     cFieldValue["IsSeatBypassed"] = cSafetyKey.Get(1);
                     cFieldValue["DetectionMode"] = (cGkStreaming.Get(0) == false ? 0 : 2) + (cSafetyKey.Get(2) == false ? 0 : 1);
                     cFieldValue["ServerWatchdog"] = cSafetyKey.Get(3);
-                    byte[] bts = new byte[1];
-                    cSafetyKey.CopyTo(bts, 0);
-                    cFieldValue["RemoteLedAttn"] = (bts[0] & 0xF0) >> 4;
+                    byte[] aBytes = new byte[1];
+                    cSafetyKey.CopyTo(aBytes, 0);
+                    cFieldValue["RemoteLedAttn"] = (aBytes[0] & 0xF0) >> 4;
                 }
 
                 // Streaming Mode
-                Int16 n = IPAddress.NetworkToHostOrder(oReader.ReadInt16());
-                cFieldValue["StreamMode"] = (n & 0x0F00) >> 8;
+                Int16 nStreamState = IPAddress.NetworkToHostOrder(oReader.ReadInt16());
+                cFieldValue["StreamMode"] = (nStreamState & 0x0F00) >> 8;
                 if (!bIsMaster)
                 {
-                    cFieldValue["EffectiveMode"] = (n & 0x00F0) >> 4;
-                    cFieldValue["LocalMode"] = (n & 0x000F);
+                    cFieldValue["EffectiveMode"] = (nStreamState & 0x00F0) >> 4;
+                    cFieldValue["LocalMode"] = (nStreamState & 0x000F);
                 }
 
                 // Led states

@@ -364,11 +364,11 @@ namespace telneno.KineChain
             {
                 aDecodedDestination = new byte[nEncodedSourceSize / 2];
 
-                string strTmp = new ASCIIEncoding().GetString(aEncodedSource, 0, nEncodedSourceSize);
+                string sEncoded = new ASCIIEncoding().GetString(aEncodedSource, 0, nEncodedSourceSize);
 
-                for (int j = 0; j < strTmp.Length; j += 2)
+                for (int j = 0; j < sEncoded.Length; j += 2)
                 {
-                    aDecodedDestination[j / 2] = Convert.ToByte(strTmp.Substring(j, 2), 16);
+                    aDecodedDestination[j / 2] = Convert.ToByte(sEncoded.Substring(j, 2), 16);
                 }
                 return true;
             }
@@ -383,14 +383,14 @@ namespace telneno.KineChain
         {
             try
             {
-                string tmp = BitConverter.ToString(aSourceData, nSourceOffset, nSourceSize);
-                tmp = tmp.Replace("-", "");
-                aDestinationFrame = new byte[tmp.Length + TCP_TRANSPORT_HEADER_SIZE];
+                string sFrame = BitConverter.ToString(aSourceData, nSourceOffset, nSourceSize);
+                sFrame = sFrame.Replace("-", "");
+                aDestinationFrame = new byte[sFrame.Length + TCP_TRANSPORT_HEADER_SIZE];
 
-                tmp = nSourceSize.ToString("X4") + tmp;
+                sFrame = nSourceSize.ToString("X4") + sFrame;
 
                 aDestinationFrame[0] = TCP_TRANSPORT_FRAMING;
-                new ASCIIEncoding().GetBytes(tmp, 0, tmp.Length, aDestinationFrame, sizeof(byte));
+                new ASCIIEncoding().GetBytes(sFrame, 0, sFrame.Length, aDestinationFrame, sizeof(byte));
                 return true;
             }
             catch
