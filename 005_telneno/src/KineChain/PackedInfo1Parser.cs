@@ -30,12 +30,12 @@ namespace telneno.KineChain
 				cFieldValue["RemoteLedAttn"] = (aByte1[0] & 0xF0) >> 4;
 			}
 
-			var cByte2to3 = IPAddress.NetworkToHostOrder(oReader.ReadInt16());
-			cFieldValue["StreamMode"] = (cByte2to3 & 0x0F00) >> 8;
+			var nByte2to3 = IPAddress.NetworkToHostOrder(oReader.ReadInt16());
+			cFieldValue["StreamMode"] = (nByte2to3 & 0x0F00) >> 8;
 			if(!bIs00)
 			{
-				cFieldValue["EffectiveMode"] = (cByte2to3 & 0x00F0) >> 4;
-				cFieldValue["LocalMode"] = (cByte2to3 & 0x000F);
+				cFieldValue["EffectiveMode"] = (nByte2to3 & 0x00F0) >> 4;
+				cFieldValue["LocalMode"] = (nByte2to3 & 0x000F);
 			}
 			var cByte4 = new BitArray(oReader.ReadBytes(1));
 			if(!bIs00)
