@@ -17,10 +17,10 @@ namespace telneno.SystemConfigApp
             m_oImageList = new System.Windows.Forms.ImageList(components);
             m_oTopLinePanel = new System.Windows.Forms.Panel();
             m_oTitleLabel = new System.Windows.Forms.Label();
-            pictureBox1 = new System.Windows.Forms.PictureBox();
+            m_oTitlePicture = new System.Windows.Forms.PictureBox();
             m_oMainTab = new System.Windows.Forms.TabControl();
             m_oUpdateFirmwareTab = new System.Windows.Forms.TabPage();
-            label1 = new System.Windows.Forms.Label();
+            m_oFirmwareCommUnitLabel = new System.Windows.Forms.Label();
             m_oFirmwareCommUnitTreeView = new System.Windows.Forms.TreeView();
             m_oFirmwareReleaseName = new System.Windows.Forms.Label();
             m_oFirmwareMessageBox = new System.Windows.Forms.Panel();
@@ -28,7 +28,7 @@ namespace telneno.SystemConfigApp
             m_oFirmwareRefreshButton = new System.Windows.Forms.Button();
             m_oFirmwareUpdateButton = new System.Windows.Forms.Button();
             m_oAcmTypeSwitch = new System.Windows.Forms.TabPage();
-            label11 = new System.Windows.Forms.Label();
+            m_oRankSwitchCommUnitLabel = new System.Windows.Forms.Label();
             m_oRankSwitchCommUnitTreeView = new System.Windows.Forms.TreeView();
             m_oFirmwareRankMessageBox = new System.Windows.Forms.Panel();
             m_oFirmwareRankFixedWarning = new System.Windows.Forms.Label();
@@ -36,14 +36,14 @@ namespace telneno.SystemConfigApp
             m_oFirmwareRankSwitchButton = new System.Windows.Forms.Button();
             m_oConfigurationTab = new System.Windows.Forms.TabPage();
             m_oConfigHardwareGroup = new System.Windows.Forms.GroupBox();
-            label6 = new System.Windows.Forms.Label();
+            m_oConfigCommUnitLabel = new System.Windows.Forms.Label();
             m_oConfigCommUnitSelection = new AdvancedComboBox();
-            label3 = new System.Windows.Forms.Label();
+            m_oConfigPlatformLabel = new System.Windows.Forms.Label();
             m_oConfigPlatformCombo = new AdvancedComboBox();
             m_oGroupActualDofConfiguration = new System.Windows.Forms.GroupBox();
-            label4 = new System.Windows.Forms.Label();
+            m_oActualAcmLabel = new System.Windows.Forms.Label();
             m_oConfigAcmTextBox = new System.Windows.Forms.Label();
-            label8 = new System.Windows.Forms.Label();
+            m_oActualCodeLabel = new System.Windows.Forms.Label();
             m_oActualCodeLbl = new System.Windows.Forms.Label();
             m_oActualRollCheckLabel = new System.Windows.Forms.Label();
             m_oActualPitchCheckLabel = new System.Windows.Forms.Label();
@@ -52,11 +52,11 @@ namespace telneno.SystemConfigApp
             m_oActualSwayCheckLabel = new System.Windows.Forms.Label();
             m_oActualSurgeCheckLabel = new System.Windows.Forms.Label();
             m_oConfigOptionGroup = new System.Windows.Forms.GroupBox();
-            label7 = new System.Windows.Forms.Label();
+            m_oConfigActuatorLabel = new System.Windows.Forms.Label();
             m_oConfigActuatorBox = new System.Windows.Forms.TextBox();
-            label5 = new System.Windows.Forms.Label();
+            m_oSpecifiesCodeLabel = new System.Windows.Forms.Label();
             m_oSpecifiesCodeBox = new System.Windows.Forms.TextBox();
-            label2 = new System.Windows.Forms.Label();
+            m_oDesiredAxesLabel = new System.Windows.Forms.Label();
             m_oDesiredAxesPanel = new System.Windows.Forms.Panel();
             m_oRollCheckBox = new System.Windows.Forms.CheckBox();
             m_oPitchCheckBox = new System.Windows.Forms.CheckBox();
@@ -67,8 +67,8 @@ namespace telneno.SystemConfigApp
             m_oConfigRefreshButton = new System.Windows.Forms.Button();
             m_oConfigApplyButton = new System.Windows.Forms.Button();
             m_oConfigListView = new System.Windows.Forms.ListView();
-            Id = new System.Windows.Forms.ColumnHeader();
-            Description = new System.Windows.Forms.ColumnHeader();
+            m_oConfigIdHeader = new System.Windows.Forms.ColumnHeader();
+            m_oConfigDescriptionHeader = new System.Windows.Forms.ColumnHeader();
             m_oConfigurationWarning = new System.Windows.Forms.Label();
             m_oPanelMismatchMessage = new System.Windows.Forms.Panel();
             m_oMessageMismatchAct = new System.Windows.Forms.Label();
@@ -109,19 +109,19 @@ namespace telneno.SystemConfigApp
             // m_oTopLinePanel
             // 
             m_oTopLinePanel.BackColor = System.Drawing.Color.FromArgb(34, 34, 34);
-            m_oTopLinePanel.Controls.Add(pictureBox1);
+            m_oTopLinePanel.Controls.Add(m_oTitlePicture);
             m_oTopLinePanel.Controls.Add(m_oTitleLabel);
             m_oTopLinePanel.Location = new System.Drawing.Point(0, 0);
             m_oTopLinePanel.Name = "m_oTopLinePanel";
             m_oTopLinePanel.Size = new System.Drawing.Size(1000, 52);
             // 
-            // pictureBox1
+            // m_oTitlePicture
             // 
-            pictureBox1.Image = (System.Drawing.Image)Properties.Resources.ResourceManager.GetObject("Device4");
-            pictureBox1.Location = new System.Drawing.Point(10, 27);
-            pictureBox1.Name = "pictureBox1";
-            pictureBox1.Size = new System.Drawing.Size(20, 20);
-            pictureBox1.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
+            m_oTitlePicture.Image = (System.Drawing.Image)Properties.Resources.ResourceManager.GetObject("Device4");
+            m_oTitlePicture.Location = new System.Drawing.Point(10, 27);
+            m_oTitlePicture.Name = "m_oTitlePicture";
+            m_oTitlePicture.Size = new System.Drawing.Size(20, 20);
+            m_oTitlePicture.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
             // 
             // m_oTitleLabel
             // 
@@ -146,7 +146,7 @@ namespace telneno.SystemConfigApp
             // m_oUpdateFirmwareTab
             // 
             m_oUpdateFirmwareTab.BackColor = System.Drawing.Color.FromArgb(51, 51, 51);
-            m_oUpdateFirmwareTab.Controls.Add(label1);
+            m_oUpdateFirmwareTab.Controls.Add(m_oFirmwareCommUnitLabel);
             m_oUpdateFirmwareTab.Controls.Add(m_oFirmwareCommUnitTreeView);
             m_oUpdateFirmwareTab.Controls.Add(m_oFirmwareReleaseName);
             m_oUpdateFirmwareTab.Controls.Add(m_oFirmwareMessageBox);
@@ -155,13 +155,13 @@ namespace telneno.SystemConfigApp
             m_oUpdateFirmwareTab.Name = "m_oUpdateFirmwareTab";
             m_oUpdateFirmwareTab.Text = "Firmware Update";
             // 
-            // label1
+            // m_oFirmwareCommUnitLabel
             // 
-            label1.AutoSize = true;
-            label1.ForeColor = System.Drawing.Color.White;
-            label1.Location = new System.Drawing.Point(10, 10);
-            label1.Name = "label1";
-            label1.Text = "Communication units";
+            m_oFirmwareCommUnitLabel.AutoSize = true;
+            m_oFirmwareCommUnitLabel.ForeColor = System.Drawing.Color.White;
+            m_oFirmwareCommUnitLabel.Location = new System.Drawing.Point(10, 10);
+            m_oFirmwareCommUnitLabel.Name = "m_oFirmwareCommUnitLabel";
+            m_oFirmwareCommUnitLabel.Text = "Communication units";
             // 
             // m_oFirmwareCommUnitTreeView
             // 
@@ -194,7 +194,7 @@ namespace telneno.SystemConfigApp
             // m_oAcmTypeSwitch
             // 
             m_oAcmTypeSwitch.BackColor = System.Drawing.Color.FromArgb(51, 51, 51);
-            m_oAcmTypeSwitch.Controls.Add(label11);
+            m_oAcmTypeSwitch.Controls.Add(m_oRankSwitchCommUnitLabel);
             m_oAcmTypeSwitch.Controls.Add(m_oRankSwitchCommUnitTreeView);
             m_oAcmTypeSwitch.Controls.Add(m_oFirmwareRankMessageBox);
             m_oAcmTypeSwitch.Controls.Add(m_oFirmwareTypeRefreshButton);
@@ -202,13 +202,13 @@ namespace telneno.SystemConfigApp
             m_oAcmTypeSwitch.Name = "m_oAcmTypeSwitch";
             m_oAcmTypeSwitch.Text = "ACM Type";
             // 
-            // label11
+            // m_oRankSwitchCommUnitLabel
             // 
-            label11.AutoSize = true;
-            label11.ForeColor = System.Drawing.Color.White;
-            label11.Location = new System.Drawing.Point(10, 10);
-            label11.Name = "label11";
-            label11.Text = "KCU-1P communication units";
+            m_oRankSwitchCommUnitLabel.AutoSize = true;
+            m_oRankSwitchCommUnitLabel.ForeColor = System.Drawing.Color.White;
+            m_oRankSwitchCommUnitLabel.Location = new System.Drawing.Point(10, 10);
+            m_oRankSwitchCommUnitLabel.Name = "m_oRankSwitchCommUnitLabel";
+            m_oRankSwitchCommUnitLabel.Text = "KCU-1P communication units";
             // 
             // m_oRankSwitchCommUnitTreeView
             // 
@@ -248,9 +248,9 @@ namespace telneno.SystemConfigApp
             // 
             // m_oConfigHardwareGroup
             // 
-            m_oConfigHardwareGroup.Controls.Add(label6);
+            m_oConfigHardwareGroup.Controls.Add(m_oConfigCommUnitLabel);
             m_oConfigHardwareGroup.Controls.Add(m_oConfigCommUnitSelection);
-            m_oConfigHardwareGroup.Controls.Add(label3);
+            m_oConfigHardwareGroup.Controls.Add(m_oConfigPlatformLabel);
             m_oConfigHardwareGroup.Controls.Add(m_oConfigPlatformCombo);
             m_oConfigHardwareGroup.ForeColor = System.Drawing.Color.White;
             m_oConfigHardwareGroup.Location = new System.Drawing.Point(10, 5);
@@ -258,24 +258,24 @@ namespace telneno.SystemConfigApp
             m_oConfigHardwareGroup.Size = new System.Drawing.Size(300, 90);
             m_oConfigHardwareGroup.Text = "Hardware";
             // 
-            // label6
+            // m_oConfigCommUnitLabel
             // 
-            label6.AutoSize = true;
-            label6.Location = new System.Drawing.Point(10, 25);
-            label6.Name = "label6";
-            label6.Text = "Comm. unit:";
+            m_oConfigCommUnitLabel.AutoSize = true;
+            m_oConfigCommUnitLabel.Location = new System.Drawing.Point(10, 25);
+            m_oConfigCommUnitLabel.Name = "m_oConfigCommUnitLabel";
+            m_oConfigCommUnitLabel.Text = "Comm. unit:";
             // 
             // m_oConfigCommUnitSelection
             // 
             InitializeCombo(m_oConfigCommUnitSelection, "m_oConfigCommUnitSelection", new System.Drawing.Point(110, 22), 180);
             m_oConfigCommUnitSelection.SelectedIndexChanged += new System.EventHandler(m_oConfigCommUnitSelection_SelectedIndexChanged);
             // 
-            // label3
+            // m_oConfigPlatformLabel
             // 
-            label3.AutoSize = true;
-            label3.Location = new System.Drawing.Point(10, 57);
-            label3.Name = "label3";
-            label3.Text = "Platform:";
+            m_oConfigPlatformLabel.AutoSize = true;
+            m_oConfigPlatformLabel.Location = new System.Drawing.Point(10, 57);
+            m_oConfigPlatformLabel.Name = "m_oConfigPlatformLabel";
+            m_oConfigPlatformLabel.Text = "Platform:";
             // 
             // m_oConfigPlatformCombo
             // 
@@ -284,9 +284,9 @@ namespace telneno.SystemConfigApp
             // 
             // m_oGroupActualDofConfiguration
             // 
-            m_oGroupActualDofConfiguration.Controls.Add(label4);
+            m_oGroupActualDofConfiguration.Controls.Add(m_oActualAcmLabel);
             m_oGroupActualDofConfiguration.Controls.Add(m_oConfigAcmTextBox);
-            m_oGroupActualDofConfiguration.Controls.Add(label8);
+            m_oGroupActualDofConfiguration.Controls.Add(m_oActualCodeLabel);
             m_oGroupActualDofConfiguration.Controls.Add(m_oActualCodeLbl);
             m_oGroupActualDofConfiguration.Controls.Add(m_oActualRollCheckLabel);
             m_oGroupActualDofConfiguration.Controls.Add(m_oActualPitchCheckLabel);
@@ -300,12 +300,12 @@ namespace telneno.SystemConfigApp
             m_oGroupActualDofConfiguration.Size = new System.Drawing.Size(300, 120);
             m_oGroupActualDofConfiguration.Text = "Current configuration";
             // 
-            // label4
+            // m_oActualAcmLabel
             // 
-            label4.AutoSize = true;
-            label4.Location = new System.Drawing.Point(10, 25);
-            label4.Name = "label4";
-            label4.Text = "ACMs:";
+            m_oActualAcmLabel.AutoSize = true;
+            m_oActualAcmLabel.Location = new System.Drawing.Point(10, 25);
+            m_oActualAcmLabel.Name = "m_oActualAcmLabel";
+            m_oActualAcmLabel.Text = "ACMs:";
             // 
             // m_oConfigAcmTextBox
             // 
@@ -314,12 +314,12 @@ namespace telneno.SystemConfigApp
             m_oConfigAcmTextBox.Name = "m_oConfigAcmTextBox";
             m_oConfigAcmTextBox.Text = "0";
             // 
-            // label8
+            // m_oActualCodeLabel
             // 
-            label8.AutoSize = true;
-            label8.Location = new System.Drawing.Point(150, 25);
-            label8.Name = "label8";
-            label8.Text = "DOF code:";
+            m_oActualCodeLabel.AutoSize = true;
+            m_oActualCodeLabel.Location = new System.Drawing.Point(150, 25);
+            m_oActualCodeLabel.Name = "m_oActualCodeLabel";
+            m_oActualCodeLabel.Text = "DOF code:";
             // 
             // m_oActualCodeLbl
             // 
@@ -339,11 +339,11 @@ namespace telneno.SystemConfigApp
             // 
             // m_oConfigOptionGroup
             // 
-            m_oConfigOptionGroup.Controls.Add(label7);
+            m_oConfigOptionGroup.Controls.Add(m_oConfigActuatorLabel);
             m_oConfigOptionGroup.Controls.Add(m_oConfigActuatorBox);
-            m_oConfigOptionGroup.Controls.Add(label5);
+            m_oConfigOptionGroup.Controls.Add(m_oSpecifiesCodeLabel);
             m_oConfigOptionGroup.Controls.Add(m_oSpecifiesCodeBox);
-            m_oConfigOptionGroup.Controls.Add(label2);
+            m_oConfigOptionGroup.Controls.Add(m_oDesiredAxesLabel);
             m_oConfigOptionGroup.Controls.Add(m_oDesiredAxesPanel);
             m_oConfigOptionGroup.ForeColor = System.Drawing.Color.White;
             m_oConfigOptionGroup.Location = new System.Drawing.Point(10, 225);
@@ -351,12 +351,12 @@ namespace telneno.SystemConfigApp
             m_oConfigOptionGroup.Size = new System.Drawing.Size(300, 200);
             m_oConfigOptionGroup.Text = "Requested configuration";
             // 
-            // label7
+            // m_oConfigActuatorLabel
             // 
-            label7.AutoSize = true;
-            label7.Location = new System.Drawing.Point(10, 28);
-            label7.Name = "label7";
-            label7.Text = "Actuators:";
+            m_oConfigActuatorLabel.AutoSize = true;
+            m_oConfigActuatorLabel.Location = new System.Drawing.Point(10, 28);
+            m_oConfigActuatorLabel.Name = "m_oConfigActuatorLabel";
+            m_oConfigActuatorLabel.Text = "Actuators:";
             // 
             // m_oConfigActuatorBox
             // 
@@ -367,12 +367,12 @@ namespace telneno.SystemConfigApp
             m_oConfigActuatorBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(m_oConfigActuatorBox_KeyPress);
             m_oConfigActuatorBox.TextChanged += new System.EventHandler(m_oConfigActuatorBox_ValueChanged);
             // 
-            // label5
+            // m_oSpecifiesCodeLabel
             // 
-            label5.AutoSize = true;
-            label5.Location = new System.Drawing.Point(10, 63);
-            label5.Name = "label5";
-            label5.Text = "Code starts with:";
+            m_oSpecifiesCodeLabel.AutoSize = true;
+            m_oSpecifiesCodeLabel.Location = new System.Drawing.Point(10, 63);
+            m_oSpecifiesCodeLabel.Name = "m_oSpecifiesCodeLabel";
+            m_oSpecifiesCodeLabel.Text = "Code starts with:";
             // 
             // m_oSpecifiesCodeBox
             // 
@@ -382,12 +382,12 @@ namespace telneno.SystemConfigApp
             m_oSpecifiesCodeBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(m_oSpecifiesCodeBox_KeyPress);
             m_oSpecifiesCodeBox.TextChanged += new System.EventHandler(m_oSpecifiesCodeBox_TextChanged);
             // 
-            // label2
+            // m_oDesiredAxesLabel
             // 
-            label2.AutoSize = true;
-            label2.Location = new System.Drawing.Point(10, 98);
-            label2.Name = "label2";
-            label2.Text = "Axes:";
+            m_oDesiredAxesLabel.AutoSize = true;
+            m_oDesiredAxesLabel.Location = new System.Drawing.Point(10, 98);
+            m_oDesiredAxesLabel.Name = "m_oDesiredAxesLabel";
+            m_oDesiredAxesLabel.Text = "Axes:";
             // 
             // m_oDesiredAxesPanel
             // 
@@ -426,7 +426,7 @@ namespace telneno.SystemConfigApp
             // 
             m_oConfigListView.BackColor = System.Drawing.Color.FromArgb(51, 51, 51);
             m_oConfigListView.CheckBoxes = true;
-            m_oConfigListView.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { Id, Description });
+            m_oConfigListView.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { m_oConfigIdHeader, m_oConfigDescriptionHeader });
             m_oConfigListView.ForeColor = System.Drawing.Color.White;
             m_oConfigListView.FullRowSelect = true;
             m_oConfigListView.HideSelection = false;
@@ -443,15 +443,15 @@ namespace telneno.SystemConfigApp
             m_oConfigListView.ItemChecked += new System.Windows.Forms.ItemCheckedEventHandler(m_oConfigListView_ItemChecked);
             m_oConfigListView.ItemSelectionChanged += new System.Windows.Forms.ListViewItemSelectionChangedEventHandler(m_oConfigListView_ItemSelectionChanged);
             // 
-            // Id
+            // m_oConfigIdHeader
             // 
-            Id.Text = "Id";
-            Id.Width = 70;
+            m_oConfigIdHeader.Text = "Id";
+            m_oConfigIdHeader.Width = 70;
             // 
-            // Description
+            // m_oConfigDescriptionHeader
             // 
-            Description.Text = "Description";
-            Description.Width = 225;
+            m_oConfigDescriptionHeader.Text = "Description";
+            m_oConfigDescriptionHeader.Width = 225;
             // 
             // m_oConfigurationWarning
             // 
