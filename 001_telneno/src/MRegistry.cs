@@ -48,26 +48,26 @@ namespace telneno
 
         public static object GetRegistryValue(RegistryKey oBaseKey, string sRegKey, string sValue)
         {
-            object Value = null;
-            using (RegistryKey rk = oBaseKey.OpenSubKey(sRegKey))
+            object oValue = null;
+            using (RegistryKey oKey = oBaseKey.OpenSubKey(sRegKey))
             {
-                if (rk != null)
+                if (oKey != null)
                 {
-                    Value = rk.GetValue(sValue);
+                    oValue = oKey.GetValue(sValue);
                 }
             }
-            if (Value == null)
+            if (oValue == null)
             {
                 sRegKey = Regex.Replace(sRegKey, SOFTWAREKEY, WOW6432NODEKEY, RegexOptions.IgnoreCase);
-                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(sRegKey))
+                using (RegistryKey oKey = Registry.LocalMachine.OpenSubKey(sRegKey))
                 {
-                    if (rk != null)
+                    if (oKey != null)
                     {
-                        Value = rk.GetValue(sValue);
+                        oValue = oKey.GetValue(sValue);
                     }
                 }
             }
-            return Value;
+            return oValue;
         }
 
         public static bool IsRegKeyExist(RegistryKey oBaseKey, string sRegKey, string sRegValue, bool bCheckValue)
@@ -111,11 +111,11 @@ namespace telneno
         public static bool SetRegistryValue(RegistryKey oBaseKey, string sRegKey, string sRegValue, object oValue)
         {
             bool bRet = false;
-            using (RegistryKey rk = oBaseKey.CreateSubKey(sRegKey))
+            using (RegistryKey oKey = oBaseKey.CreateSubKey(sRegKey))
             {
-                if (rk != null)
+                if (oKey != null)
                 {
-                    rk.SetValue(sRegValue, oValue);
+                    oKey.SetValue(sRegValue, oValue);
                     bRet = true;
                 }
             }
